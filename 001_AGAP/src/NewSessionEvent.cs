@@ -1,0 +1,4 @@
+namespace AGAP
+{
+    public delegate void NewSessionEvent();
+}

@@ -1,0 +1,4 @@
+namespace AGAP
+{
+    public enum SendResult { STORED, TRANSMITTED, FAILED }
+}

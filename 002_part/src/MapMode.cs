@@ -1,0 +1,8 @@
+/// <summary>
+/// Building is 0, so a default MapMode is Building.
+/// </summary>
+public enum MapMode
+{
+	Building,
+	Shooting
+}

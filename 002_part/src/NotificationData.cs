@@ -1,0 +1,11 @@
+using UnityEngine;
+
+/// <summary>
+/// A notification string keyed by id.
+/// </summary>
+public class NotificationData : DefinitionBase {
+    public string stringValue;
+
+    public NotificationData() { }
+
+}

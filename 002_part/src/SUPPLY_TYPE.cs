@@ -1,0 +1,11 @@
+/// <summary>
+/// NOTHING is last, with value 4, not the default 0.
+/// </summary>
+public enum SUPPLY_TYPE
+{
+	WEAPONS,
+	ITEM,
+	FIRST_AID,
+	ENERGY,
+	NOTHING
+}
