@@ -1,0 +1,19 @@
+// Starts the server stand-in: ServerStandIn <port> <data folder>. Runs until the process is ended.
+using System;
+using System.Threading;
+
+namespace ServerStandIn
+{
+	public static class Program
+	{
+		public static void Main(string[] args)
+		{
+			int port = args.Length > 0 ? int.Parse(args[0]) : 8080;
+			string data = args.Length > 1 ? args[1] : "server-data";
+			StandInServer server = new StandInServer(port, data);
+			server.Start();
+			Console.WriteLine("Server stand-in on " + server.Url + ", data in " + server.DataFolder);
+			Thread.Sleep(Timeout.Infinite);
+		}
+	}
+}
