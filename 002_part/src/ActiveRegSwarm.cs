@@ -52,7 +52,7 @@ public class ActiveRegSwarm : MonoBehaviour
         this.encounterSize = myData.GetACount();
         enemiesToSpawn = GameDataManager.Instance.GetEncounter(regData.encounterId, MapManager.Instance.name, encounterSize, this.regData.maxEnemyIDs);
 
-        if (AccountManager.Instance.Level > GameDataManager.Instance.integerConstants["MIN_LEVEL_MINIBOSS_RANGE"] && MapManager.Instance.currentInvasion.getInvasionData().invasionType != Invasion.InvasionType.TEMPLAR_FAIRE)
+        if (AccountManager.Instance.Level > GameDataManager.Instance.integerConstants["MIN_LEVEL_MINIBOSS_RANGE"] && MapManager.Instance.currentInvasion.getInvasionData().invasionType != InvasionData.InvasionType.TEMPLAR_FAIRE)
         {
             for (int i = 0; i < enemiesToSpawn.Count; i++)
             {

@@ -53,14 +53,14 @@ public class BoatAnimator : MonoBehaviour {
 	}
 	
 	IEnumerator WakeSampler(){
-		parentMotor = QuaroBexUtilities.GetComponentInAncestors<BoatMotor>(transform);
+		parentMotor = ComplexGuiUtilities.GetComponentInAncestors<BoatMotor>(transform);
 		
 		
 		// Polls until a BoatMotor appears in an ancestor, for example after the boat is parented
 		// at runtime.
 		while(parentMotor == null)
 		{
-			parentMotor = QuaroBexUtilities.GetComponentInAncestors<BoatMotor>(transform);
+			parentMotor = ComplexGuiUtilities.GetComponentInAncestors<BoatMotor>(transform);
 			yield return new WaitForSeconds(pollingPeriod);
 		}
 		
@@ -149,11 +149,11 @@ public class BoatAnimator : MonoBehaviour {
 				// The result leans 80% toward the input direction and 20% toward the actual
 				// movement.
 				desiredRot = Quaternion.Lerp(Quaternion.LookRotation (parentMotor.inputMoveDirection, Vector3.up), desiredRot,0.2f);
-				QuaroBexUtilities.DebugCheckQuaternionNormal(desiredRot);
+				ComplexGuiUtilities.DebugCheckQuaternionNormal(desiredRot);
 			}
 			
 			Quaternion finalRot = Quaternion.Slerp(positionToSample.rotation, desiredRot, Time.deltaTime*3.8f);
-			QuaroBexUtilities.DebugCheckQuaternionNormal(finalRot);
+			ComplexGuiUtilities.DebugCheckQuaternionNormal(finalRot);
 			positionToSample.rotation = finalRot;
 		}
 	}

@@ -171,7 +171,7 @@ public class Bootloader : MonoBehaviour {
         DravotixManager.Instance.Load();
 
 		if(skipTutorialsInDevelopment) {
-			if(ConfigurationManager.Instance.activeConfiguration == Configurations.DEV || ConfigurationManager.Instance.activeConfiguration == Configurations.DEV_BACKUP)
+			if(ConfigurationManager.Instance.activeConfiguration == Configurations.DEVELOPMENT || ConfigurationManager.Instance.activeConfiguration == Configurations.DEV_BACKUP)
 				TutorialManager.Instance.Skip();
 		}
 

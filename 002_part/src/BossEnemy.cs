@@ -65,7 +65,7 @@ public class BossEnemy : MonoBehaviour {
 	
 	void Start() {
 		// In menu maps the boss is display-only and none of the combat loops start.
-		if ((MapManager.Instance == null) || (MapManager.Instance.CurrentMapMode == Constants.MapMode.Menu)) {
+		if ((MapManager.Instance == null) || (MapManager.Instance.CurrentMapMode == MapMode.Menu)) {
 			enabled = false;
 			return;
 		}
@@ -332,7 +332,7 @@ public class BossEnemy : MonoBehaviour {
 		if (isDead) { return; }
 		
 		// Damage is ignored entirely while jumping between buildings.
-		if (myJumper != null && myJumper.CurState != BuildingJumper.JumperStates.OnGround) { 
+		if (myJumper != null && myJumper.CurState != JumperState.OnGround) { 
 			return;
 		}
 		

@@ -3,7 +3,6 @@ using System.Collections;
 using System;
 using System.Runtime;
 using System.Collections.Generic;
-using Prime31;
 using System.Linq;
 
 /// <summary>
@@ -224,7 +223,7 @@ public class BuyOnSpotMenuScript : StoreMenuBase
 		base.OnGUIButtonClicked(b);
 
 		// Check to see if the damagable building is damaged, because if it is we shouldn't let them delete it or move it, because it wouldn't show up in the right location then.
-		if(damagableBuilding != null && damagableBuilding.data.currentBuildingState!=BuildingState.NORMAL)
+		if(damagableBuilding != null && damagableBuilding.data.currentBuildingState!=BuildingState.HEALTHY)
 		{
 			switch (b.name) {
 			case "btn_delete":

@@ -169,7 +169,7 @@ public class CityHUD : HUD
 			
 			cityLocationsByDistrictId.Add(location.name, location);
 			
-			string districtDisplayColourIdentifier = districtData.displayColour;
+			string districtDisplayColourIdentifier = districtData.displayColour.ToString();
 			
 			//instantiate the indicator based on the display colour of the district data (red, orange, green, yellow, purple)
 			CityDistrictIndicator curIndicator = ComplexGuiUtilities.createGameObjectAndGetComponent<CityDistrictIndicator>("Prefabs/Buttons/" + "btn_Location" + districtDisplayColourIdentifier);

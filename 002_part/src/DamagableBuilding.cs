@@ -932,7 +932,7 @@ public class DamagableBuilding : GameStateSerializable
             {
                 if (RegimentRunner.Instance.getCurrentTargetedInstallable() == this.gameObject)
                 {
-                    if (RegimentRunner.Instance.currentInvasion.invasionType == Invasion.INVASION_TYPE.RAID)
+                    if (RegimentRunner.Instance.currentInvasion.invasionType == InvasionData.InvasionType.RAID)
                     {
                         AoEExplosion();
                     }

@@ -286,7 +286,7 @@ public class FailurePopup : MonoBehaviour {
 			{
 				continue;	
 			}
-			if(damagableBuilding.data.currentBuildingState != BuildingState.Undamaged)
+			if(damagableBuilding.data.currentBuildingState != BuildingState.HEALTHY)
 			{
 				if(damagableBuilding.ourParentInstallable.GetComponentInChildren<Building>().ourType == Building.BUILDING_TYPE.TURRET)
 				{

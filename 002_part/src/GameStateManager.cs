@@ -137,9 +137,7 @@ public class GameStateManager : MonoBehaviour
 	
 	public void removeInstallableLocationState(string mapName, string locationName)
 	{
-		// Prefix has no trailing colon, so map "a" location "b" also matches location "bc" and
-		// removes its keys too.
-		string keyPrefix = string.Join(":", new string[] {mapName, locationName});
+		string keyPrefix = string.Join(":", new string[] {mapName, locationName, ""});
 		// Keys are collected first because removing from a Dictionary while enumerating its Keys
 		// throws.
 		List<string> keysToRemove = new List<string>();
@@ -285,7 +283,7 @@ public class GameStateManager : MonoBehaviour
 					// value 3 goes to mission 15; a non-numeric mission ID only logs an error.
 					if (int.TryParse(MissionManager.Instance.getCurrentStoryMissionID(),out currentMissionID))
 					{
-						MissionManager.Instance.goToMission(currentMissionID + (int)change.value, byPassTutorial : false);
+						MissionManager.Instance.goToMission(currentMissionID + (int)change.value, false);
 					}
 					else
 					{
@@ -294,7 +292,7 @@ public class GameStateManager : MonoBehaviour
 				}
 				else if (change.type == MODIFY_TYPE.SET)
 				{
-					MissionManager.Instance.goToMission((int)change.value, byPassTutorial : false);
+					MissionManager.Instance.goToMission((int)change.value, false);
 				}
 				break;
 			case MODIFY_VALUE_TYPE.UNLOCK_DISTRICT:

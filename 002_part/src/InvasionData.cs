@@ -4,7 +4,11 @@ public class InvasionData : DefinitionBase {
 	public enum InvasionType {
 		TARGETED,
 		SURVIVAL,
-		BOSS
+		BOSS,
+		STORY,
+		RANDOM,
+		RAID,
+		TEMPLAR_FAIRE
 	}
 
 	public InvasionType invasionType;

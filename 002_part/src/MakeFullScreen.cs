@@ -1,5 +1,4 @@
 using UnityEngine;
-using Soomla.Store;
 
 /// <summary>
 /// WARNING: This script should be attached to an object that has loaded textures.

@@ -877,7 +877,7 @@ public class MapManager : MonoBehaviour {
 				// and state refreshed.
 				dBild.data = dBild.startingData;
 				
-				if (dBild.data.currentBuildingState == BuildingState.OPERATIONAL)
+				if (dBild.data.currentBuildingState == BuildingState.HEALTHY)
 				{
 					ComplexGuiUtilities.SetActiveIfNotNull(dBild.buildingObject, true);
 					ComplexGuiUtilities.SetActiveIfNotNull(dBild.rubbleObject, false);
@@ -1288,7 +1288,7 @@ public class MapManager : MonoBehaviour {
 			// count.
 			if (currentBuilding.GetComponentInChildren<DamagableBuilding>()!=null
 				    && (currentBuilding.GetComponentInChildren<DamagableBuilding>().data.currentBuildingState
-					!= BuildingState.OPERATIONAL))
+					!= BuildingState.HEALTHY))
 			{
 				continue;
 			}
@@ -1753,7 +1753,7 @@ public class MapManager : MonoBehaviour {
 		
 		if (targetedPlot != null) {
 			
-			if(!useBoats && currentInvasionData.invasionType == InvasionData.INVASION_TYPE.RANDOM && TutorialManager.Instance.hasSeenTutorial(TutorialManager.TUTORIAL_STEPS.TUTORIAL_COMPLETE))
+			if(!useBoats && currentInvasionData.invasionType == InvasionData.InvasionType.RANDOM && TutorialManager.Instance.hasSeenTutorial(TutorialManager.TUTORIAL_STEPS.TUTORIAL_COMPLETE))
 			{
 				// A stored path is reused. A new one is built only for a random, non-boat invasion
 				// after the tutorial, with a named plot whose node exists.

@@ -4,5 +4,12 @@
 public enum MapMode
 {
 	Building,
-	Shooting
+	Shooting,
+	None,
+	Overview,
+	Sim,
+	PAN,
+	MM_TRAINING,
+	Menu,
+	BOSS_MAP
 }

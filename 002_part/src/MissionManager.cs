@@ -548,7 +548,7 @@ public class MissionManager : MonoBehaviour
 		//grab building type of buildingID
 		InstallableData buildingData = GameDataManager.Instance.installables[buildingID];
 		
-		return missionObjectiveUpdateCumlative(ObjectiveType.BUILDING_BUILT,(new List<string>(){ buildingData.buildingType.ToString()}),buildingData.GetId(),1,save);
+		return missionObjectiveUpdateCumlative(ObjectiveType.BUILD,(new List<string>(){ buildingData.buildingType.ToString()}),buildingData.GetId(),1,save);
 	}
 
 
@@ -557,7 +557,7 @@ public class MissionManager : MonoBehaviour
 		//grab building type of buildingID
 		InstallableData buildingData = GameDataManager.Instance.installables[buildingID];
 		
-		return missionObjectiveUpdateCumlative(ObjectiveType.BUILDING_UPGRADED,(new List<string>(){ buildingData.buildingType.ToString()}),buildingData.GetId(),1,save);
+		return missionObjectiveUpdateCumlative(ObjectiveType.UPGRADE,(new List<string>(){ buildingData.buildingType.ToString()}),buildingData.GetId(),1,save);
 	}
 
 
@@ -566,7 +566,7 @@ public class MissionManager : MonoBehaviour
 		//grab building type of buildingID
 		InstallableData buildingData = GameDataManager.Instance.installables[buildingID];
 		
-		return missionObjectiveUpdateCumlative(ObjectiveType.BUILDING_REPAIRED,(new List<string>(){ buildingData.buildingType.ToString()}),buildingData.GetId(),1,save);
+		return missionObjectiveUpdateCumlative(ObjectiveType.REPAIR,(new List<string>(){ buildingData.buildingType.ToString()}),buildingData.GetId(),1,save);
 	}
 
 	public string enemyKilled (string enemyID, bool save = true) {

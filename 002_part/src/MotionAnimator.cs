@@ -130,7 +130,7 @@ public class MotionAnimator : MonoBehaviour
 	{
         // With no map, or in building mode unless isValidInBuildingMode is set, this shows the
         // menu idle instead of sampling movement.
-        if(MapManager.Instance == null || (!isValidInBuildingMode && MapManager.Instance.CurrentMapMode == Common.MODE.BUILDING))
+        if(MapManager.Instance == null || (!isValidInBuildingMode && MapManager.Instance.CurrentMapMode == MapMode.Building))
             setCurrentAnimation("player_menu_idle" , false);
         else
 		    StartCoroutine(MovementSampler());
@@ -207,7 +207,7 @@ public class MotionAnimator : MonoBehaviour
 		// Start, this ignores isValidInBuildingMode.
 		this.StopAllCoroutines();
         
-		if(MapManager.Instance == null || MapManager.Instance.CurrentMapMode == Common.MODE.BUILDING)
+		if(MapManager.Instance == null || MapManager.Instance.CurrentMapMode == MapMode.Building)
 			animator.Play("player_menu_idle");
 		else
 			StartCoroutine(MovementSampler());

@@ -28,7 +28,7 @@ public class OmnitureHandlerAndroid : MonoBehaviour {
 	/// </summary>
 	public void Initialize(string rsid, string server){
 		AndroidJavaObject measurement = getOmnitureSharedObjectFromActivity();
-		if (ConfigurationManager.Instance.activeConfiguration == Configurations.DEV || ConfigurationManager.Instance.activeConfiguration == Configurations.DEV_BACKUP)
+		if (ConfigurationManager.Instance.activeConfiguration == Configurations.DEVELOPMENT || ConfigurationManager.Instance.activeConfiguration == Configurations.DEV_BACKUP)
 		{
 			Debug.Log("measurement.Call(\"setDebugLogging\", new object[]{true});");
 			measurement.Call("setDebugLogging", new object[]{true});

@@ -220,6 +220,6 @@ public class PlayerStateManager : StateManagerBase {
             this.myData.config.reinforcements= n; 
         };
 
-        WebRequestManager.Instance.GetSidekickCount(successCallback);
+        WebRequestManager.Instance.GetSidekickCount(successCallback, null);
     }
 }

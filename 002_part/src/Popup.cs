@@ -55,6 +55,16 @@ public partial class Popup : MonoBehaviour {
 		StartCoroutine(WaitToBeDestroyed());
 	}
 	
+	// Plays the close animations, waits (in real time, the clips running at the inverse time scale) for the longest, then destroys the popup.
+	private IEnumerator WaitToBeDestroyed()
+	{
+		float longest = 0f;
+		foreach(PopupAnimation closeAnimation in popupCloseAnimation)
+			longest = Mathf.Max(longest, ComplexGuiUtilities.PlayAnimationForwards(closeAnimation.animation, closeAnimation.name));
+		yield return new WaitForSeconds(longest * PopupManager.Instance.getTimeScale());
+		Destroy(gameObject);
+	}
+	
 	/// <summary>
 	/// Removal from the manager happens on every destroy, not only through ClosePopup.
 	/// </summary>

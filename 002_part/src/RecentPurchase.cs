@@ -1,9 +1,5 @@
 using AGAP;
 using LitJson;
-using Soomla.Store;
-using Soomla.Profile;
-using Soomla;
-using UnityEngine.Purchasing;
 
 public class RecentPurchase : JsonDictionary<RecentPurchase>
 {

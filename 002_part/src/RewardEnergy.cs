@@ -17,7 +17,7 @@ public class RewardEnergy : RewardPickup
 		PlayerCharacter.Instance.OnGiveEnergy(energyPercentToGive);
 		RegimentRunner.Instance.powerUpPickedUp();
 		// Picking up energy moves the player off a melee weapon.
-		if(PlayerCharacter.Instance.currentWeapon.weaponType == WeaponData.eWeaponType.MELEE)
+		if(PlayerCharacter.Instance.currentWeapon.weaponType == WeaponStats.WEAPON_TYPE.MELEE)
 		{
 			PlayerCharacter.Instance.swapWeapon();
 		}

@@ -1,5 +1,5 @@
 /// <summary>
-/// NOTHING is last, with value 4, not the default 0.
+/// NOTHING has value 4, not the default 0.
 /// </summary>
 public enum SUPPLY_TYPE
 {
@@ -7,5 +7,6 @@ public enum SUPPLY_TYPE
 	ITEM,
 	FIRST_AID,
 	ENERGY,
-	NOTHING
+	NOTHING,
+	BASIC
 }

@@ -205,7 +205,7 @@ public class SceneManager : MonoBehaviour {
 		}
 		else if(sceneName != "cityView")
         {
-			HUD.Instance.enableHudElementsForMenu();
+			HUD.Instance.enableHudElementsForMenu(null);
 		}
 	}
 	

@@ -27,7 +27,7 @@ public class SeekDynamic : MonoBehaviour
 	{
 		myAgent = GetComponent<NavMeshAgent>();
 		// Turned off with no map manager or on boss maps.
-		if(MapManager.Instance == null || MapManager.Instance.CurrentMapMode == MapData.eMapModes.BOSS_MAP)
+		if(MapManager.Instance == null || MapManager.Instance.CurrentMapMode == MapMode.BOSS_MAP)
 		{
 			enabled = false;
 			myAgent.enabled = false;

@@ -47,7 +47,7 @@ public class SimpleWalkAnimator : MonoBehaviour {
 			// With no map manager, or in pan mode, the character only idles and no sampling
 			// coroutine is started.
 			if (MapManager.Instance == null || 
-				(MapManager.Instance != null && MapManager.Instance.CurrentMapMode == MapManager.MapMode.PAN)) {
+				(MapManager.Instance != null && MapManager.Instance.CurrentMapMode == MapMode.PAN)) {
 				myAnimator.Play(idleAnimationName);
 				return;
 			}
@@ -61,7 +61,7 @@ public class SimpleWalkAnimator : MonoBehaviour {
 
 				// Same rule as Start, but doPersist is not consulted here.
 				if (MapManager.Instance == null || 
-				(MapManager.Instance != null && MapManager.Instance.CurrentMapMode == MapManager.MapMode.PAN)) {
+				(MapManager.Instance != null && MapManager.Instance.CurrentMapMode == MapMode.PAN)) {
 			myAnimator.Play(idleAnimationName);
 			return;
 		}

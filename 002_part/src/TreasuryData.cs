@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.Purchasing;
 using System;
 
 public class TreasuryData : DravotixStoreData

@@ -23,7 +23,7 @@ public class TunnelAnimator : MonoBehaviour
 
     IEnumerator _StartLoadScene(string sceneName, string districtId, DistrictCameraPoint cameraPoint)
     {
-        HUD.Instance.disableHudElementsForMenu();
+        HUD.Instance.disableHudElementsForMenu(null);
 
         float speed = 2;
         Camera mainCamera = CityUI.Instance.mainCamera;
@@ -76,7 +76,7 @@ public class TunnelAnimator : MonoBehaviour
     /// </summary>
     private IEnumerator sceneLoaded(DistrictCameraPoint cameraPoint)
     {
-        HUD.Instance.disableHudElementsForMenu();
+        HUD.Instance.disableHudElementsForMenu(null);
 
         yield return new WaitForSeconds(2f);
         cameraPoint.whiteBG.Play();
@@ -89,7 +89,7 @@ public class TunnelAnimator : MonoBehaviour
             renderers.enabled = false;
         }
 
-        HUD.Instance.enableHudElementsForMenu();
+        HUD.Instance.enableHudElementsForMenu(null);
         (HUD.Instance as MapCustomizationHud).whiteFader.renderer.enabled = true;
         (HUD.Instance as MapCustomizationHud).whiteFader.gameObject.animation.Play();
         MapManager.Instance.mainCamera.gameObject.SetActive(true);

@@ -417,7 +417,7 @@ public class Turret : MonoBehaviour
 	void OnTriggerStay(Collider col)
 	{
 		// don't attack stuff in training mode
-		if (MapManager.Instance.CurrentMapMode == MapManager.MapMode.MM_TRAINING)
+		if (MapManager.Instance.CurrentMapMode == MapMode.MM_TRAINING)
 			return;
 		if (col.gameObject.GetComponent<Zombie> ()!= null || col.gameObject.GetComponent<BossEnemy> () != null)
 		{

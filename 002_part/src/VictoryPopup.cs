@@ -216,7 +216,7 @@ public class VictoryPopup : MonoBehaviour
 		DamagableBuilding[] buildingArray = MapManager.Instance.GetComponentsInChildren<DamagableBuilding> ();
 		foreach (DamagableBuilding building in buildingArray) {
 			// Special buildings are skipped, so they never trigger the retry prompt.
-			if (!(building is DamagableBuilding_Special) && building.data.currentBuildingState != DamagableBuilding.BuildingState.NORMAL) {
+			if (!(building is DamagableBuilding_Special) && building.data.currentBuildingState != BuildingState.HEALTHY) {
 				Debug.Log ("Damaged : " + building.ourParentInstallable.GetComponentInChildren<Building> ().ourType);
 				// Installables with turrets in them
 				if (building.ourParentInstallable.GetComponentInChildren<Building> ().ourType == Building.BUILDING_TYPE.TURRET) {

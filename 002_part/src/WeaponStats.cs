@@ -10,7 +10,8 @@ public class WeaponStats
 	public enum WEAPON_TYPE{
 		PRIMARY,
 		SECONDARY,
-		NONE
+		NONE,
+		MELEE
 	}
 
 	public WEAPON_TYPE weaponType = WEAPON_TYPE.NONE;

@@ -1,0 +1,154 @@
+// Stands in for Unity's legacy Animation: real bookkeeping of clips and their states; nothing moves.
+using System.Collections;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	public class Animation : Behaviour, IEnumerable
+	{
+		public AnimationClip clip;
+		public AnimationClip[] clips = new AnimationClip[0];
+		public bool playAutomatically = true;
+		public WrapMode wrapMode;
+		List<AnimationState> states;
+		int statesOwner;
+
+		// The states of the default clip, the listed clips and the added ones (this object's own after a copy).
+		List<AnimationState> States()
+		{
+			if (states == null || statesOwner != GetInstanceID())
+			{
+				List<AnimationState> old = states;
+				states = new List<AnimationState>();
+				statesOwner = GetInstanceID();
+				if (old != null)
+					foreach (AnimationState s in old)
+						states.Add(new AnimationState(this, s.clip, s.name));
+			}
+			if (clip != null && Find(clip.name) == null) states.Add(new AnimationState(this, clip, clip.name));
+			if (clips != null)
+				foreach (AnimationClip c in clips)
+					if (c != null && Find(c.name) == null) states.Add(new AnimationState(this, c, c.name));
+			return states;
+		}
+
+		AnimationState Find(string name)
+		{
+			foreach (AnimationState s in states)
+				if (s.name == name) return s;
+			return null;
+		}
+
+		public AnimationState this[string name]
+		{
+			get { States(); return Find(name); }
+		}
+
+		public IEnumerator GetEnumerator() { return States().ToArray().GetEnumerator(); }
+		public int GetClipCount() { return States().Count; }
+
+		public AnimationClip GetClip(string name)
+		{
+			AnimationState s = this[name];
+			return s != null ? s.clip : null;
+		}
+
+		public void AddClip(AnimationClip clip, string newName)
+		{
+			if (this[newName] == null) states.Add(new AnimationState(this, clip, newName));
+		}
+
+		public void RemoveClip(string clipName)
+		{
+			AnimationState s = this[clipName];
+			if (s != null) states.Remove(s);
+		}
+
+		public bool isPlaying
+		{
+			get
+			{
+				foreach (AnimationState s in States())
+					if (s.enabled) return true;
+				return false;
+			}
+		}
+
+		public bool IsPlaying(string name)
+		{
+			AnimationState s = this[name];
+			return s != null && s.enabled;
+		}
+
+		// As Unity's default PlayMode.StopSameLayer: others on the layer stop; a playing clip is not rewound.
+		public bool Play(string animation)
+		{
+			AnimationState s = this[animation];
+			if (s == null) return false;
+			foreach (AnimationState o in states)
+				if (o != s && o.layer == s.layer) o.Stop();
+			s.weight = 1f;
+			s.Start();
+			return true;
+		}
+
+		public bool Play()
+		{
+			return clip != null && Play(clip.name);
+		}
+
+		public void CrossFade(string animation) { Play(animation); }
+		public void CrossFade(string animation, float fadeLength) { Play(animation); }
+
+		public void Blend(string animation, float targetWeight, float fadeLength)
+		{
+			AnimationState s = this[animation];
+			if (s == null) return;
+			s.weight = targetWeight;
+			if (targetWeight > 0f) s.Start();
+		}
+
+		public void Blend(string animation) { Blend(animation, 1f, 0.3f); }
+
+		// Starts when the playing clips on its layer have ended (never, if one of them loops).
+		public AnimationState PlayQueued(string animation)
+		{
+			AnimationState s = this[animation];
+			if (s == null) return null;
+			float wait = 0f;
+			foreach (AnimationState o in states)
+			{
+				if (o == s || o.layer != s.layer) continue;
+				float r = o.Remaining();
+				wait = r < 0f || wait < 0f ? -1f : System.Math.Max(wait, r);
+			}
+			if (wait == 0f) Play(animation);
+			else s.StartAt(wait < 0f ? float.MaxValue : Time.time + wait);
+			return s;
+		}
+
+		public void Stop()
+		{
+			foreach (AnimationState s in States()) s.Stop();
+		}
+
+		public void Stop(string name)
+		{
+			AnimationState s = this[name];
+			if (s != null) s.Stop();
+		}
+
+		public void Rewind()
+		{
+			foreach (AnimationState s in States()) s.time = 0f;
+		}
+
+		public void Rewind(string name)
+		{
+			AnimationState s = this[name];
+			if (s != null) s.time = 0f;
+		}
+
+		public void Sample() { }
+	}
+}

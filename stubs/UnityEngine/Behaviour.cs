@@ -1,0 +1,20 @@
+// Stands in for Unity's Behaviour: a component that can be enabled; scripts get OnEnable/OnDisable.
+namespace UnityEngine
+{
+	public class Behaviour : Component
+	{
+		internal bool m_enabled = true;
+
+		public bool enabled
+		{
+			get { return m_enabled; }
+			set
+			{
+				if (m_enabled == value) return;
+				m_enabled = value;
+				MonoBehaviour mb = this as MonoBehaviour;
+				if (!ReferenceEquals(mb, null)) mb.EnabledChanged();
+			}
+		}
+	}
+}
