@@ -36,7 +36,6 @@ namespace UnityEngine
 		public T Get<T>(string fieldName) { return Answer<T>(fieldName, null); }
 		public T GetStatic<T>(string fieldName) { return Answer<T>(fieldName, null); }
 		public void Set<T>(string fieldName, T val) { Log(className + "." + fieldName + " =", new object[] { val }); }
-		public void SetStatic<T>(string fieldName, T val) { Log(className + "." + fieldName + " =", new object[] { val }); }
 		public void Dispose() { }
 		public override string ToString() { return className; }
 	}

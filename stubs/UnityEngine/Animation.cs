@@ -13,7 +13,7 @@ namespace UnityEngine
 		List<AnimationState> states;
 		int statesOwner;
 
-		// The states of the default clip, the listed clips and the added ones (this object's own after a copy).
+		// The states of the default clip, and the listed clips (this object's own after a copy).
 		List<AnimationState> States()
 		{
 			if (states == null || statesOwner != GetInstanceID())
@@ -45,23 +45,11 @@ namespace UnityEngine
 		}
 
 		public IEnumerator GetEnumerator() { return States().ToArray().GetEnumerator(); }
-		public int GetClipCount() { return States().Count; }
 
 		public AnimationClip GetClip(string name)
 		{
 			AnimationState s = this[name];
 			return s != null ? s.clip : null;
-		}
-
-		public void AddClip(AnimationClip clip, string newName)
-		{
-			if (this[newName] == null) states.Add(new AnimationState(this, clip, newName));
-		}
-
-		public void RemoveClip(string clipName)
-		{
-			AnimationState s = this[clipName];
-			if (s != null) states.Remove(s);
 		}
 
 		public bool isPlaying
@@ -87,7 +75,6 @@ namespace UnityEngine
 			if (s == null) return false;
 			foreach (AnimationState o in states)
 				if (o != s && o.layer == s.layer) o.Stop();
-			s.weight = 1f;
 			s.Start();
 			return true;
 		}
@@ -98,17 +85,13 @@ namespace UnityEngine
 		}
 
 		public void CrossFade(string animation) { Play(animation); }
-		public void CrossFade(string animation, float fadeLength) { Play(animation); }
 
 		public void Blend(string animation, float targetWeight, float fadeLength)
 		{
 			AnimationState s = this[animation];
 			if (s == null) return;
-			s.weight = targetWeight;
 			if (targetWeight > 0f) s.Start();
 		}
-
-		public void Blend(string animation) { Blend(animation, 1f, 0.3f); }
 
 		// Starts when the playing clips on its layer have ended (never, if one of them loops).
 		public AnimationState PlayQueued(string animation)
@@ -137,18 +120,5 @@ namespace UnityEngine
 			AnimationState s = this[name];
 			if (s != null) s.Stop();
 		}
-
-		public void Rewind()
-		{
-			foreach (AnimationState s in States()) s.time = 0f;
-		}
-
-		public void Rewind(string name)
-		{
-			AnimationState s = this[name];
-			if (s != null) s.time = 0f;
-		}
-
-		public void Sample() { }
 	}
 }

@@ -6,7 +6,6 @@ namespace UnityEngine
 		internal Animation owner;
 		public string name;
 		public AnimationClip clip;
-		public float weight = 1f;
 		public int layer;
 		WrapMode mode;
 		bool playing;

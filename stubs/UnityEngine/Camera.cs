@@ -12,8 +12,6 @@ namespace UnityEngine
 		public float orthographicSize = 5f;
 		public float depth;
 		public int cullingMask = -1;
-		public Color backgroundColor = Color.black;
-		float fixedAspect;
 
 		// As Unity: the first enabled camera tagged "MainCamera".
 		public static Camera main
@@ -37,21 +35,16 @@ namespace UnityEngine
 				foreach (Object o in FindObjectsOfType(typeof(Camera)))
 				{
 					Camera c = (Camera)o;
-					if (c != null && c.enabled && c.gameObject.activeInHierarchy)
+					if (c.enabled && c.gameObject.activeInHierarchy)
 						found.Add(c);
 				}
 				return found.ToArray();
 			}
 		}
 
-		public float aspect
-		{
-			get { return fixedAspect > 0f ? fixedAspect : (Screen.height > 0 ? (float)Screen.width / Screen.height : 1f); }
-			set { fixedAspect = value; }
-		}
-
 		public float pixelWidth { get { return Screen.width; } }
 		public float pixelHeight { get { return Screen.height; } }
+		float Aspect { get { return Screen.height > 0 ? (float)Screen.width / Screen.height : 1f; } }
 
 		// Half the view's height at distance z in front of the camera.
 		float HalfHeight(float z)
@@ -62,14 +55,8 @@ namespace UnityEngine
 		public Vector3 WorldToViewportPoint(Vector3 position)
 		{
 			Vector3 l = Quaternion.Inverse(transform.rotation) * (position - transform.position);
-			float h = HalfHeight(l.z), w = h * aspect;
+			float h = HalfHeight(l.z), w = h * Aspect;
 			return new Vector3(0.5f + l.x / (2f * w), 0.5f + l.y / (2f * h), l.z);
-		}
-
-		public Vector3 ViewportToWorldPoint(Vector3 position)
-		{
-			float h = HalfHeight(position.z), w = h * aspect;
-			return transform.position + transform.rotation * new Vector3((position.x - 0.5f) * 2f * w, (position.y - 0.5f) * 2f * h, position.z);
 		}
 
 		public Vector3 WorldToScreenPoint(Vector3 position)
@@ -80,29 +67,16 @@ namespace UnityEngine
 
 		public Vector3 ScreenToWorldPoint(Vector3 position)
 		{
-			return ViewportToWorldPoint(ScreenToViewportPoint(position));
-		}
-
-		public Vector3 ScreenToViewportPoint(Vector3 position)
-		{
-			return new Vector3(position.x / pixelWidth, position.y / pixelHeight, position.z);
-		}
-
-		public Vector3 ViewportToScreenPoint(Vector3 position)
-		{
-			return new Vector3(position.x * pixelWidth, position.y * pixelHeight, position.z);
-		}
-
-		public Ray ViewportPointToRay(Vector3 position)
-		{
-			Vector3 a = ViewportToWorldPoint(new Vector3(position.x, position.y, nearClipPlane));
-			Vector3 b = ViewportToWorldPoint(new Vector3(position.x, position.y, nearClipPlane + 1f));
-			return new Ray(a, b - a);
+			float h = HalfHeight(position.z), w = h * Aspect;
+			Vector3 l = new Vector3((position.x / pixelWidth - 0.5f) * 2f * w, (position.y / pixelHeight - 0.5f) * 2f * h, position.z);
+			return transform.position + transform.rotation * l;
 		}
 
 		public Ray ScreenPointToRay(Vector3 position)
 		{
-			return ViewportPointToRay(ScreenToViewportPoint(position));
+			Vector3 a = ScreenToWorldPoint(new Vector3(position.x, position.y, nearClipPlane));
+			Vector3 b = ScreenToWorldPoint(new Vector3(position.x, position.y, nearClipPlane + 1f));
+			return new Ray(a, b - a);
 		}
 	}
 }

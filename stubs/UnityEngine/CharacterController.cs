@@ -5,11 +5,10 @@ namespace UnityEngine
 	{
 		public float radius = 0.5f;
 		public float height = 2f;
-		public Vector3 center;
 
 		public override Bounds bounds
 		{
-			get { return new Bounds(WorldCenter(center), new Vector3(radius * 2f, height, radius * 2f)); }
+			get { return new Bounds(transform.position, new Vector3(radius * 2f, height, radius * 2f)); }
 		}
 	}
 }

@@ -5,12 +5,12 @@ namespace UnityEngine
 	{
 		public bool enabled = true;
 		public bool isTrigger;
-		public PhysicMaterial sharedMaterial;
+		PhysicMaterial physicMaterial;
 
 		public PhysicMaterial material
 		{
-			get { if (sharedMaterial == null) sharedMaterial = new PhysicMaterial(); return sharedMaterial; }
-			set { sharedMaterial = value; }
+			get { if (physicMaterial == null) physicMaterial = new PhysicMaterial(); return physicMaterial; }
+			set { physicMaterial = value; }
 		}
 
 		public Rigidbody attachedRigidbody

@@ -4,16 +4,12 @@ namespace UnityEngine
 	public struct ContactPoint
 	{
 		public Vector3 point;
-		public Vector3 normal;
-		public Collider thisCollider;
-		public Collider otherCollider;
 	}
 
 	public class Collision
 	{
 		public Collider collider;
 		public ContactPoint[] contacts = new ContactPoint[0];
-		public Vector3 relativeVelocity;
 		public Vector3 impactForceSum;
 
 		public Rigidbody rigidbody { get { return collider != null ? collider.attachedRigidbody : null; } }

@@ -58,6 +58,7 @@ namespace UnityEngine
 				foreach (Type r in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
 					if (r != null && GetComponent(r) == null) AddComponent(r);
 			Component c = (Component)Activator.CreateInstance(type, true);
+			Scene.SerializedDefaults(c, 0);
 			Attach(c);
 			MonoBehaviour mb = c as MonoBehaviour;
 			if (inScene && !ReferenceEquals(mb, null))

@@ -22,10 +22,5 @@ namespace UnityEngine
 			if (free >= 0) names[free] = layerName;
 			return free;
 		}
-
-		public static string LayerToName(int layer)
-		{
-			return layer >= 0 && layer < names.Length ? names[layer] ?? "" : "";
-		}
 	}
 }

@@ -1,20 +1,16 @@
 // Stands in for Unity's LineRenderer: keeps the line's points; nothing is drawn.
+using System.Collections.Generic;
+
 namespace UnityEngine
 {
 	public class LineRenderer : Renderer
 	{
 		public bool useWorldSpace = true;
-		public Vector3[] positions = new Vector3[2];
-
-		public void SetVertexCount(int count)
-		{
-			Vector3[] p = new Vector3[count];
-			System.Array.Copy(positions, p, System.Math.Min(count, positions.Length));
-			positions = p;
-		}
+		public List<Vector3> positions = new List<Vector3>();
 
 		public void SetPosition(int index, Vector3 position)
 		{
+			while (positions.Count <= index) positions.Add(Vector3.zero);
 			positions[index] = position;
 		}
 	}

@@ -10,7 +10,7 @@ namespace UnityEngine
 		Dictionary<string, object> values = new Dictionary<string, object>();
 
 		public Material() { }
-		public Material(Shader shader) { this.shader = shader; }
+
 		public Material(Material source)
 		{
 			name = source.name;
@@ -20,14 +20,13 @@ namespace UnityEngine
 		}
 
 		public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
-		public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
-		public Vector2 mainTextureOffset { get { return GetTextureOffset("_MainTex"); } set { SetTextureOffset("_MainTex", value); } }
-		public Vector2 mainTextureScale { get { return GetTextureScale("_MainTex"); } set { SetTextureScale("_MainTex", value); } }
+		public Texture mainTexture { get { return Get<Texture>("_MainTex", null); } set { values["_MainTex"] = value; } }
+		public Vector2 mainTextureOffset { get { return Get("_MainTex#offset", Vector2.zero); } set { values["_MainTex#offset"] = value; } }
 
 		// The common shaders' _Color and _MainTex are always there; other properties once set.
-		public bool HasProperty(string property)
+		public bool HasProperty(string propertyName)
 		{
-			return property == "_Color" || property == "_MainTex" || values.ContainsKey(property);
+			return propertyName == "_Color" || propertyName == "_MainTex" || values.ContainsKey(propertyName);
 		}
 
 		T Get<T>(string key, T otherwise)
@@ -36,15 +35,8 @@ namespace UnityEngine
 			return values.TryGetValue(key, out v) ? (T)v : otherwise;
 		}
 
-		public Color GetColor(string property) { return Get(property, Color.white); }
-		public void SetColor(string property, Color value) { values[property] = value; }
-		public float GetFloat(string property) { return Get(property, 0f); }
-		public void SetFloat(string property, float value) { values[property] = value; }
-		public Texture GetTexture(string property) { return Get<Texture>(property, null); }
-		public void SetTexture(string property, Texture value) { values[property] = value; }
-		public Vector2 GetTextureOffset(string property) { return Get(property + "#offset", Vector2.zero); }
-		public void SetTextureOffset(string property, Vector2 value) { values[property + "#offset"] = value; }
-		public Vector2 GetTextureScale(string property) { return Get(property + "#scale", new Vector2(1f, 1f)); }
-		public void SetTextureScale(string property, Vector2 value) { values[property + "#scale"] = value; }
+		public Color GetColor(string propertyName) { return Get(propertyName, Color.white); }
+		public void SetColor(string propertyName, Color color) { values[propertyName] = color; }
+		public void SetFloat(string propertyName, float value) { values[propertyName] = value; }
 	}
 }

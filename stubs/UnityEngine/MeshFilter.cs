@@ -1,14 +1,14 @@
-// Stands in for Unity's MeshFilter: holds the mesh.
+// Stands in for Unity's MeshFilter: holds the mesh (a new empty one when none is set).
 namespace UnityEngine
 {
 	public class MeshFilter : Component
 	{
-		public Mesh sharedMesh;
+		Mesh m;
 
 		public Mesh mesh
 		{
-			get { if (sharedMesh == null) sharedMesh = new Mesh(); return sharedMesh; }
-			set { sharedMesh = value; }
+			get { if (m == null) m = new Mesh(); return m; }
+			set { m = value; }
 		}
 	}
 }

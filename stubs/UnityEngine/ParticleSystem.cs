@@ -5,27 +5,18 @@ namespace UnityEngine
 	{
 		public float duration = 5f;
 		public bool loop = true;
-		public bool playOnAwake = true;
-		public bool enableEmission = true;
 		public float startLifetime = 5f;
-		public float startSpeed = 5f;
-		public float startSize = 1f;
+		public bool enableEmission = true;
 		public Color startColor = Color.white;
-		public float emissionRate = 10f;
 		float playedAt = -1f, stoppedAt = -1f, lastEmit = float.MinValue;
 
-		public bool isPlaying
+		public void Play() { playedAt = Time.time; stoppedAt = -1f; }
+
+		public void Stop()
 		{
-			get { return playedAt >= 0f && stoppedAt < 0f && (loop || Time.time < playedAt + duration); }
+			if (playedAt >= 0f && stoppedAt < 0f && (loop || Time.time < playedAt + duration)) stoppedAt = Time.time;
 		}
 
-		public bool isStopped { get { return !isPlaying; } }
-
-		public void Play() { playedAt = Time.time; stoppedAt = -1f; }
-		public void Play(bool withChildren) { Play(); }
-		public void Stop() { if (isPlaying) stoppedAt = Time.time; }
-		public void Stop(bool withChildren) { Stop(); }
-		public void Clear() { playedAt = stoppedAt = -1f; lastEmit = float.MinValue; }
 		public void Emit(int count) { if (count > 0) lastEmit = Time.time; }
 
 		// Alive while emitting and until the last particles' lifetime has run out.
@@ -38,7 +29,5 @@ namespace UnityEngine
 			float end = stoppedAt >= 0f ? stoppedAt : playedAt + duration;
 			return now < end + startLifetime;
 		}
-
-		public bool IsAlive(bool withChildren) { return IsAlive(); }
 	}
 }

@@ -4,7 +4,5 @@ namespace UnityEngine
 	public class PhysicMaterial : Object
 	{
 		public float bounciness;
-		public float dynamicFriction = 0.6f;
-		public float staticFriction = 0.6f;
 	}
 }

@@ -4,8 +4,6 @@ namespace UnityEngine
 	public class Renderer : Component
 	{
 		public bool enabled = true;
-		public bool castShadows = true;
-		public bool receiveShadows = true;
 		public Material[] sharedMaterials = new Material[0];
 		int materialsOwner;
 
@@ -35,13 +33,7 @@ namespace UnityEngine
 				if (m.Length == 0 || m[0] == null) { SetFirst(new Material()); m = sharedMaterials; }
 				return m[0];
 			}
-			set { SetFirst(value); materialsOwner = GetInstanceID(); }
-		}
-
-		public Material sharedMaterial
-		{
-			get { return sharedMaterials.Length > 0 ? sharedMaterials[0] : null; }
-			set { SetFirst(value); materialsOwner = 0; }
+			set { materials = materials; SetFirst(value); }
 		}
 
 		void SetFirst(Material m)
@@ -61,7 +53,5 @@ namespace UnityEngine
 				return new Bounds(transform.position, new Vector3(System.Math.Abs(s.x), System.Math.Abs(s.y), System.Math.Abs(s.z)));
 			}
 		}
-
-		public bool isVisible { get { return enabled && gameObject.activeInHierarchy; } }
 	}
 }

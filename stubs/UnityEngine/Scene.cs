@@ -25,6 +25,29 @@ namespace UnityEngine
 		const BindingFlags All = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 
 		// Methods by name, private and inherited ones too; the one whose parameter count fits is preferred.
+		// Unity's serializer leaves no serialized field null: strings become "", arrays and lists empty, and
+		// [Serializable] classes new instances (to a depth of 7), for scripts added at run time as for scene objects.
+		internal static void SerializedDefaults(object o, int depth)
+		{
+			if (depth > 7) return;
+			for (Type t = o.GetType(); t != null && t != typeof(MonoBehaviour) && t != typeof(object); t = t.BaseType)
+				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				{
+					if (f.IsInitOnly || f.IsLiteral || f.IsNotSerialized || f.GetValue(o) != null || (!f.IsPublic && !f.IsDefined(typeof(SerializeField), false))) continue;
+					Type ft = f.FieldType;
+					object v = null;
+					if (ft == typeof(string)) v = "";
+					else if (ft.IsArray && ft.GetArrayRank() == 1) v = Array.CreateInstance(ft.GetElementType(), 0);
+					else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) v = Activator.CreateInstance(ft);
+					else if (ft.IsClass && ft.IsSerializable && !typeof(Object).IsAssignableFrom(ft) && !typeof(Delegate).IsAssignableFrom(ft) && ft.GetConstructor(Type.EmptyTypes) != null)
+					{
+						v = Activator.CreateInstance(ft);
+						SerializedDefaults(v, depth + 1);
+					}
+					if (v != null) f.SetValue(o, v);
+				}
+		}
+
 		internal static MethodInfo Find(Type type, string name, int argc)
 		{
 			var key = (type, name, argc);
@@ -373,6 +396,7 @@ namespace UnityEngine
 				if (!levels.TryGetValue(l.name, out index)) levels[l.name] = index = levels.Count + 1;
 				Application.loadedLevelName = l.name;
 				Application.loadedLevel = index;
+				Debug.Log("Loaded level " + l.name + " (scenes are not written: it is empty)");
 				Broadcast("OnLevelWasLoaded", index, true);
 				l.op.isDone = true;
 			}

@@ -5,8 +5,6 @@ namespace UnityEngine.SocialPlatforms
 {
 	public interface IUserProfile
 	{
-		string userName { get; }
-		string id { get; }
 	}
 
 	public interface ILocalUser : IUserProfile
@@ -26,8 +24,6 @@ namespace UnityEngine
 	{
 		class LocalUser : ILocalUser
 		{
-			public string userName { get { return ""; } }
-			public string id { get { return "0"; } }
 			public bool authenticated { get { return false; } }
 			public IUserProfile[] friends { get { return new IUserProfile[0]; } }
 			public void Authenticate(Action<bool> callback) { Debug.Log("Social: Authenticate (no platform)"); callback(false); }

@@ -9,10 +9,8 @@ namespace UnityEngine
 	{
 		public string text = "";
 		public Font font;
-		public Color color = Color.white;
 		public TextAnchor anchor = TextAnchor.UpperLeft;
 		public TextAlignment alignment = TextAlignment.Left;
 		public float characterSize = 1f;
-		public int fontSize;
 	}
 }

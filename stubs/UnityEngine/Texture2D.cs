@@ -1,22 +1,23 @@
-// Stands in for Unity's Texture2D and TextureFormat: size and format only; LoadImage reads a PNG's size.
+// Stands in for Unity's Texture2D and TextureFormat: a size only; LoadImage reads a PNG's size.
 namespace UnityEngine
 {
 	public enum TextureFormat
 	{
 		RGB24 = 3,
-		RGBA32 = 4,
 		ARGB32 = 5
 	}
 
 	public class Texture2D : Texture
 	{
-		public TextureFormat format = TextureFormat.ARGB32;
-
 		public Texture2D() { }
-		public Texture2D(int width, int height) { this.width = width; this.height = height; }
-		public Texture2D(int width, int height, TextureFormat format, bool mipmap) : this(width, height) { this.format = format; }
 
-		// PNG gives its size from the header; JPEG is taken as is; anything else fails as in Unity (8x8).
+		public Texture2D(int width, int height, TextureFormat format, bool mipmap)
+		{
+			this.width = width;
+			this.height = height;
+		}
+
+		// PNG gives its size from the header; JPEG is taken as is; anything else fails and, as in Unity, leaves 8x8.
 		public bool LoadImage(byte[] data)
 		{
 			if (data != null && data.Length >= 24 && data[0] == 0x89 && data[1] == 'P' && data[2] == 'N' && data[3] == 'G')
@@ -30,7 +31,5 @@ namespace UnityEngine
 			width = height = 8;
 			return false;
 		}
-
-		public void Apply() { }
 	}
 }

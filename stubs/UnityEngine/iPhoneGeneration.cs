@@ -3,7 +3,6 @@ namespace UnityEngine
 {
 	public enum iPhoneGeneration
 	{
-		Unknown = 0,
 		iPhone4 = 8,
 		iPodTouch4Gen = 9
 	}

@@ -37,8 +37,14 @@ namespace ServerStandIn
 			Account me = string.IsNullOrEmpty(token) ? null : AllAccounts().FirstOrDefault(a => a.token == token);
 			if (method == "GET" && path == "definitions" && string.IsNullOrEmpty(token)) { answer = Definitions(p["hash"]); return; }
 			if (me == null) { answer = Error(string.IsNullOrEmpty(token) ? "auth_token is required" : "auth_token is not valid"); return; }
-			string call = method + " " + (parts[0] == "state" && parts.Length == 2 ? "state/*" : parts[0] == "state" && parts.Length == 3 && parts[1] == "friend" ? "state/friend/*" : parts[0] == "devices" && parts.Length == 3 ? "devices/*/" + parts[2] : path);
-			switch (call)
+			string route = path;
+			if (parts[0] == "state" && parts.Length == 2)
+				route = "state/*";
+			else if (parts[0] == "state" && parts.Length == 3 && parts[1] == "friend")
+				route = "state/friend/*";
+			else if (parts[0] == "devices" && parts.Length == 3)
+				route = "devices/*/" + parts[2];
+			switch (method + " " + route)
 			{
 				case "GET definitions": answer = Definitions(p["hash"]); break;
 				case "GET me": answer = JsonSerializer.Serialize(new { me.id, me.username, me.created, me.last_login, friends = me.friends.Count }); break;
