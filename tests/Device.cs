@@ -1,0 +1,71 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using ServerStandIn;
+using UnityEngine;
+
+// A player's device: the server stand-in on 127.0.0.1 and the game started from its first scene, as the host starts it.
+public sealed class Device : IDisposable
+{
+	public readonly string Folder = Path.Combine(Path.GetTempPath(), "device-" + Guid.NewGuid().ToString("N"));
+	public readonly StandInServer Server;
+
+	public Device() : this(null) { }
+
+	// With a server, this device joins it (a second device, or the same one started again).
+	public Device(StandInServer server)
+	{
+		EngineLoop.Reset();
+		Server = server ?? new StandInServer(FreePort(), Path.Combine(Folder, "server"));
+		if (server == null) Server.Start();
+		Application.persistentDataPath = Path.Combine(Folder, "device");
+		Directory.CreateDirectory(Application.persistentDataPath);
+	}
+
+	public Device Boot()
+	{
+		FirstScene.Build("127.0.0.1:" + Server.Port);
+		if (!EngineLoop.RunUntil(() => Bootloader.Instance.hasFinishedLoading, 1f / 30f, 60f))
+			throw new TimeoutException("The boot did not finish");
+		return this;
+	}
+
+	public void Run(float seconds)
+	{
+		for (float t = 0; t < seconds; t += 1f / 30f) EngineLoop.Step(1f / 30f);
+	}
+
+	public bool RunUntil(Func<bool> condition, float seconds = 20f)
+	{
+		return EngineLoop.RunUntil(condition, 1f / 30f, seconds);
+	}
+
+	// Closing the game ends the analytics session, which sends what it holds.
+	public void Quit()
+	{
+		Application.Quit();
+	}
+
+	public string[] AnalyticsEvents()
+	{
+		return Server.EventsBySession.Values.SelectMany(e => e).ToArray();
+	}
+
+	public void Dispose()
+	{
+		EngineLoop.Reset();
+		Server.Stop();
+		try { Directory.Delete(Folder, true); } catch (IOException) { }
+	}
+
+	static int FreePort()
+	{
+		TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+		l.Start();
+		int port = ((IPEndPoint)l.LocalEndpoint).Port;
+		l.Stop();
+		return port;
+	}
+}
