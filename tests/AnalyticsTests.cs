@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using AGAP;
 using ServerStandIn;
 using Xunit;
@@ -20,15 +18,6 @@ public class AnalyticsTests : IDisposable
 	public void Dispose()
 	{
 		Directory.Delete(folder, true);
-	}
-
-	static int FreePort()
-	{
-		TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-		l.Start();
-		int port = ((IPEndPoint)l.LocalEndpoint).Port;
-		l.Stop();
-		return port;
 	}
 
 	// The platform details as UnityAgapPlugin.GetSystemInfo gathers them on a device.
@@ -48,7 +37,7 @@ public class AnalyticsTests : IDisposable
 	[Fact]
 	public void SessionAndItsEventsReachTheServer()
 	{
-		StandInServer server = new StandInServer(FreePort(), Path.Combine(folder, "server"));
+		StandInServer server = new StandInServer(Device.FreePort(), Path.Combine(folder, "server"));
 		server.Start();
 		try
 		{
@@ -69,7 +58,7 @@ public class AnalyticsTests : IDisposable
 	[Fact]
 	public void EventsKeptWhileTheServerIsUnreachableAreSentLater()
 	{
-		int port = FreePort();
+		int port = Device.FreePort();
 		AGAPHelper offline = Session(port);
 		offline.StartSession();
 		offline.SendGeneralEvent("level_gained");

@@ -60,7 +60,7 @@ public sealed class Device : IDisposable
 		try { Directory.Delete(Folder, true); } catch (IOException) { }
 	}
 
-	static int FreePort()
+	public static int FreePort()
 	{
 		TcpListener l = new TcpListener(IPAddress.Loopback, 0);
 		l.Start();
