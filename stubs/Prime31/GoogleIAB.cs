@@ -1,12 +1,14 @@
 // Stands in for Prime31's GoogleIAB, the Google Play in-app billing plugin. There is no store here: it answers unpaid,
 // at once, through GoogleIABManager's events. init reports billing supported; queryInventory finds no purchases and
-// no products; purchaseProduct fails; consumeProduct fails. Only a test's own call to TestCompletePurchase reports a
-// completed purchase.
+// no products; purchaseProduct fails; consumeProduct fails. Only a test's own call to TestCompletePurchase makes the
+// next purchase report as completed.
 using System.Collections.Generic;
 using UnityEngine;
 
 public static class GoogleIAB
 {
+	static string[] nextPurchase;
+
 	public static void enableLogging(bool shouldEnable)
 	{
 		Debug.Log("GoogleIAB.enableLogging(" + shouldEnable + ")");
@@ -32,7 +34,12 @@ public static class GoogleIAB
 	public static void purchaseProduct(string sku)
 	{
 		Debug.Log("GoogleIAB.purchaseProduct(" + sku + ")");
-		GoogleIABManager.RaisePurchaseFailed("Billing unavailable: " + sku + " was not purchased");
+		string[] paid = nextPurchase;
+		nextPurchase = null;
+		if (paid != null)
+			GoogleIABManager.RaisePurchaseCompleteAwaitingVerification(paid[0], paid[1]);
+		else
+			GoogleIABManager.RaisePurchaseFailed("Billing unavailable: " + sku + " was not purchased");
 	}
 
 	public static void consumeProduct(string sku)
@@ -41,10 +48,10 @@ public static class GoogleIAB
 		GoogleIABManager.RaiseConsumePurchaseFailed("Billing unavailable: " + sku + " is not owned");
 	}
 
-	// For tests only (nothing in the game or the host calls it): reports a completed purchase awaiting verification,
-	// as the store would after the player paid.
+	// For tests only (nothing in the game or the host calls it): the next purchaseProduct reports this purchase as
+	// completed, awaiting verification, as the store would after the player paid (the game listens only while buying).
 	public static void TestCompletePurchase(string json, string signature)
 	{
-		GoogleIABManager.RaisePurchaseCompleteAwaitingVerification(json, signature);
+		nextPurchase = new[] { json, signature };
 	}
 }
