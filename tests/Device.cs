@@ -12,11 +12,17 @@ public sealed class Device : IDisposable
 	public readonly string Folder = Path.Combine(Path.GetTempPath(), "device-" + Guid.NewGuid().ToString("N"));
 	public readonly StandInServer Server;
 
-	public Device() : this(null) { }
+	public Device() : this(null, null) { }
 
 	// With a server, this device joins it (a second device, or the same one started again).
-	public Device(StandInServer server)
+	public Device(StandInServer server) : this(server, null) { }
+
+	// The same device started again: its server and its folder (saved files, PlayerPrefs).
+	public Device(Device before) : this(before.Server, before.Folder) { }
+
+	Device(StandInServer server, string folder)
 	{
+		if (folder != null) Folder = folder;
 		EngineLoop.Reset();
 		Server = server ?? new StandInServer(FreePort(), Path.Combine(Folder, "server"));
 		if (server == null) Server.Start();
