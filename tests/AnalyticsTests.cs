@@ -6,18 +6,14 @@ using AGAP;
 using ServerStandIn;
 using Xunit;
 
-public class AnalyticsTests : IDisposable
+// The folders stay: the analytics client writes its event log there again when the process exits.
+public class AnalyticsTests
 {
 	readonly string folder = Path.Combine(Path.GetTempPath(), "agap-" + Guid.NewGuid().ToString("N"));
 
 	public AnalyticsTests()
 	{
 		Directory.CreateDirectory(folder);
-	}
-
-	public void Dispose()
-	{
-		Directory.Delete(folder, true);
 	}
 
 	// The platform details as UnityAgapPlugin.GetSystemInfo gathers them on a device.

@@ -59,11 +59,11 @@ public sealed class Device : IDisposable
 		return Server.EventsBySession.Values.SelectMany(e => e).ToArray();
 	}
 
+	// The folder stays: the analytics client writes its event log there again when the process exits.
 	public void Dispose()
 	{
 		EngineLoop.Reset();
 		Server.Stop();
-		try { Directory.Delete(Folder, true); } catch (IOException) { }
 	}
 
 	public static int FreePort()
