@@ -12,7 +12,7 @@ public class DamageTests
 
 	// The few objects of a fight that a hit reaches: the district's MapManager (its own start-up, which builds the
 	// district, is not part of a hit), the RegimentRunner with the invasion, and the fight's HUD with its boss meter.
-	static ShootingHUD Fight(Device device, string invasionId)
+	internal static ShootingHUD Fight(Device device, string invasionId)
 	{
 		Assert.True(device.RunUntil(() => Application.loadedLevelName == "cityView"));
 		InvasionData invasion = GameDataManager.Instance.invasions[invasionId];
