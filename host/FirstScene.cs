@@ -82,14 +82,16 @@ public static class FirstScene
 		return Child(root, typeof(T).Name).AddComponent<T>();
 	}
 
-	static TextProcessor Text(GameObject parent, string name)
+	// A text as the scenes and prefabs hold one: a TextMesh with its renderer, and the TextProcessor that sets it.
+	public static TextProcessor Text(GameObject parent, string name)
 	{
 		GameObject text = Child(parent, name);
 		text.AddComponent<TextMesh>();
+		text.AddComponent<MeshRenderer>();
 		return text.AddComponent<TextProcessor>();
 	}
 
-	static GameObject Child(GameObject parent, string name)
+	public static GameObject Child(GameObject parent, string name)
 	{
 		GameObject child = new GameObject(name);
 		child.transform.parent = parent.transform;

@@ -15,9 +15,9 @@ public class GuiTests
 		CancelPopupPrefab popup = new GameObject("CancelPopupPrefab").AddComponent<CancelPopupPrefab>();
 		int cancels = 0;
 		popup.cancelButtonPressed = () => cancels++;
-		GUIButton button = Child(popup.gameObject, "btn_cancel").AddComponent<GUIButton>();
-		GameObject up = Child(button.gameObject, "up"), grey = Child(button.gameObject, "grey");
-		Child(button.gameObject, "press");
+		GUIButton button = FirstScene.Child(popup.gameObject, "btn_cancel").AddComponent<GUIButton>();
+		GameObject up = FirstScene.Child(button.gameObject, "up"), grey = FirstScene.Child(button.gameObject, "grey");
+		FirstScene.Child(button.gameObject, "press");
 		button.disable(); // before Start, as a menu does right after making it
 		EngineLoop.Step(1f / 30f);
 		Tap(button);
@@ -50,16 +50,16 @@ public class GuiTests
 		{
 			GameObject go = new GameObject("finishnow_popup");
 			FinishNowMenuPopupScript popup = go.AddComponent<FinishNowMenuPopupScript>();
-			popup.titleText = Text(go, "title");
-			popup.mainMessage = Text(go, "message");
-			popup.buttonPriceDisplay = Text(go, "price");
+			popup.titleText = FirstScene.Text(go, "title");
+			popup.mainMessage = FirstScene.Text(go, "message");
+			popup.buttonPriceDisplay = FirstScene.Text(go, "price");
 			popup.tokenPopupSetup();
 			string price = GameDataManager.Instance.integerConstants["TOKEN_REFILL"].ToString();
 			Assert.Equal("Refill?", popup.titleText.Text);
 			Assert.Equal("Refill tokens for " + price + " bricks?", popup.mainMessage.Text); // key cut to 25 characters
 			Assert.Equal(price, popup.buttonPriceDisplay.Text);
 
-			TextProcessor text = Text(go, "other");
+			TextProcessor text = FirstScene.Text(go, "other");
 			text.OnSetTextWithSingleReplace("(Level XXX)", "5"); // brackets left out of the key
 			Assert.Equal("(Level 5)", text.Text);
 			text.OnSetTextWithDoubleReplace("Replace XXX with YYY?", "Hat", "Suit");
@@ -114,20 +114,5 @@ public class GuiTests
 		button.SendMessage("OnButtonPressed");
 		button.SendMessage("OnButtonClicked");
 		button.SendMessage("OnButtonDepressed");
-	}
-
-	static TextProcessor Text(GameObject parent, string name)
-	{
-		GameObject go = Child(parent, name);
-		go.AddComponent<TextMesh>();
-		go.AddComponent<MeshRenderer>();
-		return go.AddComponent<TextProcessor>();
-	}
-
-	static GameObject Child(GameObject parent, string name)
-	{
-		GameObject child = new GameObject(name);
-		child.transform.parent = parent.transform;
-		return child;
 	}
 }

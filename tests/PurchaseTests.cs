@@ -56,28 +56,14 @@ public class PurchaseTests
 	{
 		GameObject row = new GameObject("store_item_treasury");
 		DravotixStoreTreasury item = row.AddComponent<DravotixStoreTreasury>();
-		item.title = Text(row, "title");
-		item.purchasePrice = Text(row, "price");
-		item.description = Text(row, "description");
-		item.dravotixIcon = Child(row, "icon").AddComponent<MeshRenderer>();
-		item.coinIcon = Child(row, "coinIcon");
-		item.brickIcon = Child(row, "brickIcon");
-		item.buyButton = Child(row, "btn_BUY1").AddComponent<GUIButton>();
+		item.title = FirstScene.Text(row, "title");
+		item.purchasePrice = FirstScene.Text(row, "price");
+		item.description = FirstScene.Text(row, "description");
+		item.dravotixIcon = FirstScene.Child(row, "icon").AddComponent<MeshRenderer>();
+		item.coinIcon = FirstScene.Child(row, "coinIcon");
+		item.brickIcon = FirstScene.Child(row, "brickIcon");
+		item.buyButton = FirstScene.Child(row, "btn_BUY1").AddComponent<GUIButton>();
 		item.Initialize(pack);
 		return item;
-	}
-
-	static TextProcessor Text(GameObject parent, string name)
-	{
-		GameObject text = Child(parent, name);
-		text.AddComponent<TextMesh>();
-		return text.AddComponent<TextProcessor>();
-	}
-
-	static GameObject Child(GameObject parent, string name)
-	{
-		GameObject child = new GameObject(name);
-		child.transform.parent = parent.transform;
-		return child;
 	}
 }
