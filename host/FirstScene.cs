@@ -11,7 +11,7 @@ public static class FirstScene
 		root.SetActive(false);
 		root.AddComponent<DontDestroyOnLoad>();
 
-		Add<Bootloader>(root);
+		Add<Bootloader>(root).enablePayoutSystem = true;
 		ConfigurationManager configuration = Add<ConfigurationManager>(root);
 		configuration.activeConfiguration = Configurations.PRODUCTION;
 		configuration.version = "1.0";
@@ -21,7 +21,9 @@ public static class FirstScene
 		Add<ResourcesManifest>(root);
 		Add<ResourceManager>(root).downloadScenes = false;
 		Add<GameDataManager>(root);
-		Add<PlayerStateManager>(root);
+		PlayerStateManager playerState = Add<PlayerStateManager>(root);
+		playerState.uploadToServer = true;
+		playerState.loadFromServer = true;
 		Add<AccountManager>(root).countryDetection = Add<CountryDetection>(root);
 		Add<TutorialManager>(root);
 		Add<DravotixManager>(root);
@@ -63,7 +65,9 @@ public static class FirstScene
 		Add<NotificationManager>(root);
 		Add<PushNotificationManager>(root);
 		Add<SoundManager>(root);
-		Add<LanguageManager>(root).supportedLanguages = new List<SystemLanguage> { SystemLanguage.English };
+		Add<LanguageManager>(root).supportedLanguages = new List<SystemLanguage> { SystemLanguage.English, SystemLanguage.French,
+			SystemLanguage.German, SystemLanguage.Spanish, SystemLanguage.Korean, SystemLanguage.Chinese, SystemLanguage.Russian, SystemLanguage.Japanese,
+			SystemLanguage.Portuguese };
 		Add<GUIController>(root);
 		Add<StubScriptManager>(root);
 		Add<NewLabelDisplayManager>(root);

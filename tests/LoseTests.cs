@@ -18,7 +18,7 @@ public class LoseTests
 			Assert.Equal(GameDataManager.Instance.invasions["inv_bank_defend"].failedDescription, popup.newspaperTitle.Text);
 			// The player's character stands on the popup, as the current build dresses it.
 			Transform character = popup.dravotixMount.GetChild(0);
-			Assert.Equal("kr_rookie_hat(Clone)", ComplexGuiUtilities.FindRecursively(character, "mount_hat").GetChild(0).name);
+			Assert.Equal("kr_rookie_hat", ComplexGuiUtilities.FindRecursively(character, "mount_hat").GetChild(0).name);
 			Assert.True(character.GetComponentInChildren<Animation>().IsPlaying("player_lose"));
 			// Not after a retry: the retry shows no cost.
 			Assert.Equal("0", popup.upCostText.Text);

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using Xunit;
 
 public class SavedStateTests
@@ -9,6 +10,9 @@ public class SavedStateTests
 	{
 		using (Device device = new Device().Boot())
 		{
+			// The start uploads the state once (game_start); what follows is saved after it.
+			string uploaded = Path.Combine(device.Server.AccountFolder(AccountManager.Instance.Username), "state", "Player.txt.json");
+			Assert.True(device.RunUntil(() => File.Exists(uploaded)));
 			PlayerStateManager.PersistantData data = PlayerStateManager.Instance.Data;
 			data.consumable_state["item_grenade"] = new ConsumableState("item_grenade", 7);
 			AccountManager.Instance.startSuperConsumable("kr_minionExtractor", false);
@@ -24,11 +28,19 @@ public class SavedStateTests
 
 			PlayerStateManager.Instance.Save();
 			device.Run(PlayerStateManager.Instance.saveGracePeriod + 0.5f);
+			// Closing the game uploads the save, which the next start loads from the server.
+			device.Quit();
+			Assert.True(device.RunUntil(() => File.Exists(uploaded) && File.ReadAllText(uploaded).Contains("kr_retired")));
 			DateTime closed = data.config.last_close_time;
 			Assert.NotEqual(0, closed.Ticks % TimeSpan.TicksPerSecond);
 
-			using (Device again = new Device(device).Boot())
+			using (Device again = new Device(device))
 			{
+				// The close time as loaded, before the start's own upload stamps it again.
+				FirstScene.Build("127.0.0.1:" + again.Server.Port);
+				Assert.True(again.RunUntil(() => PlayerStateManager.Instance.Data != null && PlayerStateManager.Instance.Data.config.last_close_time.Ticks == closed.Ticks));
+				Assert.Equal(closed.Kind, PlayerStateManager.Instance.Data.config.last_close_time.Kind);
+				Assert.True(again.RunUntil(() => Bootloader.Instance.hasFinishedLoading));
 				PlayerStateManager.PersistantData loaded = PlayerStateManager.Instance.Data;
 				Assert.NotSame(data, loaded);
 				Assert.Equal(7, loaded.consumable_state["item_grenade"].count);
@@ -45,8 +57,6 @@ public class SavedStateTests
 				Assert.Equal(new object[] { 2, DravotixStoreData.POWER, 1700000000.5, 1700003600.75 }, new object[] { upgrade.power, upgrade.upgradingStat, upgrade.upgradeStartTime, upgrade.upgradeEndTime });
 				Assert.Equal(0.7f, loaded.stageScores["bankDistrict"]);
 				Assert.Equal(new[] { 150 }, loaded.pastRewards);
-				Assert.Equal(closed.Ticks, loaded.config.last_close_time.Ticks);
-				Assert.Equal(closed.Kind, loaded.config.last_close_time.Kind);
 			}
 		}
 	}

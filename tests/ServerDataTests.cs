@@ -70,11 +70,8 @@ public class ServerDataTests
 	[Fact]
 	public void TheStatePostedIsWhatAFreshDeviceLoads()
 	{
-		using (Device first = new Device())
+		using (Device first = new Device().Boot())
 		{
-			FirstScene.Build("127.0.0.1:" + first.Server.Port);
-			PlayerStateManager.Instance.uploadToServer = true;
-			Assert.True(first.RunUntil(() => Bootloader.Instance.hasFinishedLoading));
 			AccountManager.Instance.UpdateCoins(321);
 			AccountManager.Instance.UpdateBricks(7);
 			PlayerStateManager.PersistantData mine = PlayerStateManager.Instance.Data;
@@ -82,11 +79,9 @@ public class ServerDataTests
 			first.Quit();
 			Assert.True(first.RunUntil(() => SavedCoins(saved) == mine.config.coins));
 
-			using (Device second = new Device(first.Server))
+			// The same phone with its folder lost: a fresh folder on the same server.
+			using (Device second = new Device(first.Server).Boot())
 			{
-				FirstScene.Build("127.0.0.1:" + second.Server.Port);
-				PlayerStateManager.Instance.loadFromServer = true;
-				Assert.True(second.RunUntil(() => Bootloader.Instance.hasFinishedLoading));
 				PlayerStateManager.PersistantData loaded = PlayerStateManager.Instance.Data;
 				Assert.Equal(mine.config.coins, loaded.config.coins);
 				Assert.Equal(mine.config.bricks, loaded.config.bricks);

@@ -18,13 +18,13 @@ public static class ComplexGuiUtilities {
 		return unixEpoc.AddSeconds(unixTime);
 	}
 
-	// Instances keep Unity's "(Clone)" name; InstantiateSameName is the one that renames.
+	// Instances are named after their view, as the callers' button switches read them.
 	public static GameObject createGameObjectFromResources(string path) {
 		return createGameObjectFromResources(ResourceManager.Instance.Load(path));
 	}
 
 	public static GameObject createGameObjectFromResources(UnityEngine.Object prefab) {
-		return UnityEngine.Object.Instantiate(prefab) as GameObject;
+		return InstantiateSameName(prefab as GameObject);
 	}
 
 	public static GameObject createMountedGameObjectFromResources(string path, Transform mount) {

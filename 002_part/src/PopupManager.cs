@@ -115,6 +115,7 @@ public class PopupManager : MonoBehaviour
 		
 		//Add the actual popup to the correct position
 		newPopup.transform.parent = instantiatedPopupSystem.transform;
+		newPopup.transform.SetAsFirstSibling(); //The popup is child 0, ahead of the system's own fader
 		// Puts the popup halfway to the far clip plane so that it stays inside the camera's view
 		// range.
 		newPopup.transform.localPosition = new Vector3(0, 0, popupCamera.farClipPlane / 2); //Position

@@ -67,7 +67,7 @@ namespace UnityEngine
 			return type == null || !typeof(Object).IsAssignableFrom(type) ? null : Placeholder(type, path);
 		}
 
-		// The kind of art at a path, from a file there or from a line "path.ext" of ResourcesManifest.txt.
+		// The kind of art at a path, from a file there, from a line "path.ext" of ResourcesManifest.txt, or from its folder.
 		static Type ArtType(string path)
 		{
 			string ext = null, dir = Path.GetDirectoryName(Path.Combine(RootPath, path));
@@ -78,6 +78,16 @@ namespace UnityEngine
 				if (manifest == null) manifest = File.Exists(m) ? File.ReadAllLines(m) : new string[0];
 				ext = manifest.Where(l => l.StartsWith(path + ".")).Select(l => Path.GetExtension(l.Trim())).FirstOrDefault();
 			}
+			// Art that is neither written nor listed: its kind from the game's folder for it.
+			if (ext == null)
+				switch (path.Split('/')[0].ToLowerInvariant())
+				{
+					case "audio": ext = ".wav"; break;
+					case "icons": case "textures": ext = ".png"; break;
+					case "materials": ext = ".mat"; break;
+					case "animations": ext = ".anim"; break;
+					case "prefabs": case "effects": ext = ".prefab"; break;
+				}
 			switch ((ext ?? "").ToLowerInvariant())
 			{
 				case ".png": case ".jpg": case ".jpeg": case ".tga": case ".psd": case ".tif": case ".tiff": case ".gif": case ".bmp": case ".exr": return typeof(Texture2D);

@@ -118,7 +118,8 @@ namespace UnityEngine
 			if (m != null) Call(mb, m, arg, true);
 		}
 
-		// SendMessage and its kin; a method that returns IEnumerator is started as a coroutine, as Unity does.
+		// SendMessage and its kin, to the scripts of active objects, disabled ones too, as Unity does; a method that returns
+		// IEnumerator is started as a coroutine.
 		internal static void Send(GameObject go, string name, object value, bool hasArg, SendMessageOptions options, int mode)
 		{
 			List<GameObject> targets = new List<GameObject>();
@@ -132,7 +133,7 @@ namespace UnityEngine
 				foreach (Component c in g.components.ToArray())
 				{
 					MonoBehaviour mb = c as MonoBehaviour;
-					if (ReferenceEquals(mb, null) || mb.destroyed || !mb.m_enabled) continue;
+					if (ReferenceEquals(mb, null) || mb.destroyed) continue;
 					MethodInfo m = Find(mb.GetType(), name, hasArg ? 1 : 0);
 					if (m == null) continue;
 					n++;
