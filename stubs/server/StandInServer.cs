@@ -44,7 +44,7 @@ namespace ServerStandIn
 				HttpListenerContext context;
 				try { context = listener.GetContext(); }
 				catch (Exception) { return; }
-				ThreadPool.QueueUserWorkItem(_ => Answer(context));
+				ThreadPool.QueueUserWorkItem(_ => { try { Answer(context); } catch (Exception) { } }); // a request cut off by Stop
 			}
 		}
 
