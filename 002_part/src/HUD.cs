@@ -334,8 +334,19 @@ public class HUD : MonoBehaviour
 		}
 	}
 	
+	/// <summary>
+	/// Shows the avatar icon (an AvatarIcons iconIdentifier) on the HUD and keeps it in the saved
+	/// player config, which Start shows again.
+	/// </summary>
 	public void changeAvatarIcon(string item)
 	{
+		// Only HUDs that hold a player icon show it.
+		if(playerIcon != null)
+		{
+			playerIcon.material.mainTexture = ResourceManager.Instance.Load("Icons/Dravotix/" + item, true) as Texture2D;
+		}
+		PlayerStateManager.Instance.Data.config.player_icon = item;
+		PlayerStateManager.Instance.Save();
 	}
 	
 	void OnDestroy()
