@@ -6,7 +6,7 @@ using Xunit;
 public class AvatarTests
 {
 	// The city's HUD with the avatar button and the player icon; the rest of its Start needs the city scene, so it stays off.
-	static CityHUD CityHud()
+	internal static CityHUD CityHud()
 	{
 		CityHUD hud = new GameObject("CityHUD").AddComponent<CityHUD>();
 		hud.enabled = false;

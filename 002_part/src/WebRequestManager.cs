@@ -270,9 +270,12 @@ public class WebRequestManager : MonoBehaviour
 
     public void GetFriends(Action<FriendResult> onSuccess, Action<string> onFailure)
     {
-        FriendResult result = new FriendResult();
-        
-        onSuccess(result);
+        Action<string> success = (str) =>
+        {
+            FriendResult result = JsonMapper.ToObject<FriendResult>(str);
+            onSuccess(result);
+        };
+        StartCoroutine(GetRequest("social/friends", null, success, onFailure));
     }
 
     public void SendSidekick(int friendId, Action<SendDravotixResult> onSuccess, Action<string> onFailure)
@@ -289,7 +292,13 @@ public class WebRequestManager : MonoBehaviour
     }
     public void GetSidekickCount(Action<int> onSuccess, Action<string> onFailure)
     {
-        onSuccess(0);
+        Action<string> success = (str) =>
+        {
+            int count = 0;
+            int.TryParse(str, out count);
+            onSuccess(count);
+        };
+        StartCoroutine(GetRequest("social/kreons", null, success, onFailure));
     }
 
     public void UseSidekick(Action<int> onSuccess, Action<string> onFailure)

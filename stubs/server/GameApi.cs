@@ -53,11 +53,12 @@ namespace ServerStandIn
 				case "GET modifications": answer = TakeModifications(me); break;
 				case "POST devices/*/add": case "POST devices/*/remove": answer = Device(me, parts[1], p["device_id"], parts[2] == "add"); break;
 				case "GET state/friend/*": answer = VisitFriend(me, parts[2]); break;
-				case "POST social/friend_all": answer = FriendList(me); break;
+				case "GET social/friends": case "POST social/friend_all": answer = FriendList(me); break;
 				case "POST social/unfriend_all": answer = UnfriendAll(me); break;
 				case "POST social/accounts/add": answer = AddSocialAccount(me, p["platform"], p["id"]); break;
 				case "POST social/friends/add": answer = AddFriends(me, p["platform"], p["friends"]); break;
 				case "POST social/kreons/send": answer = SendKreon(me, p["friend"]); break;
+				case "GET social/kreons": answer = me.sidekicks.ToString(); break;
 				case "POST social/kreons/use": answer = UseKreon(me); break;
 				case "GET purchases": answer = PurchaseItems(p["platform"]); break;
 				case "POST purchases": answer = Redeem(me, p["orderId"], p["product_id"], p["purchaseTime"], p["platform"]); break;
