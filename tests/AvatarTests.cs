@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
 using Xunit;
@@ -10,6 +11,7 @@ public class AvatarTests
 	{
 		CityHUD hud = new GameObject("CityHUD").AddComponent<CityHUD>();
 		hud.enabled = false;
+		hud.guiObjectsToDisableWhileMenuIsOpen = new List<GameObject>();
 		hud.playerIcon = FirstScene.Child(hud.gameObject, "playerIcon").AddComponent<MeshRenderer>();
 		FirstScene.Child(hud.gameObject, "avatar_blocker").AddComponent<GUIButton>();
 		return hud;
@@ -53,7 +55,7 @@ public class AvatarTests
 			device.Run(PlayerStateManager.Instance.saveGracePeriod + 0.5f);
 			device.Quit();
 			string uploaded = Path.Combine(device.Server.AccountFolder(AccountManager.Instance.Username), "state", "Player.txt.json");
-			Assert.True(device.RunUntil(() => File.ReadAllText(uploaded).Contains(Icon(5))));
+			Assert.True(device.RunUntil(() => File.Exists(uploaded) && File.ReadAllText(uploaded).Contains(Icon(5))));
 
 			using (Device again = new Device(device).Boot())
 			{

@@ -324,6 +324,16 @@ public class ShootingHUD : HUD
 		}
 	}
 
+	/// <summary>
+	/// RegimentRunner starts this when the tutorial's first fight is won: the first-time tutorial is
+	/// complete, and the building, store and FTUE steps that follow check for it.
+	/// </summary>
+	private IEnumerator finalWait()
+	{
+		TutorialManager.Instance.setSeenTutorial(TutorialManager.TUTORIAL_STEPS.TUTORIAL_COMPLETE, true);
+		yield break;
+	}
+
 	private void OnGUIButtonClicked(GUIButton b)
 	{
 		if (b.name == "btn_pause")
