@@ -81,6 +81,41 @@ public class TutorialTests
 		}
 	}
 
+	// The police district's map root (the district is taken from its name) and its build HUD; of their Starts, only the
+	// tutorial check that ends the map's runs.
+	static MapManager PoliceDistrict()
+	{
+		MapManager map = new GameObject("policeDistrict").AddComponent<MapManager>();
+		map.enabled = false;
+		FirstScene.Child(map.gameObject, "BuildHUD").AddComponent<MapCustomizationHud>().enabled = false;
+		map.CheckForTutorials();
+		return map;
+	}
+
+	[Fact]
+	public void EnteringThePoliceDistrictShowsItsSequenceOnce()
+	{
+		using (Device device = new Device().Boot())
+		{
+			Assert.True(device.RunUntil(() => Application.loadedLevelName == "cityView"));
+			MapManager map = PoliceDistrict();
+			Tutorial shown = StoryStep(device, "district_open_police");
+			// Outside the city the game pauses under the popup, which lights its spotlight.
+			Assert.True(device.RunUntil(() => shown.spotlight.activeSelf));
+			Assert.True(Time.timeScale < 1f);
+			shown.GetComponentInChildren<GUIButton>().SendMessage("OnButtonClicked");
+			device.Run(0.1f);
+			Assert.True(TutorialManager.Instance.hasSeenTutorial(TutorialManager.TUTORIAL_STEPS.OPEN_POLICE_DISTRICT));
+			Assert.Equal(1f, Time.timeScale);
+
+			Object.Destroy(map.gameObject);
+			device.Run(0.1f);
+			PoliceDistrict();
+			device.Run(3f);
+			Assert.Null(Object.FindObjectOfType(typeof(Tutorial)));
+		}
+	}
+
 	// The tutorial's first fight is won when its last enemy is gone: from then on the tutorial is complete, also after a
 	// restart, where the city goes on to its store step instead of the story.
 	[Fact]
