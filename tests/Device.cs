@@ -33,19 +33,24 @@ public sealed class Device : IDisposable
 	public Device Boot()
 	{
 		FirstScene.Build("127.0.0.1:" + Server.Port);
-		if (!EngineLoop.RunUntil(() => Bootloader.Instance.hasFinishedLoading, 1f / 30f, 60f))
+		if (!RunUntil(() => Bootloader.Instance.hasFinishedLoading, 60f))
 			throw new TimeoutException("The boot did not finish");
 		return this;
 	}
 
 	public void Run(float seconds)
 	{
-		for (float t = 0; t < seconds; t += 1f / 30f) EngineLoop.Step(1f / 30f);
+		for (float t = 0; t < seconds; t += 1f / 30f)
+		{
+			EngineLoop.Step(1f / 30f);
+			Server.Advance(1f / 30f);
+		}
 	}
 
+	// The frames run faster than time passes; the server's clock moves on with them.
 	public bool RunUntil(Func<bool> condition, float seconds = 20f)
 	{
-		return EngineLoop.RunUntil(condition, 1f / 30f, seconds);
+		return EngineLoop.RunUntil(() => { Server.Advance(1f / 30f); return condition(); }, 1f / 30f, seconds);
 	}
 
 	// Closing the game ends the analytics session, which sends what it holds.
@@ -59,9 +64,13 @@ public sealed class Device : IDisposable
 		return Server.EventsBySession.Values.SelectMany(e => e).ToArray();
 	}
 
-	// The folder stays: the analytics client writes its event log there again when the process exits.
+	// The game is closed, which ends its analytics session, and its calls in flight are answered before its server
+	// stops (the game's statics outlive a device here, as they don't on a phone). The folder stays: the analytics
+	// client writes its event log there again when the process exits.
 	public void Dispose()
 	{
+		if (!EngineLoop.QuitRequested) Quit();
+		RunUntil(() => !EngineLoop.RequestsPending, 5f);
 		EngineLoop.Reset();
 		Server.Stop();
 	}

@@ -95,11 +95,11 @@ public class GuiTests
 				Environment.SetEnvironmentVariable("TZ", "Pacific/Auckland"); // a phone far from UTC
 				TimeZoneInfo.ClearCachedData();
 				long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
-				Assert.InRange(WebRequestManager.Instance.serverSecondsSinceEpoc, now - 5, now + 5);
+				Assert.InRange(WebRequestManager.Instance.serverSecondsSinceEpoc, now - 60, now + 60);
 				PlayerPrefs.DeleteKey("Player.txt");
 				PlayerStateManager.Instance.Save();
 				device.Run(3f);
-				Assert.InRange(PlayerPrefs.GetInt("Player.txt"), now - 5, now + 10);
+				Assert.InRange(PlayerPrefs.GetInt("Player.txt"), now - 60, now + 60);
 			}
 			finally
 			{

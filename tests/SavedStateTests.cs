@@ -28,7 +28,9 @@ public class SavedStateTests
 
 			PlayerStateManager.Instance.Save();
 			device.Run(PlayerStateManager.Instance.saveGracePeriod + 0.5f);
-			// Closing the game uploads the save, which the next start loads from the server.
+			// Closing the game uploads the save, which the next start loads from the server; a short last frame gives the
+			// close time a fraction of a second.
+			UnityEngine.EngineLoop.Step(0.01f);
 			device.Quit();
 			Assert.True(device.RunUntil(() => File.Exists(uploaded) && File.ReadAllText(uploaded).Contains("kr_retired")));
 			DateTime closed = data.config.last_close_time;

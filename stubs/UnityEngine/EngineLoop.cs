@@ -9,6 +9,12 @@ namespace UnityEngine
 	{
 		public static bool QuitRequested { get; internal set; }
 
+		// Web requests started and not yet answered.
+		public static bool RequestsPending { get { return WWW.pending > 0; } }
+
+		// Scenes are not written: a host or test makes the objects that a level holds when the level loads.
+		public static Action<string> LevelLoading;
+
 		static double fixedTime;
 
 		// One frame: level loads, pending Starts, FixedUpdate (once per fixedDeltaTime of game time passed, as Unity
@@ -66,6 +72,7 @@ namespace UnityEngine
 			Resources.ClearCache();
 			PlayerPrefs.Unload();
 			QuitRequested = false;
+			LevelLoading = null;
 		}
 
 		public static void Quit()

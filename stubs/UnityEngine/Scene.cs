@@ -397,7 +397,8 @@ namespace UnityEngine
 				if (!levels.TryGetValue(l.name, out index)) levels[l.name] = index = levels.Count + 1;
 				Application.loadedLevelName = l.name;
 				Application.loadedLevel = index;
-				Debug.Log("Loaded level " + l.name + " (scenes are not written: it is empty)");
+				Debug.Log("Loaded level " + l.name + " (scenes are not written: it holds what the host makes)");
+				if (EngineLoop.LevelLoading != null) EngineLoop.LevelLoading(l.name);
 				Broadcast("OnLevelWasLoaded", index, true);
 				l.op.isDone = true;
 			}

@@ -32,7 +32,7 @@ namespace ServerStandIn
 			NameValueCollection p = method == "POST" ? ReadForm(request, body) : request.QueryString;
 			string[] parts = path.Split('/');
 			if (method == "POST" && path == "sign_in") { answer = SignIn(p["username"], p["password"]); return; }
-			if (method == "GET" && path == "time") { answer = DateTimeOffset.UtcNow.ToUnixTimeSeconds().ToString(); return; }
+			if (method == "GET" && path == "time") { answer = Now().ToString(); return; }
 			string token = p["auth_token"];
 			Account me = string.IsNullOrEmpty(token) ? null : AllAccounts().FirstOrDefault(a => a.token == token);
 			if (method == "GET" && path == "definitions" && string.IsNullOrEmpty(token)) { answer = Definitions(p["hash"]); return; }
@@ -208,9 +208,18 @@ namespace ServerStandIn
 			File.WriteAllText(Path.Combine(AccountDir(a.id), "account.json"), JsonSerializer.Serialize(a, jsonOptions));
 		}
 
-		static long Now()
+		// The server's clock: this machine's, moved on by Advance.
+		long Now()
 		{
-			return DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+			return DateTimeOffset.UtcNow.ToUnixTimeSeconds() + (long)advanced;
+		}
+
+		double advanced;
+
+		// A test's device runs its frames faster than time passes: the server's clock moves on with them.
+		public void Advance(double seconds)
+		{
+			lock (gate) advanced += seconds;
 		}
 	}
 }

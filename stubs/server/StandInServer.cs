@@ -32,10 +32,14 @@ namespace ServerStandIn
 			new Thread(Serve) { IsBackground = true }.Start();
 		}
 
+		// The calls being answered are answered first, as a server that shuts down does.
 		public void Stop()
 		{
+			for (int i = 0; i < 200 && Volatile.Read(ref answering) > 0; i++) Thread.Sleep(10);
 			listener.Stop();
 		}
+
+		int answering;
 
 		void Serve()
 		{
@@ -44,7 +48,9 @@ namespace ServerStandIn
 				HttpListenerContext context;
 				try { context = listener.GetContext(); }
 				catch (Exception) { return; }
-				ThreadPool.QueueUserWorkItem(_ => Answer(context));
+				// A call whose caller is gone is dropped.
+				Interlocked.Increment(ref answering);
+				ThreadPool.QueueUserWorkItem(_ => { try { Answer(context); } catch (Exception) { } finally { Interlocked.Decrement(ref answering); } });
 			}
 		}
 

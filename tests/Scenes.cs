@@ -1,0 +1,65 @@
+using System.IO;
+using UnityEngine;
+
+// The objects that a scene holds (scenes are not written), and the prefabs that they point at, written in
+// tests/Scenes/ in the stand-in's view format (DESIGN.md).
+public static class Scenes
+{
+	// The objects that a level holds, made when the game loads that level.
+	public static void Holds(string level, System.Action build)
+	{
+		EngineLoop.LevelLoading += name => { if (name == level) build(); };
+	}
+
+	// A prefab or scene of tests/Scenes/, read through the stand-in's views from that folder.
+	public static GameObject Load(string name)
+	{
+		string resources = Resources.RootPath;
+		Resources.RootPath = Path.Combine(resources, "..", "tests", "Scenes");
+		try { return (GameObject)Resources.Load(name, typeof(GameObject)); }
+		finally { Resources.RootPath = resources; }
+	}
+
+	// A district's scene: the map root named after the district (MapManager takes its district from the name) with its
+	// cameras, roots, RegimentRunner and main building, the build HUD prefab it points at, and what build adds (plots).
+	public static MapManager District(string name, System.Action<MapManager> build)
+	{
+		GameObject map = (GameObject)Object.Instantiate(Load("District"));
+		map.name = name;
+		MapManager manager = map.GetComponent<MapManager>();
+		manager.buildHUD = Load("BuildHUD");
+		if (build != null) build(manager);
+		return manager;
+	}
+
+	// A plot of the district that takes one type of building, empty or holding a rubble.
+	public static InstallableLocation Plot(MapManager map, string name, Building.BUILDING_TYPE takes, string rubble = null)
+	{
+		InstallableLocation plot = FirstScene.Child(map.gameObject, name).AddComponent<InstallableLocation>();
+		plot.acceptableBuildingType = takes;
+		plot.emptyNode = (GameObject)Resources.Load("Prefabs/Installables/installable_mount");
+		if (rubble != null) plot.rubble = (GameObject)Resources.Load("Prefabs/Installables/" + rubble);
+		plot.installableRoot = FirstScene.Child(plot.gameObject, "installableRoot").transform;
+		return plot;
+	}
+
+	public static InstallableLocation Plot(string name)
+	{
+		return MapManager.Instance.transform.Find(name).GetComponent<InstallableLocation>();
+	}
+
+	// Booted to the city, then into a district as the game enters one: SceneManager loads its level, which holds the
+	// district's scene.
+	public static Device InDistrict(string district, System.Action<MapManager> build = null)
+	{
+		Device device = new Device().Boot();
+		Assert(device.RunUntil(() => Application.loadedLevelName == "cityView"));
+		string level = GameDataManager.Instance.districts[district].sceneName;
+		Holds(level, () => District(district, build));
+		SceneManager.Instance.OnLoadScene(level);
+		Assert(device.RunUntil(() => HUD.Instance is MapCustomizationHud && HUD.Instance.gameObject.activeInHierarchy));
+		return device;
+	}
+
+	static void Assert(bool condition) { Xunit.Assert.True(condition); }
+}
