@@ -66,10 +66,14 @@ namespace ServerStandIn
 			}
 			Console.WriteLine(context.Request.HttpMethod + " /" + path + " -> " + (answer.Length > 200 ? answer.Substring(0, 200) + "..." : answer));
 			byte[] bytes = Encoding.UTF8.GetBytes(answer);
-			context.Response.ContentType = "application/json";
-			context.Response.ContentLength64 = bytes.Length;
-			context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-			context.Response.Close();
+			try
+			{
+				context.Response.ContentType = "application/json";
+				context.Response.ContentLength64 = bytes.Length;
+				context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+				context.Response.Close();
+			}
+			catch (Exception) { } // stopped while answering: the caller is gone
 		}
 
 		string Route(string method, string path, HttpListenerRequest request, string body)
