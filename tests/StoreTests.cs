@@ -1,0 +1,129 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// The city HUD's HQ store (its tabs, kreons, items, upgrades and the treasury), the golden-ticket spin and the collections wheel.
+public class StoreTests
+{
+	// The city view's scene objects these jobs use: the main camera, and CityHUD with the buttons that open the HQ store,
+	// the golden-ticket spin and the collections wheel, which hide while a menu is open. Its Start needs the whole city
+	// scene, so it stays off; the ticket count reaches the golden-ticket button as Start hooks it.
+	static CityHUD City(Device device)
+	{
+		Assert.True(device.RunUntil(() => Application.loadedLevelName == "cityView"));
+		new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
+		CityHUD hud = new GameObject("CityHUD").AddComponent<CityHUD>();
+		hud.enabled = false;
+		hud.guiObjectsToDisableWhileMenuIsOpen = new List<GameObject>();
+		foreach (string name in new[] { "btn_dravotixHQ", "btn_goldenticket", "btn_collections" })
+			hud.guiObjectsToDisableWhileMenuIsOpen.Add(FirstScene.Child(hud.gameObject, name).AddComponent<GUIButton>().gameObject);
+		hud.goldenTicketButton = hud.transform.Find("btn_goldenticket").gameObject;
+		hud.ticketCountIndicator = FirstScene.Text(hud.goldenTicketButton, "count");
+		hud.ticketsUpdated(AccountManager.Instance.Tickets);
+		AccountManager.Instance.ticketsUpdated += hud.ticketsUpdated;
+		return hud;
+	}
+
+	// The operator's changes to this device's account, taken at its next start (README).
+	static Device Booted(string changes)
+	{
+		Device device = new Device();
+		string user = SystemInfo.deviceUniqueIdentifier + "@guest";
+		ServerDataTests.SignIn(device.Server, user);
+		File.WriteAllText(Path.Combine(device.Server.AccountFolder(user), "modifications.json"), changes);
+		return device.Boot();
+	}
+
+	static void Tap(GameObject button)
+	{
+		Assert.True(button.activeInHierarchy, button.name + " is hidden");
+		button.SendMessage("OnButtonClicked");
+	}
+
+	static DravotixStoreMenu Store(Device device, CityHUD hud)
+	{
+		Tap(hud.transform.Find("btn_dravotixHQ").gameObject);
+		device.Run(2.5f); // the first tab fills a second after the store opens, a card a frame or two
+		return DravotixStoreMenu.Instance;
+	}
+
+	static void Tab(Device device, DravotixStoreMenu store, string name)
+	{
+		Tap(store.tabs.First(t => t.name == name).button.gameObject);
+		device.Run(1.5f);
+	}
+
+	static T Card<T>(DravotixStoreMenu store, Func<T, bool> which) where T : StoreItem
+	{
+		return store.purchasableItemsScroller.Entries.Select(e => e.GetComponent<T>()).First(which);
+	}
+
+	[Fact]
+	public void AKreonBoughtInTheHQStoreTakesItsCoinsAndCanBeUsed()
+	{
+		using (Device device = Booted("[{\"name\":\"LEVEL\",\"value\":2,\"operation\":\"SET\"},{\"name\":\"COINS\",\"value\":2000,\"operation\":\"ADD\"}]"))
+		{
+			DravotixStoreMenu store = Store(device, City(device));
+			DravotixData blaze = GameDataManager.Instance.kreons["kr_blaze"];
+			int coins = AccountManager.Instance.Coins;
+			Assert.True(coins >= blaze.unlockCoins);
+			DravotixStoreItem card = Card<DravotixStoreItem>(store, c => c.title.Text == blaze.displayName);
+
+			Tap(card.unlockButton.gameObject);
+			Assert.Equal(coins - blaze.unlockCoins, AccountManager.Instance.Coins);
+			Assert.Equal(LanguageManager.Instance.formatIntNumber(AccountManager.Instance.Coins), store.currentCoins.Text);
+			Assert.True(DravotixManager.Instance.IsUnlocked("kr_blaze"));
+			Assert.False(card.unlockButton.gameObject.activeSelf);
+
+			Tap(card.useButton.gameObject);
+			Assert.Equal("kr_blaze", DravotixManager.Instance.GetCurrentDravotixData().id);
+			Assert.Equal(blaze.displayName, store.dravotixName.Text);
+		}
+	}
+
+	[Fact]
+	public void APackBoughtOnItsTreasuryCardIsCreditedOnlyWhenTheServerHasItPaid()
+	{
+		using (Device device = new Device().Boot())
+		{
+			DravotixStoreMenu store = Store(device, City(device));
+			Tab(device, store, "TREASURY");
+			GenericNoticePopupMenu notice = (GenericNoticePopupMenu)UnityEngine.Object.FindObjectOfType(typeof(GenericNoticePopupMenu));
+			Assert.Equal("Bricks Cost Money", notice.titleTextMesh.Text);
+			Func<bool> answered = () => StoreManager.onRedeemed == null && StoreManager.onNotRedeemed == null;
+
+			foreach (string id in new[] { "bricks_small", "coins_small" })
+			{
+				TreasuryData pack = GameDataManager.Instance.treasury[id];
+				Func<int> balance = () => pack.currencyType == CurrencyType.COINS ? AccountManager.Instance.Coins : AccountManager.Instance.Bricks;
+				int before = balance();
+				DravotixStoreTreasury card = Card<DravotixStoreTreasury>(store, c => c.title.Text == pack.displayName);
+				Assert.Equal(pack.localizedPriceDisplay, card.purchasePrice.Text);
+
+				// Billing answers unpaid; a purchase the store completes but the server has unpaid is not redeemed.
+				Tap(card.buyButton.gameObject);
+				Assert.True(answered());
+				GoogleIAB.TestCompletePurchase(Purchase("unpaid-" + id, pack), "signature");
+				Tap(card.buyButton.gameObject);
+				Assert.True(device.RunUntil(answered));
+				Assert.Equal(before, balance());
+
+				device.Server.MarkPurchasePaid("paid-" + id, pack.amount);
+				GoogleIAB.TestCompletePurchase(Purchase("paid-" + id, pack), "signature");
+				Tap(card.buyButton.gameObject);
+				Assert.True(device.RunUntil(answered));
+				device.Run(1f);
+				Assert.Equal(before + pack.amount, balance());
+			}
+		}
+	}
+
+	static string Purchase(string orderId, TreasuryData pack)
+	{
+		return "{\"orderId\":\"" + orderId + "\",\"packageName\":\"game.package\",\"productId\":\"" + pack.productIdentifier
+			+ "\",\"purchaseTime\":1700000000000,\"purchaseState\":0}";
+	}
+}
