@@ -9,8 +9,8 @@ using Xunit;
 public class StoreTests
 {
 	// The city view's scene objects these jobs use: the main camera, and CityHUD with the buttons that open the HQ store,
-	// the golden-ticket spin and the collections wheel, which hide while a menu is open. Its Start needs the whole city
-	// scene, so it stays off; the ticket count reaches the golden-ticket button as Start hooks it.
+	// the golden-ticket spin and the collections wheel. Its Start needs the whole city scene, so it stays off; the ticket
+	// count reaches the golden-ticket button as Start hooks it.
 	static CityHUD City(Device device)
 	{
 		Assert.True(device.RunUntil(() => Application.loadedLevelName == "cityView"));
@@ -19,7 +19,7 @@ public class StoreTests
 		hud.enabled = false;
 		hud.guiObjectsToDisableWhileMenuIsOpen = new List<GameObject>();
 		foreach (string name in new[] { "btn_dravotixHQ", "btn_goldenticket", "btn_collections" })
-			hud.guiObjectsToDisableWhileMenuIsOpen.Add(FirstScene.Child(hud.gameObject, name).AddComponent<GUIButton>().gameObject);
+			FirstScene.Child(hud.gameObject, name).AddComponent<GUIButton>();
 		hud.goldenTicketButton = hud.transform.Find("btn_goldenticket").gameObject;
 		hud.ticketCountIndicator = FirstScene.Text(hud.goldenTicketButton, "count");
 		hud.ticketsUpdated(AccountManager.Instance.Tickets);
@@ -117,6 +117,83 @@ public class StoreTests
 				Assert.True(device.RunUntil(answered));
 				device.Run(1f);
 				Assert.Equal(before + pack.amount, balance());
+			}
+		}
+	}
+
+	[Fact]
+	public void AGoldenTicketSpinUnlocksALockedKreonThenShowsTheStore()
+	{
+		using (Device device = new Device().Boot())
+		{
+			CityHUD hud = City(device);
+			List<string> locked = GameDataManager.Instance.kreons.Keys.Where(id => !DravotixManager.Instance.IsUnlocked(id)).ToList();
+			Assert.Equal(1, AccountManager.Instance.Tickets);
+			Tap(hud.goldenTicketButton);
+			device.Run(0.5f);
+			SpinIt_Menu spin = (SpinIt_Menu)UnityEngine.Object.FindObjectOfType(typeof(SpinIt_Menu));
+			Assert.Equal("1", spin.tickedCountFieldTextProcessor.Text);
+
+			Tap(spin.spinitButton.gameObject);
+			Assert.True(device.RunUntil(() => DravotixStoreMenu.Instance != null));
+			Assert.Equal(0, AccountManager.Instance.Tickets);
+			string won = DravotixManager.Instance.GetCurrentDravotixData().id;
+			Assert.Contains(won, locked);
+			Assert.True(DravotixManager.Instance.IsUnlocked(won));
+			device.Run(0.5f);
+			Assert.True(spin == null);
+			Assert.False(hud.goldenTicketButton.activeSelf);
+		}
+	}
+
+	[Fact]
+	public void TheCollectionsWheelRefillsTokensForBricksThenASpinTakesOneAndPaysItsPrize()
+	{
+		using (Device device = new Device().Boot())
+		{
+			CityHUD hud = City(device);
+			Tap(hud.transform.Find("btn_collections").gameObject);
+			device.Run(0.5f);
+			TokenPopup wheel = (TokenPopup)UnityEngine.Object.FindObjectOfType(typeof(TokenPopup));
+			Assert.Equal(17, wheel.scroller.NumberOfEntries);
+			Assert.True(wheel.cantAffordText.gameObject.activeSelf);
+
+			// No tokens: the button offers a refill of ten for TOKEN_REFILL bricks.
+			int bricks = AccountManager.Instance.Bricks, refill = GameDataManager.Instance.integerConstants["TOKEN_REFILL"];
+			Assert.Equal(0, AccountManager.Instance.Tokens);
+			Tap(wheel.tokenBtn);
+			device.Run(0.5f);
+			FinishNowMenuPopupScript popup = (FinishNowMenuPopupScript)UnityEngine.Object.FindObjectOfType(typeof(FinishNowMenuPopupScript));
+			Tap(popup.transform.Find("btn_confirm").gameObject);
+			Assert.Equal(10, AccountManager.Instance.Tokens);
+			Assert.Equal(bricks - refill, AccountManager.Instance.Bricks);
+			Assert.Equal("x10", wheel.tokenAmount.Text);
+			device.Run(0.5f);
+
+			// Each spin takes a token and pays what the wheel shows (a free spin spins again without one).
+			Dictionary<string, int> progress = PlayerStateManager.Instance.Data.tokenDravotixProgress;
+			for (int tokens = 9; tokens >= 0; tokens--)
+			{
+				int coins = AccountManager.Instance.Coins, pieces = progress.Values.Sum();
+				bricks = AccountManager.Instance.Bricks;
+				Tap(wheel.tokenBtn);
+				Assert.Equal(tokens, AccountManager.Instance.Tokens);
+				Assert.True(device.RunUntil(() => wheel.tokenBtn.activeSelf));
+				device.Run(1f);
+				int paid = wheel.shouldUnlockCoin || wheel.shouldUnlockBrick || wheel.iconAlreadyUnlocked ? int.Parse(wheel.coinIncreaseAmount) : 0;
+				Assert.Equal(coins + (wheel.shouldUnlockBrick ? 0 : paid), AccountManager.Instance.Coins);
+				Assert.Equal(bricks + (wheel.shouldUnlockBrick ? paid : 0), AccountManager.Instance.Bricks);
+				if (wheel.shouldUnlockCoin || wheel.shouldUnlockBrick)
+					Assert.Equal("+" + paid, (wheel.shouldUnlockCoin ? wheel.coinText : wheel.brickText).GetComponentInChildren<TextMesh>().text);
+				if (wheel.shouldActivate)
+					Assert.NotEmpty(AccountManager.Instance.getActiveSuperConsumableIds());
+				Assert.Equal(pieces + (wheel.shouldUnlockIcon && !wheel.iconAlreadyUnlocked ? 1 : 0), progress.Values.Sum());
+				if (wheel.shouldUnlockIcon)
+				{
+					TokenPopupItem row = wheel.scroller.Entries.Select(e => e.GetComponent<TokenPopupItem>()).Single(r => r.itemID == wheel.dravotixID);
+					Assert.Equal(progress[wheel.dravotixID] + "/" + row.totalCost, row.itemProgress.Text);
+					Assert.True(row.itemIcons.Single(icon => icon.iconName == wheel.dravotixIconToUnlock).checkMark.activeSelf);
+				}
 			}
 		}
 	}
