@@ -32,10 +32,18 @@ namespace ServerStandIn
 			new Thread(Serve) { IsBackground = true }.Start();
 		}
 
+		// Stopped, the listener would close the requests it holds with an empty answer: for a moment before, new requests
+		// are refused (503, as a server going down answers) and those being answered finish.
 		public void Stop()
 		{
+			stopping = true;
+			Thread.Sleep(50);
+			SpinWait.SpinUntil(() => Volatile.Read(ref answering) == 0, 2000);
 			listener.Stop();
 		}
+
+		volatile bool stopping;
+		int answering;
 
 		void Serve()
 		{
@@ -44,12 +52,19 @@ namespace ServerStandIn
 				HttpListenerContext context;
 				try { context = listener.GetContext(); }
 				catch (Exception) { return; }
-				ThreadPool.QueueUserWorkItem(_ => Answer(context));
+				Interlocked.Increment(ref answering);
+				ThreadPool.QueueUserWorkItem(_ => { try { Answer(context); } finally { Interlocked.Decrement(ref answering); } });
 			}
 		}
 
 		void Answer(HttpListenerContext context)
 		{
+			if (stopping)
+			{
+				context.Response.StatusCode = 503;
+				context.Response.Close();
+				return;
+			}
 			string body = new StreamReader(context.Request.InputStream, Encoding.UTF8).ReadToEnd();
 			string path = context.Request.Url.AbsolutePath.Trim('/');
 			string answer;
