@@ -27,13 +27,14 @@ public class StoreTests
 		return hud;
 	}
 
-	// The operator's changes to this device's account, taken at its next start (README).
-	static Device Booted(string changes)
+	// A new player's device, booted with the operator's changes to the account (README), such as ("COINS", 500, "ADD").
+	static Device Booted(params (string name, int value, string operation)[] changes)
 	{
 		Device device = new Device();
 		string user = SystemInfo.deviceUniqueIdentifier + "@guest";
 		ServerDataTests.SignIn(device.Server, user);
-		File.WriteAllText(Path.Combine(device.Server.AccountFolder(user), "modifications.json"), changes);
+		File.WriteAllText(Path.Combine(device.Server.AccountFolder(user), "modifications.json"), "[" + string.Join(",", changes.Select(c =>
+			"{\"name\":\"" + c.name + "\",\"value\":" + c.value + ",\"operation\":\"" + c.operation + "\"}")) + "]");
 		return device.Boot();
 	}
 
@@ -64,9 +65,18 @@ public class StoreTests
 	[Fact]
 	public void AKreonBoughtInTheHQStoreTakesItsCoinsAndCanBeUsed()
 	{
-		using (Device device = Booted("[{\"name\":\"LEVEL\",\"value\":2,\"operation\":\"SET\"},{\"name\":\"COINS\",\"value\":2000,\"operation\":\"ADD\"}]"))
+		using (Device device = Booted(("LEVEL", 2, "SET"), ("COINS", 2000, "ADD")))
 		{
 			DravotixStoreMenu store = Store(device, City(device));
+			// Each tab lists its cards (TURRET UPGRADES lists building cards, the building screens' views).
+			foreach (KeyValuePair<string, Type> tab in new Dictionary<string, Type> { { "Weapons", typeof(DravotixStoreItem) },
+				{ "Hats", typeof(DravotixStoreHatSuit) }, { "Suits", typeof(DravotixStoreHatSuit) }, { "Items", typeof(DravotixStoreConsumableItem) },
+				{ "SuperItems", typeof(DravotixStoreSuperConsumableItem) }, { "TREASURY", typeof(DravotixStoreTreasury) }, { "Kreons", typeof(DravotixStoreItem) } })
+			{
+				Tab(device, store, tab.Key);
+				Assert.NotEmpty(store.purchasableItemsScroller.Entries);
+				Assert.All(store.purchasableItemsScroller.Entries, e => Assert.NotNull(e.GetComponent(tab.Value)));
+			}
 			DravotixData blaze = GameDataManager.Instance.kreons["kr_blaze"];
 			int coins = AccountManager.Instance.Coins;
 			Assert.True(coins >= blaze.unlockCoins);
@@ -196,6 +206,154 @@ public class StoreTests
 				}
 			}
 		}
+	}
+
+	[Fact]
+	public void WithTooLittleTheStoreAndTheWheelTakeNothingAndOfferTheTreasury()
+	{
+		using (Device device = Booted(("LEVEL", 2, "SET"), ("BRICKS", 1, "SET"), ("TICKETS", 0, "SET")))
+		{
+			CityHUD hud = City(device);
+			int coins = AccountManager.Instance.Coins;
+			Func<DravotixStoreMenu, bool> onTreasury = store => store.currentTabs == "TREASURY" && store.tabs.Single(t => t.button.IsOn).name == "TREASURY";
+
+			// No ticket: no golden-ticket spin.
+			Assert.False(hud.goldenTicketButton.activeSelf);
+
+			// No token and too few bricks for a refill: the wheel closes and the store opens on its treasury.
+			Tap(hud.transform.Find("btn_collections").gameObject);
+			device.Run(0.5f);
+			TokenPopup wheel = (TokenPopup)UnityEngine.Object.FindObjectOfType(typeof(TokenPopup));
+			Tap(wheel.tokenBtn);
+			device.Run(0.5f);
+			Tap(((FinishNowMenuPopupScript)UnityEngine.Object.FindObjectOfType(typeof(FinishNowMenuPopupScript))).transform.Find("btn_confirm").gameObject);
+			device.Run(2.5f);
+			Assert.True(wheel == null);
+			Assert.Equal(0, AccountManager.Instance.Tokens);
+			Assert.Equal(1, AccountManager.Instance.Bricks);
+			DravotixStoreMenu store = DravotixStoreMenu.Instance;
+			Assert.True(onTreasury(store));
+			Assert.All(store.purchasableItemsScroller.Entries, e => Assert.NotNull(e.GetComponent<DravotixStoreTreasury>()));
+
+			// A kreon dearer than the coins held: not bought, the treasury shown.
+			Tab(device, store, "Kreons");
+			Tap(Card<DravotixStoreItem>(store, c => c.title.Text == "Blaze Bolt").unlockButton.gameObject);
+			Assert.Equal(coins, AccountManager.Instance.Coins);
+			Assert.False(DravotixManager.Instance.IsUnlocked("kr_blaze"));
+			Assert.True(onTreasury(store));
+
+			// A super item dearer than the bricks held: not started, the treasury shown.
+			Tab(device, store, "SuperItems");
+			Tap(Card<DravotixStoreSuperConsumableItem>(store, c => c.title.Text == "Minion Extractor").buyButton.gameObject);
+			Assert.Empty(AccountManager.Instance.getActiveSuperConsumableIds());
+			Assert.Equal(1, AccountManager.Instance.Bricks);
+			Assert.True(onTreasury(store));
+
+			// An item dearer than the bricks held can't be bought: its button is greyed and does nothing.
+			Tab(device, store, "Items");
+			DravotixStoreConsumableItem molotov = Card<DravotixStoreConsumableItem>(store, c => c.title.Text == "Fire Bottle");
+			Assert.True(molotov.buyButton.isDisabled());
+			Tap(molotov.buyButton.gameObject);
+			Assert.Equal(0, AccountManager.Instance.GetCurrentCount("item_molotov"));
+			Assert.Equal(1, AccountManager.Instance.Bricks);
+		}
+	}
+
+	[Fact]
+	public void ItemsBoughtInTheStoreAreEquippedTwoAtATime()
+	{
+		using (Device device = new Device().Boot())
+		{
+			DravotixStoreMenu store = Store(device, City(device));
+			Tab(device, store, "Items");
+			Func<string, DravotixStoreConsumableItem> card =
+				id => Card<DravotixStoreConsumableItem>(store, c => c.title.Text == GameDataManager.Instance.items[id].displayName);
+			List<string> equipped = AccountManager.Instance.EquippedConsumables;
+			Assert.Equal(new[] { "item_firstAid", "item_grenade" }, equipped);
+
+			// Bought for coins or for bricks, each at its price.
+			int coins = AccountManager.Instance.Coins, bricks = AccountManager.Instance.Bricks;
+			Tap(card("item_energyDrink").buyButton.gameObject);
+			Tap(card("item_molotov").buyButton.gameObject);
+			Assert.Equal(coins - GameDataManager.Instance.items["item_energyDrink"].unlockCoins, AccountManager.Instance.Coins);
+			Assert.Equal(bricks - GameDataManager.Instance.items["item_molotov"].unlockBricks, AccountManager.Instance.Bricks);
+			Assert.Equal("1", card("item_molotov").currentCountField.Text);
+
+			// Both slots taken: a third item can't be equipped until one is taken off.
+			Tap(card("item_energyDrink").equipButton.gameObject);
+			Assert.Equal(new[] { "item_firstAid", "item_grenade" }, equipped);
+			Tap(card("item_firstAid").equipButton.gameObject);
+			Tap(card("item_energyDrink").equipButton.gameObject);
+			Assert.Equal(new[] { "item_grenade", "item_energyDrink" }, equipped);
+			Tap(card("item_molotov").equipButton.gameObject);
+			Assert.Equal(new[] { "item_grenade", "item_energyDrink" }, equipped);
+			Assert.Equal(equipped, store.consumableButtons.Select(b => b.currentConsumable.id));
+		}
+	}
+
+	[Fact]
+	public void UpgradesTakeTheirCostRunTheirTimerAndFinishForBricks()
+	{
+		using (Device device = Booted(("BRICKS", 100, "SET")))
+		{
+			DravotixStoreMenu store = Store(device, City(device));
+			Tab(device, store, "Hats");
+			DravotixStoreHatSuit hat = Card<DravotixStoreHatSuit>(store, c => true);
+			HatData rookieHat = GameDataManager.Instance.hats["hat_rookie"];
+			UpgradeCostData cost = GameDataManager.Instance.upgradeCosts["hat_suit_01"];
+			int coins = AccountManager.Instance.Coins;
+			Tap(hat.upgradeButton.gameObject);
+			Tap(hat.upgrade1UpgradeSlideOutButton.gameObject);
+			device.Run(1.5f);
+			Assert.Equal(coins - cost.costCoins, AccountManager.Instance.Coins);
+			Assert.True(hat.finishButton.gameObject.activeSelf && !hat.upgradeState.activeSelf);
+			Assert.InRange(rookieHat.getTimeLeft(), cost.time - 10, cost.time);
+			Assert.Equal(0, rookieHat.getCurrentStatByString("health"));
+			Finish(device, hat.finishButton, rookieHat.getTimeLeft());
+			Assert.Equal(1, rookieHat.getCurrentStatByString("health"));
+			Assert.False(hat.finishButton.gameObject.activeSelf);
+
+			Tab(device, store, "Weapons");
+			DravotixStoreItem bat = Card<DravotixStoreItem>(store, c => c.title.Text == "Baseball Bat");
+			cost = GameDataManager.Instance.upgradeCosts["weapon_turret_01"];
+			coins = AccountManager.Instance.Coins;
+			Tap(bat.upgradeButton.gameObject);
+			device.Run(0.5f);
+			Assert.Equal(coins - cost.costCoins, AccountManager.Instance.Coins);
+			Assert.True(bat.finishButton.gameObject.activeSelf);
+			UpgradeStats stats = PlayerStateManager.Instance.Data.weapon_upgrades["kr_bat"];
+			Assert.InRange(stats.TimeLeft, cost.time - 10, cost.time);
+			Finish(device, bat.finishButton, stats.TimeLeft);
+			Assert.Equal(1, stats.power);
+			Assert.False(bat.finishButton.gameObject.activeSelf);
+
+			// A super item for bricks, once confirmed, runs for its duration.
+			Tab(device, store, "SuperItems");
+			SuperItem extractor = GameDataManager.Instance.superItems["kr_minionExtractor"];
+			DravotixStoreSuperConsumableItem super = Card<DravotixStoreSuperConsumableItem>(store, c => c.title.Text == extractor.displayName);
+			int bricks = AccountManager.Instance.Bricks;
+			Tap(super.buyButton.gameObject);
+			device.Run(0.5f);
+			Tap(((CostBricksPopupScript)UnityEngine.Object.FindObjectOfType(typeof(CostBricksPopupScript))).transform.Find("btn_confirm").gameObject);
+			device.Run(0.5f);
+			Assert.Equal(bricks - extractor.unlockBricks, AccountManager.Instance.Bricks);
+			Assert.InRange(AccountManager.Instance.superConsumableTimeRemaining("kr_minionExtractor"), extractor.duration - 10, extractor.duration);
+			Assert.True(super.finishObjectBase.activeSelf);
+			Assert.False(super.buyButton.gameObject.activeSelf);
+		}
+	}
+
+	// The finish button offers to end the timer for bricks by the time left; confirmed, it takes them.
+	static void Finish(Device device, GUIButton finish, double timeLeft)
+	{
+		int bricks = AccountManager.Instance.Bricks, price = AccountManager.Instance.GetBrickPriceToSpeedUp(timeLeft);
+		Tap(finish.gameObject);
+		device.Run(0.5f);
+		FinishNowMenuPopupScript popup = (FinishNowMenuPopupScript)UnityEngine.Object.FindObjectOfType(typeof(FinishNowMenuPopupScript));
+		Assert.Equal(price.ToString(), popup.buttonPriceDisplay.Text);
+		Tap(popup.transform.Find("btn_confirm").gameObject);
+		device.Run(0.5f);
+		Assert.Equal(bricks - price, AccountManager.Instance.Bricks);
 	}
 
 	static string Purchase(string orderId, TreasuryData pack)
