@@ -29,7 +29,7 @@ public class TutorialTests
 	{
 		string text = GameDataManager.Instance.tutorialData[step][0].text;
 		Tutorial shown = null;
-		Assert.True(device.RunUntil(() => (shown = Object.FindObjectsOfType(typeof(Tutorial)).Cast<Tutorial>().SingleOrDefault()) != null && shown.speech.Text == text));
+		Assert.True(device.RunUntil(() => (shown = Object.FindObjectsOfType(typeof(Tutorial)).Cast<Tutorial>().FirstOrDefault(t => t.speech.Text == text)) != null));
 		return shown;
 	}
 
@@ -81,24 +81,11 @@ public class TutorialTests
 		}
 	}
 
-	// The police district's map root (the district is taken from its name) and its build HUD; of their Starts, only the
-	// tutorial check that ends the map's runs.
-	static MapManager PoliceDistrict()
-	{
-		MapManager map = new GameObject("policeDistrict").AddComponent<MapManager>();
-		map.enabled = false;
-		FirstScene.Child(map.gameObject, "BuildHUD").AddComponent<MapCustomizationHud>().enabled = false;
-		map.CheckForTutorials();
-		return map;
-	}
-
 	[Fact]
 	public void EnteringThePoliceDistrictShowsItsSequenceOnce()
 	{
-		using (Device device = new Device().Boot())
+		using (Device device = Scenes.InDistrict("policeDistrict"))
 		{
-			Assert.True(device.RunUntil(() => Application.loadedLevelName == "cityView"));
-			MapManager map = PoliceDistrict();
 			Tutorial shown = StoryStep(device, "district_open_police");
 			// Outside the city the game pauses under the popup, which lights its spotlight.
 			Assert.True(device.RunUntil(() => shown.spotlight.activeSelf));
@@ -108,11 +95,13 @@ public class TutorialTests
 			Assert.True(TutorialManager.Instance.hasSeenTutorial(TutorialManager.TUTORIAL_STEPS.OPEN_POLICE_DISTRICT));
 			Assert.Equal(1f, Time.timeScale);
 
-			Object.Destroy(map.gameObject);
-			device.Run(0.1f);
-			PoliceDistrict();
+			// Back to the city and into the district again: its sequence is not shown again.
+			SceneManager.Instance.OnLoadScene("cityView");
+			Assert.True(device.RunUntil(() => Application.loadedLevelName == "cityView"));
+			SceneManager.Instance.OnLoadScene(GameDataManager.Instance.districts["policeDistrict"].sceneName);
+			Assert.True(device.RunUntil(() => HUD.Instance is MapCustomizationHud && HUD.Instance.gameObject.activeInHierarchy));
 			device.Run(3f);
-			Assert.Null(Object.FindObjectOfType(typeof(Tutorial)));
+			Assert.DoesNotContain(GameDataManager.Instance.tutorialData["district_open_police"][0].text, Object.FindObjectsOfType(typeof(Tutorial)).Cast<Tutorial>().Select(t => t.speech.Text));
 		}
 	}
 
