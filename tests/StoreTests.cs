@@ -33,9 +33,13 @@ public class StoreTests
 		Device device = new Device();
 		string user = SystemInfo.deviceUniqueIdentifier + "@guest";
 		ServerDataTests.SignIn(device.Server, user);
-		File.WriteAllText(Path.Combine(device.Server.AccountFolder(user), "modifications.json"), "[" + string.Join(",", changes.Select(c =>
+		string queue = Path.Combine(device.Server.AccountFolder(user), "modifications.json");
+		File.WriteAllText(queue, "[" + string.Join(",", changes.Select(c =>
 			"{\"name\":\"" + c.name + "\",\"value\":" + c.value + ",\"operation\":\"" + c.operation + "\"}")) + "]");
-		return device.Boot();
+		device.Boot();
+		// The game takes the changes whenever their answer arrives.
+		Assert.True(device.RunUntil(() => !File.Exists(queue) && !EngineLoop.RequestsPending));
+		return device;
 	}
 
 	static void Tap(GameObject button)
