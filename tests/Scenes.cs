@@ -48,6 +48,26 @@ public static class Scenes
 		return MapManager.Instance.transform.Find(name).GetComponent<InstallableLocation>();
 	}
 
+	// The city's scene: CityUI with a CityLocation, camera point and tunnel per district, and the CityHUD prefab it makes.
+	public static CityUI City()
+	{
+		GameObject city = (GameObject)Object.Instantiate(Load("City"));
+		city.name = "cityView";
+		CityUI ui = city.GetComponentInChildren<CityUI>();
+		ui.hudPrefab = Load("CityHUD");
+		return ui;
+	}
+
+	// Booted to the city view, whose level holds the city's scene; returns once the city's HUD is up.
+	public static Device InCity()
+	{
+		Device device = new Device();
+		Holds("cityView", () => City());
+		device.Boot();
+		Assert(device.RunUntil(() => HUD.Instance != null && HUD.Instance is CityHUD));
+		return device;
+	}
+
 	// Booted to the city, then into a district as the game enters one: SceneManager loads its level, which holds the
 	// district's scene.
 	public static Device InDistrict(string district, System.Action<MapManager> build = null)
@@ -57,7 +77,7 @@ public static class Scenes
 		string level = GameDataManager.Instance.districts[district].sceneName;
 		Holds(level, () => District(district, build));
 		SceneManager.Instance.OnLoadScene(level);
-		Assert(device.RunUntil(() => HUD.Instance is MapCustomizationHud && HUD.Instance.gameObject.activeInHierarchy));
+		Assert(device.RunUntil(() => HUD.Instance != null && HUD.Instance is MapCustomizationHud && HUD.Instance.gameObject.activeInHierarchy));
 		return device;
 	}
 
