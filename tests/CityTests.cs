@@ -8,6 +8,8 @@ public class CityTests
 {
 	static PaymentCollectionState Payout { get { return PlayerStateManager.Instance.Data.lastCollectionTime["bankDistrict"]; } }
 
+	static double SecondsToNotice { get { return PlayerStateManager.Instance.Data.endNotificationTime - WebRequestManager.Instance.serverSecondsSinceEpoc; } }
+
 	// The bank district with a vault on its plot (what the buy button hands the plot), counted by the district's payout.
 	static Device WithVault()
 	{
@@ -142,6 +144,37 @@ public class CityTests
 			Assert.Equal(new[] { "district1_upgrade1", "district1_upgrade1" }, new[] { Payout.capKey, Payout.earnKey });
 			Away(device, 24);
 			Assert.True(device.RunUntil(() => Payout.payout == level1.maxCapacity));
+		}
+	}
+
+	[Fact]
+	public void TheBuildingBonusNoticeIsDueWhenThePayoutIsFull()
+	{
+		using (Device device = WithVault())
+		{
+			// Back in the city, the bank's coin icon pays and the notice is set for when the next level's capacity (400)
+			// fills at its rate (30 an hour) from one vault.
+			Scenes.Holds("cityView", () => Scenes.City());
+			HUD.Instance.transform.Find("btn_cityView").SendMessage("OnButtonClicked");
+			Assert.True(device.RunUntil(() => HUD.Instance is CityHUD));
+			CityHUD city = (CityHUD)HUD.Instance;
+			int coins = AccountManager.Instance.Coins;
+			Away(device, 3);
+			Assert.True(device.RunUntil(() => city.locationGoldMount.childCount == 1));
+			city.locationGoldMount.GetChild(0).SendMessage("OnButtonClicked");
+			Assert.InRange(AccountManager.Instance.Coins - coins, 60, 61);
+			Assert.InRange(SecondsToNotice, 400 * 3600 / 30 - 1, 400 * 3600 / 30);
+
+			// The payout menu's collect button in the district sets it the same way.
+			Scenes.Holds("Level_1_Bank", () => Scenes.District("bankDistrict", map => Scenes.Plot(map, "plot_01", Building.BUILDING_TYPE.DEFENSE_BUILDING)));
+			SceneManager.Instance.OnLoadScene("Level_1_Bank");
+			Assert.True(device.RunUntil(() => HUD.Instance is MapCustomizationHud && HUD.Instance.gameObject.activeInHierarchy));
+			Away(device, 5);
+			Assert.True(device.RunUntil(() => Payout.payout >= 100));
+			MapManager.Instance.specialBuilding.ClickableArea.SendMessage("OnButtonClicked");
+			device.Run(1);
+			((MapCustomizationHud)HUD.Instance).PayOutMenu.GetComponent<PayOutMenuScript>().collectionButton.SendMessage("OnButtonClicked");
+			Assert.InRange(SecondsToNotice, 400 * 3600 / 30 - 1, 400 * 3600 / 30);
 		}
 	}
 }

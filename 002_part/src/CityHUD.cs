@@ -297,9 +297,9 @@ public class CityHUD : HUD
 		// at most "<id>5" is used.
 		int nextUpgradeId = (PlayerStateManager.Instance.Data.lastCollectionTime[key].capUpgrade < 5) ? PlayerStateManager.Instance.Data.lastCollectionTime[key].capUpgrade + 1 : 5;
 		string nextKey = PlayerStateManager.Instance.Data.lastCollectionTime[key].id + nextUpgradeId;
-		// secondsUntilFull = maxCapacity / (buildings × earnRatePerHealthyBuilding). The rate is
-		// used without dividing by 3600 here. A building count of zero makes this divide by zero.
-		double secondsUntilFull = GameDataManager.Instance.upgradeCosts[nextKey].maxCapacity / (PlayerStateManager.Instance.Data.lastCollectionTime[key].lastBuildingCount * GameDataManager.Instance.upgradeCosts[nextKey].earnRatePerHealthyBuilding);
+		// secondsUntilFull = maxCapacity × 3600 / (buildings × earnRatePerHealthyBuilding), the rate
+		// being per hour. A building count of zero makes this divide by zero.
+		double secondsUntilFull = GameDataManager.Instance.upgradeCosts[nextKey].maxCapacity * 3600 / (PlayerStateManager.Instance.Data.lastCollectionTime[key].lastBuildingCount * GameDataManager.Instance.upgradeCosts[nextKey].earnRatePerHealthyBuilding);
 		NotificationManager.Instance.RestartNotification(secondsUntilFull, NotificationManager.NOTIFICATION_TYPE.BUILDING_BONUS);
 		
 		if(!button.GetComponent<GUIButton>().isDisabled())

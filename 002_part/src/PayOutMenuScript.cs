@@ -292,11 +292,11 @@ public class PayOutMenuScript : MonoBehaviour {
 		collectionButton.disable();
 		PlayerStateManager.Instance.Save();
 		// The capacity index is the next level, clamped at 5: level 3 gives 4, and level 5 gives
-		// 5. Fill time is maxCapacity divided by buildings times the earn rate for that key, and
-		// it reschedules the building-bonus notification.
+		// 5. Fill time is maxCapacity divided by buildings times the earn rate per hour for that
+		// key, in seconds, and it reschedules the building-bonus notification.
 		int capIndex = (PlayerStateManager.Instance.Data.lastCollectionTime[MapManager.Instance.name].capUpgrade < 5) ? PlayerStateManager.Instance.Data.lastCollectionTime[MapManager.Instance.name].capUpgrade + 1 : 5;
 		string capKey = PlayerStateManager.Instance.Data.lastCollectionTime[MapManager.Instance.name].id + capIndex;
-		double fillTimeInSeconds = GameDataManager.Instance.upgradeCosts[capKey].maxCapacity / (PlayerStateManager.Instance.Data.lastCollectionTime[MapManager.Instance.name].lastBuildingCount * GameDataManager.Instance.upgradeCosts[capKey].earnRatePerHealthyBuilding);
+		double fillTimeInSeconds = GameDataManager.Instance.upgradeCosts[capKey].maxCapacity * 3600 / (PlayerStateManager.Instance.Data.lastCollectionTime[MapManager.Instance.name].lastBuildingCount * GameDataManager.Instance.upgradeCosts[capKey].earnRatePerHealthyBuilding);
 		NotificationManager.Instance.RestartNotification(fillTimeInSeconds, NotificationManager.NOTIFICATION_TYPE.BUILDING_BONUS);
 	}
 	
