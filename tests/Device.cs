@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using ServerStandIn;
 using UnityEngine;
 
@@ -24,6 +25,8 @@ public sealed class Device : IDisposable
 	{
 		if (folder != null) Folder = folder;
 		EngineLoop.Reset();
+		// A device is a process of its own: the one static flag of the game that a call in flight leaves set starts clear.
+		typeof(WebRequestManager).GetField("getServerTime_RequestInProgress", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
 		Server = server ?? new StandInServer(FreePort(), Path.Combine(Folder, "server"));
 		if (server == null) Server.Start();
 		Application.persistentDataPath = Path.Combine(Folder, "device");
