@@ -48,16 +48,16 @@ public static class Scenes
 		return MapManager.Instance.transform.Find(name).GetComponent<InstallableLocation>();
 	}
 
-	// Booted to the city, then into a district as the game enters one: SceneManager loads its level, which holds the
-	// district's scene.
-	public static Device InDistrict(string district, System.Action<MapManager> build = null)
+	// Booted to the city (a new device, or the one given, booted), then into a district as the game enters one:
+	// SceneManager loads its level, which holds the district's scene.
+	public static Device InDistrict(string district, System.Action<MapManager> build = null, Device booted = null)
 	{
-		Device device = new Device().Boot();
+		Device device = booted ?? new Device().Boot();
 		Assert(device.RunUntil(() => Application.loadedLevelName == "cityView"));
 		string level = GameDataManager.Instance.districts[district].sceneName;
 		Holds(level, () => District(district, build));
 		SceneManager.Instance.OnLoadScene(level);
-		Assert(device.RunUntil(() => HUD.Instance is MapCustomizationHud && HUD.Instance.gameObject.activeInHierarchy));
+		Assert(device.RunUntil(() => HUD.Instance != null && HUD.Instance is MapCustomizationHud && HUD.Instance.gameObject.activeInHierarchy));
 		return device;
 	}
 
