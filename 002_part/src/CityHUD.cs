@@ -460,6 +460,7 @@ public class CityHUD : HUD
 			EtceteraAndroid.showWebView(privacyLoc);
 			break;
 		default:
+			if(b.gameObject == cheatButton) CheatButtonPressed();
 			break;
 		}
 	}
