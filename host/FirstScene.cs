@@ -32,7 +32,10 @@ public static class FirstScene
 		Add<MissionManager>(root);
 		Add<FriendManager>(root);
 		Add<StoreManager>(root);
-		Add<QRManager>(root);
+		QRManager qr = Add<QRManager>(root);
+		qr.successfullyAddNewCodeMenuResource = "Prefabs/Menus/CodeScannedSuccesfullyMenu";
+		qr.alreadyAddedCodeMenuResource = "Prefabs/Menus/CodeAlreadyScannedMenu";
+		qr.failedToScanCodeMenuResource = "Prefabs/Menus/CodeFailedToScanMenu";
 		Add<InterstitialManager>(root);
 		Add<OmnitureHandler>(root);
 		Add<OmnitureHandlerAndroid>(root);
