@@ -455,7 +455,8 @@ public class ResourceManager : MonoBehaviour {
 		#endif
 		string fileNameToUse = fileNameIsFinalFile ? fileName : fileName + targetExtension + ".unity3d";
 		
-		currentFileBeingDownloaded = BASE_DIRECTORY + ASSET_BUNDLE_DIRECTORY + fileNameToUse;
+		currentFileBeingDownloaded = fileNameIsFinalFile ? getFileLocationForDownloadedFileByName(fileName) : BASE_DIRECTORY + ASSET_BUNDLE_DIRECTORY + fileNameToUse;
+		Directory.CreateDirectory(Path.GetDirectoryName(currentFileBeingDownloaded));
 		
 		var port = portOverride != null ? portOverride : ConfigurationManager.Instance.activeConfiguration == Configurations.PRODUCTION ? "3005" : "3001";
 		string urlToDownload = string.IsNullOrEmpty(url) ? ASSET_BUNDLE_URL + ":" + port + "/asset_bundles/" + ConfigurationManager.Instance.ActiveVersion + "/" : url;
@@ -492,15 +493,17 @@ public class ResourceManager : MonoBehaviour {
 				timeoutCheck = false;
 				if(previousProgress == r.Progress)
 				{
-					StartCoroutine(startTimeOut(fail));//if a timeout occurs (time elapsed without any progress) call the time out handler.
+					StartCoroutine("startTimeOut", fail);//if a timeout occurs (time elapsed without any progress) call the time out handler.
 				}
 
-				progress(r.Progress, (int)r.response.contentLength);
+				if(progress != null) progress(r.Progress, (int)r.response.contentLength);
 				
 				previousProgress = r.Progress;
 				
 				if(r.IsDone)
 				{
+					output.Flush();
+					currentRequest = null;
 					success((int)r.response.contentLength);
 					
 					if(!downloadedAssetBundles.Contains(fileName))
@@ -508,7 +511,7 @@ public class ResourceManager : MonoBehaviour {
 						downloadedAssetBundles.Add(fileName);
 						
 						//need to rewrite the txt file so that it contains the new file name
-						File.AppendAllText(BASE_DIRECTORY + ASSET_BUNDLE_DIRECTORY + DOWNLOAD_FILE_NAMES, fileName + "\n");
+						File.AppendAllText(ORIGIANL_BASE_DIRECTORY + ASSET_BUNDLE_DIRECTORY + DOWNLOAD_FILE_NAMES, fileName + "\n");
 						
 					}
 					break;
@@ -517,8 +520,9 @@ public class ResourceManager : MonoBehaviour {
 		}
 		
 		
+		StopCoroutine("startTimeOut");
 		yield return null;
-		currentRequest = null;
+		if(currentRequest == r) currentRequest = null;
 	}
 
 	void OnApplicationPause(bool isPaused)

@@ -58,6 +58,8 @@ namespace ServerStandIn
 		{
 			string body = new StreamReader(context.Request.InputStream, Encoding.UTF8).ReadToEnd();
 			string path = context.Request.Url.AbsolutePath.Trim('/');
+			if (ServeAd(context, path))
+				return;
 			string answer;
 			lock (gate)
 			{

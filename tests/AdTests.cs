@@ -1,0 +1,94 @@
+using System;
+using System.IO;
+using ServerStandIn;
+using UnityEngine;
+using Xunit;
+
+// House ads: the listing and its picture fetched from the ad host (the server stand-in), and the rules of an ad offer.
+public class AdTests
+{
+	// The tables name the ad host at the README's server port; a test's server has a port of its own, so the tables it
+	// serves name that one. Booted, and waited for until the listing and its picture are on the phone.
+	static Device AdDevice()
+	{
+		string folder = Path.Combine(Path.GetTempPath(), "ads-" + Guid.NewGuid().ToString("N"));
+		StandInServer server = new StandInServer(Device.FreePort(), Path.Combine(folder, "server"));
+		string tables = Path.Combine(folder, "definitions");
+		Directory.CreateDirectory(tables);
+		foreach (string file in Directory.GetFiles(server.DefinitionsFolder))
+			File.WriteAllText(Path.Combine(tables, Path.GetFileName(file)), File.ReadAllText(file).Replace("127.0.0.1:8080", "127.0.0.1:" + server.Port));
+		server.DefinitionsFolder = tables;
+		server.Start();
+		Device device = new Device(server).Boot();
+		string picture = ResourceManager.Instance.getFileLocationForDownloadedFileByName("127.0.0.1:" + server.Port + "/ads/interstitial.png");
+		Assert.True(device.RunUntil(() => File.Exists(picture) && new FileInfo(picture).Length > 0));
+		return device;
+	}
+
+	// One level at a time, as the cheat menu's level button gives it.
+	static void LevelUpTo(int level)
+	{
+		while (AccountManager.Instance.Level < level)
+		{
+			AccountManager.Instance.AddExperience(AccountManager.Instance.LevelUpExperienceRequired - AccountManager.Instance.Experience);
+			AccountManager.Instance.UpdateExperience(true);
+		}
+	}
+
+	// What a district's HUD does once it has come in (its scene's HUD is not written whole here); the ad popup shown.
+	static InterstitialPopup Offer(Device device)
+	{
+		InterstitialManager.Instance.showInterstitialOpportunity();
+		device.Run(0.1f);
+		return UnityEngine.Object.FindObjectOfType(typeof(InterstitialPopup)) as InterstitialPopup;
+	}
+
+	static void Close(Device device, InterstitialPopup popup)
+	{
+		Assert.NotNull(popup);
+		device.Run(GameDataManager.Instance.floatConstants["TIME_BEFORE_X_BUTTON_POPS_UP"] + 0.2f);
+		popup.xButton.SendMessage("OnButtonClicked");
+		device.Run(0.1f);
+		Assert.Null(UnityEngine.Object.FindObjectOfType(typeof(InterstitialPopup)));
+	}
+
+	[Fact]
+	public void AtTheLevelForAdsAnOfferShowsTheHouseAdAndItsXClosesIt()
+	{
+		using (Device device = AdDevice())
+		{
+			LevelUpTo(GameDataManager.Instance.integerConstants["MIN_LEVEL_TO_START_INTERSTITIALS"]);
+			InterstitialPopup popup = Offer(device);
+			Assert.Equal(1, popup.imageDisplay.renderer.material.mainTexture.width); // the host's 1x1 picture, read from the phone
+			Close(device, popup);
+		}
+	}
+
+	// Below the level an offer shows nothing and counts nothing. At it, an ad shows; the offers after it are skipped
+	// until as many as the throttle says have passed, or until the time between ads has.
+	[Fact]
+	public void AnAdWaitsForItsLevelThenForTheOffersOrTheTimeBetweenAds()
+	{
+		using (Device device = AdDevice())
+		{
+			PlayerStateManager.PersistantData data = PlayerStateManager.Instance.Data;
+			Assert.Null(Offer(device));
+			Assert.Equal(0, data.skippedOpportunitiesSinceShownInterstitial);
+
+			LevelUpTo(GameDataManager.Instance.integerConstants["MIN_LEVEL_TO_START_INTERSTITIALS"]);
+			Close(device, Offer(device));
+			int offers = GameDataManager.Instance.integerConstants["OPPORTUNITIES_BETWEEN_INTERSTITIAL_DISPLAY"];
+			for (int i = 1; i <= offers; i++)
+			{
+				Assert.Null(Offer(device));
+				Assert.Equal(i, data.skippedOpportunitiesSinceShownInterstitial);
+			}
+			Close(device, Offer(device));
+			Assert.Equal(0, data.skippedOpportunitiesSinceShownInterstitial);
+
+			Assert.Null(Offer(device));
+			data.lastTimeShownInterstitial -= GameDataManager.Instance.integerConstants["SECONDS_BETWEEN_INTERSTITIAL_DISPLAY"];
+			Close(device, Offer(device));
+		}
+	}
+}
