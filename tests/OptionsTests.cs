@@ -4,19 +4,23 @@ using Xunit;
 // The city HUD's menus: Options (sound and music kept across starts) and, in a developer's configuration, the cheat menu.
 public class OptionsTests
 {
-	// A button of the city view's HUD. The rest of the HUD's Start needs the city scene, so the HUD stays disabled; the
-	// button's click reaches it as a message reaches a disabled script.
-	internal static GUIButton CityHudButton(Device device, string name)
+	// Booted (or started again) to the city view as Scenes.InCity boots: its level holds the city's scene and HUD.
+	static Device InCity(Device device)
 	{
-		Assert.True(device.RunUntil(() => Application.loadedLevelName == "cityView"));
-		CityHUD hud = new GameObject("CityHUD").AddComponent<CityHUD>();
-		hud.enabled = false;
-		return FirstScene.Child(hud.gameObject, name).AddComponent<GUIButton>();
+		Scenes.Holds("cityView", () => Scenes.City());
+		device.Boot();
+		Assert.True(device.RunUntil(() => HUD.Instance != null && HUD.Instance is CityHUD));
+		return device;
+	}
+
+	internal static void Tap(Component screen, string button)
+	{
+		ComplexGuiUtilities.FindRecursively(screen.transform, button).SendMessage("OnButtonClicked");
 	}
 
 	static OptionsPopup OpenOptions(Device device)
 	{
-		CityHudButton(device, "btn_settings").SendMessage("OnButtonClicked");
+		Tap(HUD.Instance, "btn_settings");
 		device.Run(0.2f);
 		return (OptionsPopup)Object.FindObjectOfType(typeof(OptionsPopup));
 	}
@@ -24,7 +28,7 @@ public class OptionsTests
 	[Fact]
 	public void TheSoundAndMusicTogglesAreKeptAfterARestart()
 	{
-		using (Device device = new Device().Boot())
+		using (Device device = InCity(new Device()))
 		{
 			OptionsPopup options = OpenOptions(device);
 			Assert.True(options.sfxButton.IsOn && options.musicButton.IsOn);
@@ -32,14 +36,14 @@ public class OptionsTests
 			options.musicButton.SendMessage("OnButtonClicked");
 			Assert.Equal(0f, SoundManager.Instance.GetEffectsVolume());
 			Assert.Equal(0f, SoundManager.Instance.getMusicVolume());
-			ComplexGuiUtilities.FindRecursively(options.transform, "btn_back").SendMessage("OnButtonClicked");
+			Tap(options, "btn_back");
 			device.Run(0.2f);
 			Assert.Null(Object.FindObjectOfType(typeof(OptionsPopup)));
 
 			// Closed, its calls in flight answered, and started again on the same device.
 			device.Quit();
 			Assert.True(device.RunUntil(() => !EngineLoop.RequestsPending));
-			using (Device again = new Device(device).Boot())
+			using (Device again = InCity(new Device(device)))
 			{
 				Assert.Equal(0f, SoundManager.Instance.GetEffectsVolume());
 				options = OpenOptions(again);
@@ -53,26 +57,22 @@ public class OptionsTests
 	[Fact]
 	public void WithCheatModeOnTheCheatButtonOpensTheCheatMenuAndItsButtonsGrant()
 	{
-		using (Device device = new Device().Boot())
+		using (Device device = new Device())
 		{
-			ConfigurationManager.Instance.cheatModeEnabled = true; // a developer's configuration
-			GUIButton cheat = CityHudButton(device, "btn_cheat");
-			cheat.GetComponentInParent<CityHUD>().cheatButton = cheat.gameObject;
-			cheat.SendMessage("OnButtonClicked");
+			// A developer's configuration; the README's start stays production, where the city's HUD drops the button.
+			Scenes.Holds("cityView", () => ConfigurationManager.Instance.cheatModeEnabled = true);
+			InCity(device);
+			Tap(HUD.Instance, "btn_cheat");
 			device.Run(0.2f);
 			CheatMenu menu = (CheatMenu)Object.FindObjectOfType(typeof(CheatMenu));
-			System.Action<string> tap = name => ComplexGuiUtilities.FindRecursively(menu.transform, name).SendMessage("OnButtonClicked");
 
 			AccountManager account = AccountManager.Instance;
 			int coins = account.Coins, bricks = account.Bricks, tickets = account.Tickets, level = account.Level;
-			tap("coinsButton");
-			tap("bricksButton");
-			tap("ticketsButton");
-			tap("levelButton");
-			tap("missionChanceButton");
+			foreach (string button in new[] { "coinsButton", "bricksButton", "ticketsButton", "levelButton", "missionChanceButton" })
+				Tap(menu, button);
 			Assert.Equal(new[] { coins + 1000000, bricks + 250000, tickets + 50, level + 1, 5 },
 				new[] { account.Coins, account.Bricks, account.Tickets, account.Level, account.MissionChance });
-			tap("closeButton");
+			Tap(menu, "closeButton");
 			device.Run(0.2f);
 			Assert.Null(Object.FindObjectOfType(typeof(CheatMenu)));
 		}

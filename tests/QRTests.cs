@@ -12,21 +12,16 @@ public class QRTests
 		device.Run(0.3f);
 	}
 
-	static void Tap(GameObject screen, string button)
-	{
-		ComplexGuiUtilities.FindRecursively(screen.transform, button).SendMessage("OnButtonClicked");
-	}
-
 	[Fact]
 	public void TwoNewCodesAddTheirTicketsAndShowTheirSuccessScreensInTurn()
 	{
-		using (Device device = new Device().Boot())
+		using (Device device = Scenes.InCity())
 		{
-			OptionsTests.CityHudButton(device, "btn_scanQRcode").SendMessage("OnButtonClicked");
+			OptionsTests.Tap(HUD.Instance, "btn_scanQRcode");
 			device.Run(0.2f);
 			CodeScanIntroMenu intro = (CodeScanIntroMenu)Object.FindObjectOfType(typeof(CodeScanIntroMenu));
 			Assert.Equal(AccountManager.Instance.Tickets.ToString(), intro.ticketDisplay.text);
-			Tap(intro.gameObject, "btn_scan");
+			OptionsTests.Tap(intro, "btn_scan");
 			device.Run(0.2f);
 			// The first scan shows the tutorial; a tap on it opens the phone's scanner.
 			GameObject.Find("QRTutorialPopup").SendMessage("OnButtonClicked");
@@ -40,7 +35,7 @@ public class QRTests
 			Assert.Equal(tickets + 1 + 3, AccountManager.Instance.Tickets);
 			CodeScannedSuccesfullyMenu success = (CodeScannedSuccesfullyMenu)Object.FindObjectOfType(typeof(CodeScannedSuccesfullyMenu));
 			Assert.Equal("City Collection 1 Tickets Awarded", success.newTextToDisplayTextProcessor.Text);
-			Tap(success.gameObject, "btn_close");
+			OptionsTests.Tap(success, "btn_close");
 			device.Run(0.3f);
 			success = (CodeScannedSuccesfullyMenu)Object.FindObjectOfType(typeof(CodeScannedSuccesfullyMenu));
 			Assert.Equal("Golden Collection 3 Tickets Awarded", success.newTextToDisplayTextProcessor.Text);
@@ -56,14 +51,14 @@ public class QRTests
 		{
 			Assert.True(device.RunUntil(() => Application.loadedLevelName == "cityView"));
 			Scan(device, "QR-BANK-0001");
-			Tap(GameObject.Find("CodeScannedSuccesfullyMenu"), "btn_close");
+			OptionsTests.Tap(GameObject.Find("CodeScannedSuccesfullyMenu").transform, "btn_close");
 			int tickets = AccountManager.Instance.Tickets;
 
 			Scan(device, "QR-BANK-0001");
 			Scan(device, "QR-UNKNOWN");
 			Assert.NotNull(GameObject.Find("CodeAlreadyScannedMenu"));
 			Assert.Null(GameObject.Find("CodeFailedToScanMenu"));
-			Tap(GameObject.Find("CodeAlreadyScannedMenu"), "btn_close");
+			OptionsTests.Tap(GameObject.Find("CodeAlreadyScannedMenu").transform, "btn_close");
 			device.Run(0.3f);
 			Assert.Null(GameObject.Find("CodeFailedToScanMenu"));
 
