@@ -4,6 +4,8 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Diagnostics;
+using System.Threading;
 using ServerStandIn;
 using UnityEngine;
 
@@ -43,17 +45,27 @@ public sealed class Device : IDisposable
 
 	public void Run(float seconds)
 	{
-		for (float t = 0; t < seconds; t += 1f / 30f)
-		{
-			EngineLoop.Step(1f / 30f);
-			Server.Advance(1f / 30f);
-		}
+		for (float t = 0; t < seconds; t += 1f / 30f) Frame();
 	}
 
-	// The frames run faster than time passes; the server's clock moves on with them.
 	public bool RunUntil(Func<bool> condition, float seconds = 20f)
 	{
-		return EngineLoop.RunUntil(() => { Server.Advance(1f / 30f); return condition(); }, 1f / 30f, seconds);
+		Stopwatch clock = Stopwatch.StartNew();
+		while (!condition())
+		{
+			if (clock.Elapsed.TotalSeconds >= seconds) return false;
+			Frame();
+		}
+		return true;
+	}
+
+	// The frames run faster than time passes: the calls made in a frame are answered before the next, and the server's
+	// clock moves on with the frames.
+	void Frame()
+	{
+		EngineLoop.Step(1f / 30f);
+		Server.Advance(1f / 30f);
+		for (int i = 0; i < 2000 && EngineLoop.RequestsPending; i++) Thread.Sleep(1);
 	}
 
 	// Closing the game ends the analytics session, which sends what it holds.

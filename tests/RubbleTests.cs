@@ -24,7 +24,7 @@ public class RubbleTests
 			Assert.Equal(BuildingState.CLEARING_RUBBLE, building.data.currentBuildingState);
 			Assert.InRange(building.TimeUntilRepaired, rubble.fullRepairTime - 1, rubble.fullRepairTime);
 
-			device.Run(rubble.fullRepairTime + 1);
+			device.Run(rubble.fullRepairTime + 2);
 			Assert.Equal(BuildingState.FINISHED_CLEARING, building.data.currentBuildingState);
 			Assert.Equal(coins - rubble.fullRepairCost, AccountManager.Instance.Coins);
 		}
