@@ -1,4 +1,5 @@
-// Stands in for Unity's legacy Animation: real bookkeeping of clips and their states; nothing moves.
+// Stands in for Unity's legacy Animation: real bookkeeping of clips and their states, the default clip played when the
+// object becomes active (playAutomatically), and the clips' events sent as the play passes them; nothing moves.
 using System.Collections;
 using System.Collections.Generic;
 
@@ -12,6 +13,21 @@ namespace UnityEngine
 		public WrapMode wrapMode;
 		List<AnimationState> states;
 		int statesOwner;
+
+		// The states playing clips with events; their events are sent once a frame, after Update, as Unity samples.
+		internal static readonly List<AnimationState> withEvents = new List<AnimationState>();
+
+		internal static void RunEvents()
+		{
+			foreach (AnimationState s in withEvents.ToArray())
+				if (!s.FireEvents()) withEvents.Remove(s);
+		}
+
+		// playAutomatically: the default clip starts when the object becomes active.
+		internal void Activated()
+		{
+			if (enabled && playAutomatically && clip != null) Play(clip.name);
+		}
 
 		// The states of the default clip, and the listed clips (this object's own after a copy).
 		List<AnimationState> States()

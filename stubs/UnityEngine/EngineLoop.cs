@@ -18,7 +18,8 @@ namespace UnityEngine
 		static double fixedTime;
 
 		// One frame: level loads, pending Starts, FixedUpdate (once per fixedDeltaTime of game time passed, as Unity
-		// does, at most 20), Update, invokes and coroutines, LateUpdate, end of frame, then the destroys that are due.
+		// does, at most 20), Update, invokes and coroutines, animation events, LateUpdate, end of frame, then the
+		// destroys that are due.
 		public static void Step(float deltaTime)
 		{
 			Time.frameCount++;
@@ -40,6 +41,7 @@ namespace UnityEngine
 			Scene.Each("Update");
 			Scene.RunInvokes();
 			Scene.ResumeRoutines(Scene.Update);
+			Animation.RunEvents();
 			Scene.Each("LateUpdate");
 			Scene.ResumeRoutines(Scene.EndOfFrame);
 			Scene.RunDestroys();

@@ -115,7 +115,8 @@ namespace UnityEngine
 		}
 
 		// A view: {"name", "active", "tag", "layer", "components": [{"type", "fields": {...}}], "children": [...]},
-		// built into an inactive template outside the scene.
+		// built into an inactive template outside the scene. A field that holds an object names a child by its path, or
+		// another view by its Resources path (a prefab that this one points at).
 		static GameObject View(string path, string file)
 		{
 			JsonElement e;
@@ -188,8 +189,18 @@ namespace UnityEngine
 			{
 				string p = v.GetString();
 				Transform t = p == "." ? root.transform : root.transform.Find(p);
+				// Not a child: another view, a prefab that this one points at.
+				GameObject other = t == null && p.Contains("/") ? Load(p, typeof(GameObject)) as GameObject : null;
+				if (other != null) return type == typeof(GameObject) ? (object)other : other.GetComponent(type);
 				if (t == null) { Debug.LogWarning("View " + root.name + ": no child " + p); return null; }
 				return type == typeof(GameObject) ? (object)t.gameObject : t.gameObject.GetComponent(type);
+			}
+			// Art written in the view, e.g. a clip with its length and events: {"name": ..., "length": ..., "events": [...]}.
+			if (typeof(Object).IsAssignableFrom(type) && v.ValueKind == JsonValueKind.Object)
+			{
+				Object o = (Object)Activator.CreateInstance(type, true);
+				foreach (JsonProperty p in v.EnumerateObject()) SetMember(o, p.Name, p.Value, root);
+				return o;
 			}
 			if (typeof(Object).IsAssignableFrom(type)) return Load(v.GetString(), type);
 			if (type == typeof(string)) return v.ValueKind == JsonValueKind.String ? v.GetString() : v.GetRawText();

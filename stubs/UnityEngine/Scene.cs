@@ -194,6 +194,7 @@ namespace UnityEngine
 			foreach (GameObject g in gos)
 				foreach (Component c in g.components.ToArray())
 				{
+					if (c is Animation && active && g.activeInHierarchy && !c.destroyed) ((Animation)c).Activated();
 					MonoBehaviour mb = c as MonoBehaviour;
 					if (ReferenceEquals(mb, null) || mb.destroyed) continue;
 					if (!active) mb.Deactivate(true);
@@ -415,6 +416,7 @@ namespace UnityEngine
 			foreach (GameObject g in objects) MarkDestroyed(g);
 			foreach (Coroutine c in routines) c.done = true;
 			objects.Clear(); behaviours.Clear(); routines.Clear(); invokes.Clear(); pendingDestroy.Clear(); pendingLoads.Clear(); levels.Clear();
+			Animation.withEvents.Clear();
 		}
 
 		// Instantiate: copies the tree and its components' fields; references inside the tree point at the copies.
