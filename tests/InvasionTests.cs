@@ -1,0 +1,214 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// Fighting an invasion from a district: the pre-battle popup, the fight, the victory and failure popups, the retry.
+// Physics is a stand-in: where the game waits for a collision, the test sends the trigger the collision would.
+public class InvasionTests
+{
+	static string Queue(Device device)
+	{
+		return Path.Combine(device.Server.AccountFolder(SystemInfo.deviceUniqueIdentifier + "@guest"), "modifications.json");
+	}
+
+	// A player past the first-time tutorial, as the operator sets one up on the server: a reset that skips it.
+	static Device Veteran()
+	{
+		Device device = new Device();
+		ServerDataTests.SignIn(device.Server, SystemInfo.deviceUniqueIdentifier + "@guest");
+		File.WriteAllText(Queue(device), "[{\"name\":\"SKIP_FTUE\",\"value\":true,\"operation\":\"RESET\"}]");
+		device.Boot();
+		Assert.True(device.RunUntil(() => TutorialManager.Instance.hasSeenTutorial(TutorialManager.TUTORIAL_STEPS.TUTORIAL_COMPLETE)));
+		return device;
+	}
+
+	// The same phone started again, once the operator has queued a change to its account.
+	static Device Restart(Device before, string name, int value)
+	{
+		before.Quit();
+		Assert.True(before.RunUntil(() => !EngineLoop.RequestsPending, 5f));
+		File.WriteAllText(Queue(before), "[{\"name\":\"" + name + "\",\"value\":" + value + ",\"operation\":\"SET\"}]");
+		Device device = new Device(before).Boot();
+		Assert.True(device.RunUntil(() => !File.Exists(Queue(device))));
+		return device;
+	}
+
+	// Into a district as the game enters one (Scenes.InDistrict, for a device already booted); its MapManager points at
+	// the shooting HUD prefab.
+	static void EnterDistrict(Device device, string district, System.Action<MapManager> build = null)
+	{
+		Assert.True(device.RunUntil(() => Application.loadedLevelName == "cityView"));
+		string level = GameDataManager.Instance.districts[district].sceneName;
+		Scenes.Holds(level, () => Scenes.District(district, map =>
+		{
+			map.gameHUD = Scenes.Load("ShootingHUD");
+			if (build != null) build(map);
+		}));
+		SceneManager.Instance.OnLoadScene(level);
+		Assert.True(device.RunUntil(() => MapManager.Instance != null && MapManager.Instance.name == district
+			&& HUD.Instance != null && HUD.Instance is MapCustomizationHud && HUD.Instance.gameObject.activeInHierarchy));
+	}
+
+	// A popup that has come in.
+	static T Shown<T>(Device device) where T : Component
+	{
+		Assert.True(device.RunUntil(() => Object.FindObjectOfType(typeof(T)) != null, 10f));
+		device.Run(0.5f);
+		return (T)Object.FindObjectOfType(typeof(T));
+	}
+
+	// The pre-battle popup's start, and the fight until the invasion's first enemies are out.
+	static Zombie[] Fight(Device device)
+	{
+		Shown<PreBattlePopup>(device).startBattleButton.SendMessage("OnButtonClicked");
+		Assert.True(device.RunUntil(() => MapManager.Shooting && Enemies().Length > 0));
+		device.Run(2f);
+		return Enemies();
+	}
+
+	static Zombie[] Enemies()
+	{
+		return RegimentRunner.Instance.spawnRoot.GetComponentsInChildren<Zombie>();
+	}
+
+	// An enemy's hit, as Zombie.OnTryAttack sends it.
+	static void Hit(GameObject target, Zombie enemy, float damage)
+	{
+		target.SendMessage("OnTakeDamage", new DamageEvent(DamageEvent.DamageSourceType.ENEMY_NORMAL, enemy.enemyData.id, damage, enemy.gameObject, enemy.transform.position));
+	}
+
+	// A finger on the shooting HUD's fire button, which its camera sees.
+	static void Touch(ShootingHUD hud, TouchPhase phase)
+	{
+		Vector3 at = hud.hudCamera.WorldToScreenPoint(hud.fireBtn.transform.position);
+		Input.touches = new[] { new UnityEngine.Touch { fingerId = 1, position = new Vector2(at.x, at.y), phase = phase } };
+	}
+
+	[Fact]
+	public void AStoryInvasionWonShowsTheVictoryAndCreditsItsRewards()
+	{
+		using (Device device = Veteran())
+		{
+			EnterDistrict(device, "policeDistrict");
+			MissionData mission = MissionManager.Instance.getCurrentStoryMissionData();
+			AccountManager account = AccountManager.Instance;
+			int chances = account.MissionChance, coins = account.Coins, bricks = account.Bricks, tokens = account.Tokens, xp = account.Experience;
+
+			// The story list's play button starts the story invasion; the pre-battle popup shows the kreon and the items.
+			MapManager.Instance.StartStoryInvasion();
+			PreBattlePopup popup = Shown<PreBattlePopup>(device);
+			Assert.Equal(DravotixManager.Instance.GetCurrentDravotixData().displayName, popup.currentDravotixName.Text);
+			Assert.Equal(AccountManager.Instance.EquippedConsumables, popup.consumableButtons.Select(b => b.currentConsumable.id));
+			Zombie[] enemies = Fight(device);
+			Assert.Equal(chances - 1, AccountManager.Instance.MissionChance);
+
+			// The fire button held, the player's gun fires; its darts land on one enemy after another until the kills leave
+			// pickups (coins, bricks, tokens by the enemies' loot), which the player walks over.
+			ShootingHUD hud = (ShootingHUD)HUD.Instance;
+			Touch(hud, TouchPhase.Began);
+			device.Run(1f / 30f);
+			Touch(hud, TouchPhase.Stationary);
+			HashSet<Bullet> landed = new HashSet<Bullet>();
+			RewardPickup[] drops = new RewardPickup[0];
+			int killed = 0;
+			for (; drops.Length == 0; killed++)
+			{
+				Zombie enemy = Enemies().First();
+				Assert.True(device.RunUntil(() =>
+				{
+					foreach (Bullet dart in Object.FindObjectsOfType(typeof(Bullet)))
+						if (enemy != null && landed.Add(dart)) dart.SendMessage("OnTriggerEnter", enemy.collider);
+					return enemy == null;
+				}, 60f));
+				device.Run(0.1f);
+				drops = Object.FindObjectsOfType(typeof(RewardPickup)).Where(r => r is RewardCoins || r is RewardBrick || r is RewardToken).Cast<RewardPickup>().ToArray();
+			}
+			Input.touches = new UnityEngine.Touch[0];
+			Assert.Equal(killed, RegimentRunner.Instance.enemiesKilledDuringInvasion);
+			foreach (RewardPickup drop in drops)
+				drop.SendMessage("OnTriggerEnter", PlayerCharacter.Instance.collider);
+			RegimentRunner fight = RegimentRunner.Instance;
+			Assert.True(fight.coinsGainedDuringInvasion + fight.bricksGainedDuringInvasion + fight.tokensGainedDuringInvasion > 0);
+			Assert.Equal(coins + fight.coinsGainedDuringInvasion, AccountManager.Instance.Coins);
+			Assert.Equal(bricks + fight.bricksGainedDuringInvasion, AccountManager.Instance.Bricks);
+
+			// The invasion runs out its time with the player standing: it is won, the player escapes, the victory shows.
+			VictoryPopup victory = Shown<VictoryPopup>(device);
+			Assert.Equal(GameDataManager.Instance.invasions[mission.getObjective().invasionId].finishDescription, victory.newspaperTitle.Text);
+			Assert.True(MissionManager.Instance.hasCompleted(mission.id));
+			// The victory's tokens are credited with those picked up.
+			Assert.Equal(tokens + fight.tokensGainedDuringInvasion, AccountManager.Instance.Tokens);
+			Assert.True(AccountManager.Instance.Tokens > tokens);
+			device.Run(10f);
+			WinLoseIncrement results = victory.GetComponent<WinLoseIncrement>();
+			Assert.Equal(killed.ToString(), results.enemiesKilledBoxTextProcessor.Text);
+			// Its finish credits the experience it counted up, and the fight's end is reported.
+			victory.finishBtn.SendMessage("OnButtonClicked");
+			Assert.Equal(xp + int.Parse(results.xpGainedTextProcessor.Text), AccountManager.Instance.Experience);
+			Assert.True(AccountManager.Instance.Experience > xp);
+			device.Quit();
+			Assert.True(device.RunUntil(() => device.AnalyticsEvents().Contains("defence_ended")));
+		}
+	}
+
+	[Fact]
+	public void AFinishedFightAsksForARatingAtLevelSixButNotAtSeven()
+	{
+		using (Device veteran = Veteran())
+		using (Device six = Restart(veteran, "LEVEL", 6))
+		{
+			Assert.Equal(1, LostFightAsks(six));
+			using (Device seven = Restart(six, "LEVEL", 7))
+			{
+				Assert.Equal(0, LostFightAsks(seven));
+				// Each finish reported the fight's end.
+				seven.Quit();
+				Assert.True(seven.RunUntil(() => seven.AnalyticsEvents().Count(e => e == "defence_ended") == 2));
+			}
+		}
+	}
+
+	// A story fight lost (an enemy's hit takes the player's last health) and its failure popup finished: the review
+	// prompts the phone was asked to show.
+	static int LostFightAsks(Device device)
+	{
+		EnterDistrict(device, "policeDistrict");
+		MapManager.Instance.StartStoryInvasion();
+		Zombie enemy = Fight(device)[0];
+		Hit(PlayerCharacter.Instance.gameObject, enemy, PlayerCharacter.Instance.healthPoints);
+		FailurePopup failure = Shown<FailurePopup>(device);
+		int prompts = EtceteraAndroid.ReviewPrompts.Count;
+		failure.transform.Find("btn_Finish").SendMessage("OnButtonClicked");
+		Assert.True(device.RunUntil(() => HUD.Instance is MapCustomizationHud && !PopupManager.Instance.HasPopups()));
+		return EtceteraAndroid.ReviewPrompts.Count - prompts;
+	}
+
+	[Fact]
+	public void AnInvasionsFirstEnemiesAreItsRegimentsEncounterEachFromItsView()
+	{
+		using (Device device = Veteran())
+		{
+			EnterDistrict(device, "bankDistrict");
+			GameDataManager data = GameDataManager.Instance;
+			InvasionData invasion = InvasionManager.Instance.getCurrentInvasionForDistrict("bankDistrict").getInvasionData();
+			HUD.Instance.transform.Find("btn_startbattle").SendMessage("OnButtonClicked");
+			Fight(device);
+			// The initial regiment has come and gone; no swarm yet.
+			Assert.True(device.RunUntil(() => RegimentRunner.Instance.currentRegiments.Count == 0));
+			Assert.Empty(RegimentRunner.Instance.currentSwarms);
+
+			RegSwarmData regiment = data.regSwarms[invasion.initialRegiments[0]].Single();
+			IEnumerable<string> members = data.otherEncounters[regiment.encounterId].SelectMany(e => data.enemyGroups[e.enemyGroupId].enemyIds);
+			Zombie[] enemies = Enemies();
+			Assert.InRange(enemies.Length, regiment.minCount, regiment.maxCount);
+			Assert.InRange(enemies.Select(e => e.enemyData.id).Distinct().Count(), 1, regiment.maxEnemyIDs);
+			foreach (Zombie enemy in enemies)
+			{
+				Assert.Contains(enemy.enemyData.id, members);
+				Assert.Equal(Path.GetFileName(enemy.enemyData.prefabLocation) + "(Clone)", enemy.name);
+			}
+		}
+	}
+}
