@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.Json.Nodes;
 using UnityEngine;
 using Xunit;
 
@@ -183,6 +184,85 @@ public class InvasionTests
 		failure.transform.Find("btn_Finish").SendMessage("OnButtonClicked");
 		Assert.True(device.RunUntil(() => HUD.Instance is MapCustomizationHud && !PopupManager.Instance.HasPopups()));
 		return EtceteraAndroid.ReviewPrompts.Count - prompts;
+	}
+
+	[Fact]
+	public void ARetryIsFreeOnceThenChargesTheCostItShowsAndIsRefusedWithoutTheBricks()
+	{
+		using (Device veteran = Veteran())
+		using (Device device = Restart(veteran, "BRICKS", 7))
+		{
+			EnterDistrict(device, "bankDistrict", map => Sites(Scenes.Plot(map, "plot_01", Building.BUILDING_TYPE.DEFENSE_BUILDING)));
+			// A vault on the plot, as the buy button hands it over.
+			Scenes.Plot("plot_01").installBuilding(GameDataManager.Instance.GetInstallableData("bldg_vault"), true, true);
+			int cost = GameDataManager.Instance.integerConstants["RETRY_BRICKS_COST"];
+			Assert.InRange(cost, 3, 7);
+
+			// The generic invasion, from the build HUD's start button; the first retry shows no cost and takes none.
+			HUD.Instance.transform.Find("btn_startbattle").SendMessage("OnButtonClicked");
+			RetryPopup retry = LostWithTheVaultDamaged(device, Fight(device), "0");
+			Assert.False(retry.retryAmount.gameObject.activeSelf);
+			retry.transform.Find("YesButton").SendMessage("OnButtonClicked");
+			Assert.Equal(7, AccountManager.Instance.Bricks);
+			Assert.True(device.RunUntil(() => MapManager.Shooting && Enemies().Length > 0));
+			// The map as the invasion found it: the vault stands again.
+			Assert.Equal(BuildingState.HEALTHY, Vault().data.currentBuildingState);
+
+			// After a retry, one costs what it shows.
+			retry = LostWithTheVaultDamaged(device, Enemies(), cost.ToString());
+			Assert.Equal(cost.ToString(), retry.retryAmount.Text);
+			retry.transform.Find("YesButton").SendMessage("OnButtonClicked");
+			Assert.Equal(7 - cost, AccountManager.Instance.Bricks);
+			Assert.True(device.RunUntil(() => MapManager.Shooting && Enemies().Length > 0));
+
+			// Without the bricks the cost shows as unaffordable and the retry is refused.
+			retry = LostWithTheVaultDamaged(device, Enemies(), cost.ToString());
+			Assert.Same(retry.cantAffordMaterial, retry.retryAmount.renderer.material);
+			retry.transform.Find("YesButton").SendMessage("OnButtonClicked");
+			device.Run(1f);
+			Assert.Equal(7 - cost, AccountManager.Instance.Bricks);
+			Assert.False(MapManager.Shooting);
+
+			// What was charged is what is reported, once the closing game has sent its events.
+			device.Quit();
+			Assert.True(device.RunUntil(() => RetryCostsReported(device).Length == 2));
+			Assert.Equal(new[] { 0, -cost }, RetryCostsReported(device));
+		}
+	}
+
+	static int[] RetryCostsReported(Device device)
+	{
+		string log = Path.Combine(device.Server.DataFolder, "analytics.log");
+		return !File.Exists(log) ? new int[0] : File.ReadAllLines(log).Where(l => l.Contains(" defence_retry "))
+			.Select(l => (int)JsonNode.Parse(l.Substring(l.IndexOf('{')))["retry_cost"]).ToArray();
+	}
+
+	// The plot's construction and repair sites, as the district's scene holds them.
+	static void Sites(InstallableLocation plot)
+	{
+		plot.stateManager = plot.gameObject.AddComponent<BuildingStates>();
+		plot.stateManager.Repair_Site = FirstScene.Child(plot.gameObject, "Repair_Site");
+		plot.stateManager.Repair_Site.SetActive(false);
+		plot.stateManager.Repair_Site_Anim_Container = FirstScene.Child(plot.stateManager.Repair_Site, "animation");
+		plot.stateManager.Repair_Site_Anim_Container.AddComponent<Animation>().clips = new[] {
+			new AnimationClip { name = "building_birth" }, new AnimationClip { name = "building_death" } };
+	}
+
+	static DamagableBuilding Vault()
+	{
+		return Scenes.Plot("plot_01").currentBuilding.GetComponentInChildren<DamagableBuilding>();
+	}
+
+	// A fight lost with the vault damaged: the failure popup shows the retry's cost and asks whether to retry.
+	static RetryPopup LostWithTheVaultDamaged(Device device, Zombie[] enemies, string shownCost)
+	{
+		Hit(Vault().gameObject, enemies[0], Vault().data.currentHealth / 2f);
+		Assert.NotEqual(BuildingState.HEALTHY, Vault().data.currentBuildingState);
+		Hit(PlayerCharacter.Instance.gameObject, enemies[0], PlayerCharacter.Instance.healthPoints);
+		FailurePopup failure = null;
+		Assert.True(device.RunUntil(() => (failure = (FailurePopup)Object.FindObjectOfType(typeof(FailurePopup))) != null && failure.upCostText.Text != ""));
+		Assert.Equal(shownCost, failure.upCostText.Text);
+		return Shown<RetryPopup>(device);
 	}
 
 	[Fact]

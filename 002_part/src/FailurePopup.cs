@@ -166,8 +166,8 @@ public class FailurePopup : MonoBehaviour {
 	 	RetryPopup newPopup = RetryPopup.makeNewPopupNoLocalizing(retryTitle, retryText, RETRYText, CANCELText);
 		newPopup.yesButtonPressed += delegate {
 			
-			// Affordability is checked against retryAmnt, which is 0 when isRetry was false, so
-			// that check always passes while the charge above still uses the full constant.
+			// Affordability is checked against retryAmnt, the cost the button showed: 0 when
+			// isRetry was false.
 			if(AccountManager.Instance.CanAffordBricksCost(retryAmnt))
 			{
 				//this makes sure that the data is there for use by player state manager
@@ -194,9 +194,8 @@ public class FailurePopup : MonoBehaviour {
 				}
 		
 				MapManager.Instance.OnSwitchMode(MapMode.Shooting);
-				// The charge reads RETRY_BRICKS_COST directly rather than retryAmnt, so it is
-				// taken even when isRetry was false and the button showed 0.
-				AccountManager.Instance.UpdateBricks(-GameDataManager.Instance.integerConstants["RETRY_BRICKS_COST"], true);
+				// The charge is the cost shown and checked, retryAmnt.
+				AccountManager.Instance.UpdateBricks(-retryAmnt, true);
 				
 				//Force this out for all of the installable locations to make sure they are ready to use
 				foreach(InstallableLocation installable in installables)
@@ -206,7 +205,7 @@ public class FailurePopup : MonoBehaviour {
 					installable.stateManager.ShiftFromRepair();
 				}
 				
-				UnityAgapPlugin.Instance.SendGeneralEvent("defence_retry", new Dictionary<string,object>{{"defence_number", (PlayerStateManager.Instance.GetDataMapper().defenceNumber())}, {"retry_cost",(-GameDataManager.Instance.integerConstants["RETRY_BRICKS_COST"])}, {"story_mission", MissionManager.Instance.getCurrentStoryMissionData().id}});
+				UnityAgapPlugin.Instance.SendGeneralEvent("defence_retry", new Dictionary<string,object>{{"defence_number", (PlayerStateManager.Instance.GetDataMapper().defenceNumber())}, {"retry_cost",(-retryAmnt)}, {"story_mission", MissionManager.Instance.getCurrentStoryMissionData().id}});
 				
 				RegimentRunner.Instance.clearSliceData();
 				

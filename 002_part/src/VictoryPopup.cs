@@ -47,8 +47,8 @@ public class VictoryPopup : MonoBehaviour
 
 		winLoseIncrement = GetComponent<WinLoseIncrement>();
 
-		// Showing a cost of 0 unless this is a retry; the cost actually charged is always
-		// RETRY_BRICKS_COST.
+		// Showing a cost of 0 unless this is a retry; the retry prompt checks and charges the cost
+		// shown.
 		if(!AccountManager.Instance.isRetry)
 		{
 			retryAmnt = 0;
@@ -132,7 +132,7 @@ public class VictoryPopup : MonoBehaviour
 					MapManager.Instance.OnSwitchMode(MapMode.Shooting);
 
 					// Bricks are charged only after the restore and mode switch have been done.
-					AccountManager.Instance.UpdateBricks(-GameDataManager.Instance.integerConstants["RETRY_BRICKS_COST"], true);
+					AccountManager.Instance.UpdateBricks(-retryAmnt, true);
 
 					// Runs after the mode switch, once every location has been re-initialised.
 					foreach(InstallableLocation l in installableLocationArray)
@@ -142,7 +142,7 @@ public class VictoryPopup : MonoBehaviour
 
 					UnityAgapPlugin.Instance.SendGeneralEvent("defence_retry", new Dictionary<string, object>(){
 						{"defence_number", PlayerStateManager.Instance.GetDataMapper().defenceNumber()},
-						{"retry_cost", -GameDataManager.Instance.integerConstants["RETRY_BRICKS_COST"]},
+						{"retry_cost", -retryAmnt},
 						{"story_mission", MissionManager.Instance.getCurrentStoryMissionData().id}
 					});
 
