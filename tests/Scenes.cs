@@ -52,12 +52,18 @@ public static class Scenes
 	// district's scene.
 	public static Device InDistrict(string district, System.Action<MapManager> build = null)
 	{
-		Device device = new Device().Boot();
+		return InDistrict(new Device(), district, build);
+	}
+
+	// The same for a device not started yet (started again, or with changes queued for it on its server).
+	public static Device InDistrict(Device device, string district, System.Action<MapManager> build = null)
+	{
+		device.Boot();
 		Assert(device.RunUntil(() => Application.loadedLevelName == "cityView"));
 		string level = GameDataManager.Instance.districts[district].sceneName;
 		Holds(level, () => District(district, build));
 		SceneManager.Instance.OnLoadScene(level);
-		Assert(device.RunUntil(() => HUD.Instance is MapCustomizationHud && HUD.Instance.gameObject.activeInHierarchy));
+		Assert(device.RunUntil(() => HUD.Instance is MapCustomizationHud && HUD.Instance != null && HUD.Instance.gameObject.activeInHierarchy));
 		return device;
 	}
 

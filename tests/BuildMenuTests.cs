@@ -1,0 +1,218 @@
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// Building on a district's plots through the plot's menu (BuyOnSpotMenu), the building's timers and their brick speed-up;
+// the district entered as the game enters it.
+public class BuildMenuTests
+{
+	static int Coins { get { return AccountManager.Instance.Coins; } }
+	static int Bricks { get { return AccountManager.Instance.Bricks; } }
+
+	static InstallableData Data(string id) { return GameDataManager.Instance.GetInstallableData(id); }
+
+	static System.Collections.Generic.Dictionary<string, string> MapState { get { return PlayerStateManager.Instance.Data.map_state_storage; } }
+
+	static DamagableBuilding Built(string plot) { return Scenes.Plot(plot).currentBuilding.GetComponent<DamagableBuilding>(); }
+
+	// The tap on a free plot opens its menu, which fills its scroller with a card for each building it offers.
+	static BuyOnSpotMenuScript Menu(Device device, string plot)
+	{
+		Scenes.Plot(plot).SendMessage("OnButtonClicked");
+		device.Run(1f);
+		return (BuyOnSpotMenuScript)Object.FindObjectOfType(typeof(BuyOnSpotMenuScript));
+	}
+
+	static string[] Cards(BuyOnSpotMenuScript menu)
+	{
+		return menu.purchasableItemsScroller.Entries.Select(e => e.GetComponent<InstallableOptionDisplayScript>().installableData.id).ToArray();
+	}
+
+	// A card's buy button tapped; the menu closes.
+	static void Buy(Device device, BuyOnSpotMenuScript menu, string id)
+	{
+		InstallableOptionDisplayScript card = menu.purchasableItemsScroller.Entries.Select(e => e.GetComponent<InstallableOptionDisplayScript>()).First(c => c.installableData.id == id);
+		card.buyButton.SendMessage("OnButtonClicked");
+		device.Run(0.5f);
+	}
+
+	// The operator's changes to this device's account (the server's queue), which the game takes at its next start.
+	static void Queue(Device device, string changes)
+	{
+		string user = SystemInfo.deviceUniqueIdentifier + "@guest";
+		if (device.Server.AccountFolder(user) == null) ServerDataTests.SignIn(device.Server, user);
+		File.WriteAllText(Path.Combine(device.Server.AccountFolder(user), "modifications.json"), changes);
+	}
+
+	// A player past the tutorial, as the operator makes one: a RESET that skips it (level 5, every tutorial seen, the
+	// starting coins and bricks), then the changes given, taken at the next start.
+	static Device Veteran(string then = null)
+	{
+		Device device = new Device();
+		Queue(device, "[{\"name\":\"SKIP_FTUE\",\"value\":true,\"operation\":\"RESET\"}]");
+		if (then == null) return device;
+		device.Boot();
+		Assert.True(device.RunUntil(() => TutorialManager.Instance.hasSeenTutorial(TutorialManager.TUTORIAL_STEPS.TUTORIAL_COMPLETE)));
+		Queue(device, then);
+		device.Quit();
+		Assert.True(device.RunUntil(() => !EngineLoop.RequestsPending));
+		return new Device(device);
+	}
+
+	// The HQ store (its treasury, its turret upgrades) opened: that stops at the store's view, which its own issue brings;
+	// the store is put away again.
+	static bool StoreOpened()
+	{
+		GameObject store = GameObject.Find("DravotixStore");
+		if (store == null) return false;
+		Object.DestroyImmediate(store);
+		return true;
+	}
+
+	static BuildingContextHUD Context { get { return ((MapCustomizationHud)HUD.Instance).BuildingContextHUD.GetComponent<BuildingContextHUD>(); } }
+
+	// Two free plots for turrets.
+	static void Turrets(MapManager map)
+	{
+		Scenes.Plot(map, "plot_01", Building.BUILDING_TYPE.TURRET);
+		Scenes.Plot(map, "plot_02", Building.BUILDING_TYPE.TURRET);
+	}
+
+	[Fact]
+	public void ABuildingBoughtThroughThePlotsMenuIsBuiltAndKeptAcrossARestart()
+	{
+		// A new player whom the operator gave coins and the level of the second turret.
+		Device start = new Device();
+		Queue(start, "[{\"name\":\"COINS\",\"value\":1000,\"operation\":\"ADD\"},{\"name\":\"LEVEL\",\"value\":3,\"operation\":\"SET\"}]");
+		using (Device device = Scenes.InDistrict(start, "bankDistrict", Turrets))
+		{
+			int coins = Coins;
+			Buy(device, Menu(device, "plot_01"), "turret_basic");
+			Assert.Null(Object.FindObjectOfType(typeof(BuyOnSpotMenuScript)));
+			Buy(device, Menu(device, "plot_02"), "turret_lightning");
+			Assert.Equal(coins - Data("turret_basic").coinsPrice - Data("turret_lightning").coinsPrice, Coins);
+			DamagableBuilding turret = Built("plot_01"), lightning = Built("plot_02");
+			Assert.Equal("turret_basic", Scenes.Plot("plot_01").currentBuilding.ourData.id);
+			Assert.Equal(BuildingState.CONSTRUCTING, turret.data.currentBuildingState);
+			Assert.Equal(BuildingState.CONSTRUCTING, lightning.data.currentBuildingState);
+
+			Assert.True(device.RunUntil(() => turret.IsWorking && lightning.IsWorking));
+			Assert.Equal(BuildingState.HEALTHY, turret.data.currentBuildingState);
+
+			device.Quit();
+			Assert.True(device.RunUntil(() => !EngineLoop.RequestsPending));
+			using (Device again = Scenes.InDistrict(new Device(device), "bankDistrict", Turrets))
+			{
+				Assert.Equal("turret_basic", Scenes.Plot("plot_01").currentBuilding.ourData.id);
+				Assert.Equal("turret_lightning", Scenes.Plot("plot_02").currentBuilding.ourData.id);
+				Assert.Equal(BuildingState.HEALTHY, Built("plot_01").data.currentBuildingState);
+				Assert.Equal(coins - Data("turret_basic").coinsPrice - Data("turret_lightning").coinsPrice, Coins);
+			}
+		}
+	}
+
+	[Fact]
+	public void ARunningTimerIsFinishedWithBricks()
+	{
+		using (Device device = Scenes.InDistrict(Veteran(), "bankDistrict", map =>
+		{
+			Scenes.Plot(map, "plot_01", Building.BUILDING_TYPE.TURRET);
+			Scenes.Plot(map, "plot_03", Building.BUILDING_TYPE.DEFENSE_BUILDING, "rubble_small");
+		}))
+		{
+			// The bought building's context HUD shows its construction; its finish button offers the speed-up.
+			Buy(device, Menu(device, "plot_01"), "turret_basic");
+			Context.finishBuildButton.SendMessage("OnButtonClicked");
+			device.Run(0.1f);
+			DamagableBuilding turret = Built("plot_01");
+			int bricks = Bricks, price = AccountManager.Instance.GetBrickPriceToSpeedUp(turret.TimeUntilRepaired);
+			FinishNowMenuPopupScript.Instance.transform.Find("btn_confirm").SendMessage("OnButtonClicked");
+			Assert.Equal(bricks - price, Bricks);
+			Assert.Equal(BuildingState.HEALTHY, turret.data.currentBuildingState);
+			device.Run(0.5f);
+
+			// A rubble being cleared: its finish button clears it at once, which frees the plot.
+			Scenes.Plot("plot_03").SendMessage("OnButtonClicked");
+			Context.clearRubbleButton.SendMessage("OnButtonClicked");
+			device.Run(0.1f);
+			Context.rubbleFinishButton.SendMessage("OnButtonClicked");
+			device.Run(0.1f);
+			bricks = Bricks;
+			price = AccountManager.Instance.GetBrickPriceToSpeedUp(Built("plot_03").TimeUntilRepaired);
+			FinishNowMenuPopupScript.Instance.transform.Find("btn_confirm").SendMessage("OnButtonClicked");
+			Assert.Equal(bricks - price, Bricks);
+			Assert.Equal(Building.BUILDING_TYPE.INSTALLABLE_MOUNT, Scenes.Plot("plot_03").currentBuilding.ourType);
+			Assert.Equal("installable_mount", MapState["bankDistrict:plot_03:InstallableLocation"]);
+		}
+	}
+
+	[Fact]
+	public void APlotsMenuOffersWhatThePlotTakesAndNothingIsTakenThatThePlayerCantPay()
+	{
+		using (Device device = Scenes.InDistrict(Veteran("[{\"name\":\"COINS\",\"value\":1000,\"operation\":\"SET\"},{\"name\":\"BRICKS\",\"value\":0,\"operation\":\"SET\"}]"), "bankDistrict", map =>
+		{
+			Scenes.Plot(map, "plot_01", Building.BUILDING_TYPE.DEFENSE_BUILDING);
+			Scenes.Plot(map, "plot_02", Building.BUILDING_TYPE.SUPPLY_BUILDING);
+			Scenes.Plot(map, "plot_03", Building.BUILDING_TYPE.TURRET);
+		}))
+		{
+			// Each plot's menu offers the buildings of its type, on that type's tab.
+			BuyOnSpotMenuScript menu = Menu(device, "plot_03");
+			Assert.Equal(new[] { "turret_basic", "turret_lightning" }, Cards(menu));
+			Assert.Equal("Turrets", menu.tabs.Single(t => t.button.IsOn).name);
+			menu.transform.Find("CloseButton").SendMessage("OnButtonClicked");
+			device.Run(0.5f);
+			menu = Menu(device, "plot_02");
+			Assert.Equal(new[] { "bldg_supplyDepot" }, Cards(menu));
+			menu.transform.Find("CloseButton").SendMessage("OnButtonClicked");
+			device.Run(0.5f);
+			menu = Menu(device, "plot_01");
+			Assert.Equal(new[] { "bldg_vault", "bldg_clinic" }, Cards(menu));
+			Assert.Equal("DefenseBuildings", menu.tabs.Single(t => t.button.IsOn).name);
+
+			// Too few coins: nothing is bought or taken, the treasury is offered.
+			int coins = Coins;
+			Assert.True(coins < Data("bldg_vault").coinsPrice);
+			Buy(device, menu, "bldg_vault");
+			Assert.Equal(coins, Coins);
+			Assert.Equal(Building.BUILDING_TYPE.INSTALLABLE_MOUNT, Scenes.Plot("plot_01").currentBuilding.ourType);
+			Assert.True(StoreOpened());
+			Buy(device, menu, "bldg_clinic");
+			InstallableData clinic = Data("bldg_clinic");
+			Assert.Equal(coins - clinic.coinsPrice, Coins);
+
+			// Too few bricks to finish the construction: nothing is taken, the treasury is offered.
+			Context.finishBuildButton.SendMessage("OnButtonClicked");
+			device.Run(0.1f);
+			FinishNowMenuPopupScript.Instance.transform.Find("btn_confirm").SendMessage("OnButtonClicked");
+			Assert.Equal(0, Bricks);
+			DamagableBuilding building = Built("plot_01");
+			Assert.Equal(BuildingState.CONSTRUCTING, building.data.currentBuildingState);
+			Assert.True(StoreOpened());
+			Assert.True(device.RunUntil(() => building.data.currentBuildingState == BuildingState.HEALTHY));
+
+			// A half-wrecked building: its repair costs the not-destroyed share of the full cost for the damage taken, and
+			// runs its timer; a second repair the coins left don't cover takes nothing.
+			building.SendMessage("OnTakeDamage", new DamageEvent(DamageEvent.DamageSourceType.ENEMY_NORMAL, "enemy", clinic.health / 2f, building.gameObject, Vector3.zero));
+			float discount = GameDataManager.Instance.floatConstants["BUILDING_NOT_DESTROYED_DISCOUNT"];
+			int repair = Mathf.CeilToInt(clinic.fullRepairCost * (1 - discount) / 2f);
+			coins = Coins;
+			Scenes.Plot("plot_01").SendMessage("OnButtonClicked");
+			Context.transform.Find("BuildingContext/btn_repair").SendMessage("OnButtonClicked");
+			Assert.Equal(coins - repair, Coins);
+			Assert.Equal(BuildingState.REPAIRING, building.data.currentBuildingState);
+			Assert.InRange(building.TimeUntilRepaired, clinic.fullRepairTime * (1 - discount) / 2f - 1, clinic.fullRepairTime * (1 - discount) / 2f);
+			Assert.True(device.RunUntil(() => building.data.currentBuildingState == BuildingState.HEALTHY));
+
+			building.SendMessage("OnTakeDamage", new DamageEvent(DamageEvent.DamageSourceType.ENEMY_NORMAL, "enemy", clinic.health / 2f, building.gameObject, Vector3.zero));
+			coins = Coins;
+			Assert.True(coins < repair);
+			Scenes.Plot("plot_01").SendMessage("OnButtonClicked");
+			Context.transform.Find("BuildingContext/btn_repair").SendMessage("OnButtonClicked");
+			Assert.Equal(coins, Coins);
+			Assert.True(building.IsDamaged);
+			Assert.True(StoreOpened());
+		}
+	}
+}
