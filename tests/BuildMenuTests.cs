@@ -3,8 +3,8 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Building on a district's plots through the plot's menu (BuyOnSpotMenu), the building's timers and their brick speed-up;
-// the district entered as the game enters it.
+// Building on a district's plots through the plot's menu (BuyOnSpotMenu), the building's timers and their brick speed-up,
+// and moving a building; the district entered as the game enters it.
 public class BuildMenuTests
 {
 	static int Coins { get { return AccountManager.Instance.Coins; } }
@@ -22,6 +22,16 @@ public class BuildMenuTests
 		Scenes.Plot(plot).SendMessage("OnButtonClicked");
 		device.Run(1f);
 		return (BuyOnSpotMenuScript)Object.FindObjectOfType(typeof(BuyOnSpotMenuScript));
+	}
+
+	// The plot's menu on the building it holds, as the game opens it there (BuildingMenu's buy button, the cancelled
+	// move), with the building's buttons.
+	static BuyOnSpotMenuScript MenuOn(Device device, string plot)
+	{
+		BuyOnSpotMenuScript menu = GameDataManager.menuBuyOnSpot.createGameObjectAndGetComponent<BuyOnSpotMenuScript>();
+		menu.setCurrentBuilding(Scenes.Plot(plot).currentBuilding, Scenes.Plot(plot));
+		device.Run(1f);
+		return menu;
 	}
 
 	static string[] Cards(BuyOnSpotMenuScript menu)
@@ -213,6 +223,68 @@ public class BuildMenuTests
 			Assert.Equal(coins, Coins);
 			Assert.True(building.IsDamaged);
 			Assert.True(StoreOpened());
+		}
+	}
+
+	[Fact]
+	public void AMovedBuildingIsKeptUnderItsNewPlotAndACancelledMoveLeavesIt()
+	{
+		using (Device device = Scenes.InDistrict(Veteran(), "bankDistrict", map =>
+		{
+			Turrets(map);
+			Scenes.Plot(map, "plot_03", Building.BUILDING_TYPE.DEFENSE_BUILDING);
+		}))
+		{
+			Buy(device, Menu(device, "plot_01"), "turret_basic");
+			Building turret = Scenes.Plot("plot_01").currentBuilding;
+			Assert.True(device.RunUntil(() => Built("plot_01").IsWorking));
+
+			// The move starts from the menu; a plot of another type doesn't take the turret, a free turret plot does.
+			MenuOn(device, "plot_01").transform.Find("btn_move").SendMessage("OnButtonClicked");
+			device.Run(0.5f);
+			Assert.NotNull(CancelPopupPrefab.Instance);
+			Scenes.Plot("plot_03").SendMessage("OnButtonClicked");
+			Assert.Same(turret, Scenes.Plot("plot_01").currentBuilding);
+			Scenes.Plot("plot_02").SendMessage("OnButtonClicked");
+			device.Run(0.1f);
+			Assert.Same(turret, Scenes.Plot("plot_02").currentBuilding);
+			Assert.Same(Scenes.Plot("plot_02").installableRoot, turret.transform.parent);
+			Assert.Equal(Building.BUILDING_TYPE.INSTALLABLE_MOUNT, Scenes.Plot("plot_01").currentBuilding.ourType);
+			Assert.Equal("turret_basic", MapState["bankDistrict:plot_02:InstallableLocation"]);
+			Assert.Contains("\"currentBuildingState\":" + (int)BuildingState.HEALTHY, MapState["bankDistrict:plot_02:DamagableBuilding"]);
+			Assert.Equal("installable_mount", MapState["bankDistrict:plot_01:InstallableLocation"]);
+			Assert.DoesNotContain("bankDistrict:plot_01:DamagableBuilding", MapState.Keys);
+			Assert.True(CancelPopupPrefab.Instance == null);
+
+			// The move is over: a tap on a free plot opens its menu again.
+			Menu(device, "plot_01").transform.Find("CloseButton").SendMessage("OnButtonClicked");
+			device.Run(0.5f);
+			Assert.Same(turret, Scenes.Plot("plot_02").currentBuilding);
+
+			// A cancelled move reopens the menu on the building, which stays where it was.
+			MenuOn(device, "plot_02").transform.Find("btn_move").SendMessage("OnButtonClicked");
+			device.Run(0.5f);
+			CancelPopupPrefab.Instance.transform.Find("btn_cancel").SendMessage("OnButtonClicked");
+			device.Run(1f);
+			BuyOnSpotMenuScript reopened = (BuyOnSpotMenuScript)Object.FindObjectOfType(typeof(BuyOnSpotMenuScript));
+			reopened.transform.Find("CloseButton").SendMessage("OnButtonClicked");
+			device.Run(0.5f);
+			Menu(device, "plot_01").transform.Find("CloseButton").SendMessage("OnButtonClicked");
+			device.Run(0.5f);
+			Assert.Same(turret, Scenes.Plot("plot_02").currentBuilding);
+			Assert.Equal("turret_basic", MapState["bankDistrict:plot_02:InstallableLocation"]);
+			Assert.Equal("installable_mount", MapState["bankDistrict:plot_01:InstallableLocation"]);
+
+			// A turret's upgrade button opens the HQ store.
+			Scenes.Plot("plot_02").SendMessage("OnButtonClicked");
+			Context.turretUpgradeButton.SendMessage("OnButtonClicked");
+			Assert.True(StoreOpened());
+
+			// A damaged building isn't moved: the menu says so instead.
+			turret.SendMessage("OnTakeDamage", new DamageEvent(DamageEvent.DamageSourceType.ENEMY_NORMAL, "enemy", Data("turret_basic").health / 2f, turret.gameObject, Vector3.zero));
+			MenuOn(device, "plot_02").transform.Find("btn_move").SendMessage("OnButtonClicked");
+			Assert.True(CancelPopupPrefab.Instance == null);
+			Assert.NotNull(Object.FindObjectOfType(typeof(GenericNoticePopupMenu)));
 		}
 	}
 }

@@ -41,6 +41,8 @@ public class InstallableLocation : MonoBehaviour
 	// Set while a building is being put in place, so the states it reports aren't saved over the
 	// ones still to be loaded.
 	private bool loading;
+	// The plot whose building is being moved, from StartMove until StopMove.
+	private InstallableLocation moveFrom;
 
 	Transform InstallRoot { get { return installableRoot != null ? installableRoot : transform; } }
 
@@ -186,10 +188,55 @@ public class InstallableLocation : MonoBehaviour
 		hiddenForPreview.Clear();
 	}
 
-	// Tapping the plot.
+	// Tapping the plot. While a move is on, a free plot that takes the moved building's type takes
+	// it; other plots don't answer.
 	void OnButtonClicked()
 	{
-		OpenBuildingMenu();
+		if (moveFrom == null)
+		{
+			OpenBuildingMenu();
+		}
+		else if (moveFrom != this && currentBuilding != null && currentBuilding.ourType == Building.BUILDING_TYPE.INSTALLABLE_MOUNT
+			&& moveFrom.currentBuilding.ourType == acceptableBuildingType)
+		{
+			moveBuildingFrom(moveFrom);
+		}
+	}
+
+	// Sent to every plot of the map when the move of the building on from starts (BuyOnSpotMenuScript,
+	// BuildingMenu).
+	void StartMove(InstallableLocation from)
+	{
+		moveFrom = from;
+	}
+
+	// Sent to every plot of the map when the move ends or is cancelled (CancelPopupPrefab).
+	void StopMove()
+	{
+		moveFrom = null;
+	}
+
+	/// <summary>
+	/// The building on from, with its state, comes here; from is left empty, and the map state says
+	/// so. The move is then over: every plot is told, and its cancel popup goes.
+	/// </summary>
+	void moveBuildingFrom(InstallableLocation from)
+	{
+		Building building = from.currentBuilding;
+		from.currentBuilding = null;
+		from.installBuilding(from.getOurInstallableNodeInstallableData(), true, true);
+		removeBuilding(currentBuilding);
+		GameStateManager.Instance.removeInstallableLocationState(MapName, LocationName);
+		currentBuilding = building;
+		building.transform.parent = InstallRoot;
+		building.transform.localPosition = Vector3.zero;
+		building.transform.localRotation = Quaternion.identity;
+		loadBuilding();
+		GameStateManager.Instance.saveInstallableLocationState(MapName, LocationName, building.ourData.id, true);
+		SaveLocationState();
+		MapManager.Instance.updateBuldingsList();
+		MapManager.Instance.BroadcastMessage("StopMove");
+		CancelPopupPrefab.closeCancelPopupPrefab();
 	}
 
 	/// <summary>
