@@ -158,7 +158,7 @@ public class BuildMenuTests
 	}
 
 	[Fact]
-	public void APlotsMenuOffersWhatThePlotTakesAndNothingIsTakenThatThePlayerCantPay()
+	public void APlotOffersItsTypeAndItsBuildingCostsOnlyWhatThePlayerCanPay()
 	{
 		using (Device device = Scenes.InDistrict(Veteran("[{\"name\":\"COINS\",\"value\":1000,\"operation\":\"SET\"},{\"name\":\"BRICKS\",\"value\":0,\"operation\":\"SET\"}]"), "bankDistrict", map =>
 		{
@@ -223,6 +223,13 @@ public class BuildMenuTests
 			Assert.Equal(coins, Coins);
 			Assert.True(building.IsDamaged);
 			Assert.True(StoreOpened());
+
+			// Sold from its context HUD, answered Yes: the plot is free, and the map state says so.
+			Context.removeButton.SendMessage("OnButtonClicked");
+			device.Run(0.1f);
+			((YesNoPopupMenuScript)Object.FindObjectOfType(typeof(YesNoPopupMenuScript))).transform.Find("YesButton").SendMessage("OnButtonClicked");
+			Assert.Equal(Building.BUILDING_TYPE.INSTALLABLE_MOUNT, Scenes.Plot("plot_01").currentBuilding.ourType);
+			Assert.Equal("installable_mount", MapState["bankDistrict:plot_01:InstallableLocation"]);
 		}
 	}
 
