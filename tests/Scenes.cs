@@ -81,5 +81,11 @@ public static class Scenes
 		return device;
 	}
 
+	// The same for a device not started yet (started again, or with changes queued for it on its server).
+	public static Device InDistrict(Device device, string district, System.Action<MapManager> build = null)
+	{
+		return InDistrict(district, build, device.Boot());
+	}
+
 	static void Assert(bool condition) { Xunit.Assert.True(condition); }
 }
