@@ -57,7 +57,7 @@ public class BuildMenuTests
 
 	// A player past the tutorial, as the operator makes one: a RESET that skips it (level 5, every tutorial seen, the
 	// starting coins and bricks), then the changes given, taken at the next start.
-	static Device Veteran(string then = null)
+	internal static Device Veteran(string then = null)
 	{
 		Device device = new Device();
 		Queue(device, "[{\"name\":\"SKIP_FTUE\",\"value\":true,\"operation\":\"RESET\"}]");
@@ -70,17 +70,38 @@ public class BuildMenuTests
 		return new Device(device);
 	}
 
-	// The HQ store (its treasury, its turret upgrades) opened: that stops at the store's view, which its own issue brings;
-	// the store is put away again.
-	static bool StoreOpened()
+	// The HQ store shown on the tab given: its treasury when coins or bricks fall short, its turret upgrades from a turret.
+	static DravotixStoreMenu Store(Device device, string tab)
 	{
-		GameObject store = GameObject.Find("DravotixStore");
-		if (store == null) return false;
-		Object.DestroyImmediate(store);
-		return true;
+		device.Run(1.5f);
+		DravotixStoreMenu store = DravotixStoreMenu.Instance;
+		Assert.Equal(tab, store.currentTabs);
+		Assert.Equal(tab, store.tabs.Single(t => t.button.IsOn).name);
+		return store;
+	}
+
+	static void Close(Device device, DravotixStoreMenu store)
+	{
+		store.closeBtn.SendMessage("OnButtonClicked");
+		device.Run(0.5f);
+		Assert.True(DravotixStoreMenu.Instance == null);
+	}
+
+	// The treasury offered, with its packs; the player closes it.
+	static void Treasury(Device device)
+	{
+		DravotixStoreMenu store = Store(device, "TREASURY");
+		Assert.All(store.purchasableItemsScroller.Entries, e => Assert.NotNull(e.GetComponent<DravotixStoreTreasury>()));
+		Close(device, store);
 	}
 
 	static BuildingContextHUD Context { get { return ((MapCustomizationHud)HUD.Instance).BuildingContextHUD.GetComponent<BuildingContextHUD>(); } }
+
+	// The bank district with the plots given. Its main camera is tagged as a scene's is: the HQ store hides it while open.
+	internal static Device Bank(Device device, System.Action<MapManager> plots)
+	{
+		return Scenes.InDistrict(device, "bankDistrict", map => { map.mainCamera.tag = "MainCamera"; plots(map); });
+	}
 
 	// Two free plots for turrets.
 	static void Turrets(MapManager map)
@@ -160,7 +181,7 @@ public class BuildMenuTests
 	[Fact]
 	public void APlotOffersItsTypeAndItsBuildingCostsOnlyWhatThePlayerCanPay()
 	{
-		using (Device device = Scenes.InDistrict(Veteran("[{\"name\":\"COINS\",\"value\":1000,\"operation\":\"SET\"},{\"name\":\"BRICKS\",\"value\":0,\"operation\":\"SET\"}]"), "bankDistrict", map =>
+		using (Device device = Bank(Veteran("[{\"name\":\"COINS\",\"value\":1000,\"operation\":\"SET\"},{\"name\":\"BRICKS\",\"value\":0,\"operation\":\"SET\"}]"), map =>
 		{
 			Scenes.Plot(map, "plot_01", Building.BUILDING_TYPE.DEFENSE_BUILDING);
 			Scenes.Plot(map, "plot_02", Building.BUILDING_TYPE.SUPPLY_BUILDING);
@@ -187,7 +208,7 @@ public class BuildMenuTests
 			Buy(device, menu, "bldg_vault");
 			Assert.Equal(coins, Coins);
 			Assert.Equal(Building.BUILDING_TYPE.INSTALLABLE_MOUNT, Scenes.Plot("plot_01").currentBuilding.ourType);
-			Assert.True(StoreOpened());
+			Treasury(device);
 			Buy(device, menu, "bldg_clinic");
 			InstallableData clinic = Data("bldg_clinic");
 			Assert.Equal(coins - clinic.coinsPrice, Coins);
@@ -199,7 +220,7 @@ public class BuildMenuTests
 			Assert.Equal(0, Bricks);
 			DamagableBuilding building = Built("plot_01");
 			Assert.Equal(BuildingState.CONSTRUCTING, building.data.currentBuildingState);
-			Assert.True(StoreOpened());
+			Treasury(device);
 			Assert.True(device.RunUntil(() => building.data.currentBuildingState == BuildingState.HEALTHY));
 
 			// A half-wrecked building: its repair costs the not-destroyed share of the full cost for the damage taken, and
@@ -222,7 +243,7 @@ public class BuildMenuTests
 			Context.transform.Find("BuildingContext/btn_repair").SendMessage("OnButtonClicked");
 			Assert.Equal(coins, Coins);
 			Assert.True(building.IsDamaged);
-			Assert.True(StoreOpened());
+			Treasury(device);
 
 			// Sold from its context HUD, answered Yes: the plot is free, and the map state says so.
 			Context.removeButton.SendMessage("OnButtonClicked");
@@ -234,9 +255,9 @@ public class BuildMenuTests
 	}
 
 	[Fact]
-	public void AMovedBuildingIsKeptUnderItsNewPlotAndACancelledMoveLeavesIt()
+	public void AMovedBuildingIsKeptUnderItsNewPlotACancelledMoveLeavesItAndATurretIsUpgradedInTheHQStore()
 	{
-		using (Device device = Scenes.InDistrict(Veteran(), "bankDistrict", map =>
+		using (Device device = Bank(Veteran(), map =>
 		{
 			Turrets(map);
 			Scenes.Plot(map, "plot_03", Building.BUILDING_TYPE.DEFENSE_BUILDING);
@@ -282,10 +303,29 @@ public class BuildMenuTests
 			Assert.Equal("turret_basic", MapState["bankDistrict:plot_02:InstallableLocation"]);
 			Assert.Equal("installable_mount", MapState["bankDistrict:plot_01:InstallableLocation"]);
 
-			// A turret's upgrade button opens the HQ store.
+			// A turret's upgrade button opens the HQ store on its turret upgrades, where an upgrade takes its coins and runs
+			// its timer, and finishing it takes the bricks for the time left.
 			Scenes.Plot("plot_02").SendMessage("OnButtonClicked");
 			Context.turretUpgradeButton.SendMessage("OnButtonClicked");
-			Assert.True(StoreOpened());
+			DravotixStoreMenu store = Store(device, "TURRET UPGRADES");
+			InstallableOptionDisplayScript card = store.purchasableItemsScroller.Entries.Select(e => e.GetComponent<InstallableOptionDisplayScript>()).First(c => c.installableData.id == "turret_basic");
+			UpgradeCostData cost = GameDataManager.Instance.upgradeCosts["weapon_turret_01"];
+			int coins = Coins;
+			card.upgradeButton.SendMessage("OnButtonClicked");
+			device.Run(0.5f);
+			UpgradeStats stats = PlayerStateManager.Instance.Data.turret_upgrades["turret_basic"];
+			Assert.Equal(coins - cost.costCoins, Coins);
+			Assert.True(card.finishButton.gameObject.activeSelf);
+			Assert.InRange(stats.TimeLeft, cost.time - 10, cost.time);
+			int bricks = Bricks, price = AccountManager.Instance.GetBrickPriceToSpeedUp(stats.TimeLeft);
+			card.finishButton.SendMessage("OnButtonClicked");
+			device.Run(0.1f);
+			FinishNowMenuPopupScript.Instance.transform.Find("btn_confirm").SendMessage("OnButtonClicked");
+			device.Run(0.5f);
+			Assert.Equal(bricks - price, Bricks);
+			Assert.Equal(1, stats.power);
+			Assert.False(card.finishButton.gameObject.activeSelf);
+			Close(device, store);
 
 			// A damaged building isn't moved: the menu says so instead.
 			turret.SendMessage("OnTakeDamage", new DamageEvent(DamageEvent.DamageSourceType.ENEMY_NORMAL, "enemy", Data("turret_basic").health / 2f, turret.gameObject, Vector3.zero));
