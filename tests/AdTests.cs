@@ -35,11 +35,20 @@ public class AdTests
 		}
 	}
 
-	// What a district's HUD does once it has come in (its scene's HUD is not written whole here); the ad popup shown.
-	static InterstitialPopup Offer(Device device)
+	// The bank district entered from the city as the game enters it (the first time through Scenes.InDistrict, which makes
+	// the district's scene whenever its level loads): its HUD comes in and makes an ad offer. The ad popup shown, if any.
+	static InterstitialPopup Enter(Device device)
 	{
-		InterstitialManager.Instance.showInterstitialOpportunity();
-		device.Run(0.1f);
+		if (HUD.Instance != null && HUD.Instance is MapCustomizationHud)
+		{
+			HUD.Instance.transform.Find("btn_cityView").SendMessage("OnButtonClicked");
+			Assert.True(device.RunUntil(() => HUD.Instance == null && Application.loadedLevelName == "cityView"));
+			SceneManager.Instance.OnLoadScene(GameDataManager.Instance.districts["bankDistrict"].sceneName);
+			Assert.True(device.RunUntil(() => HUD.Instance != null && HUD.Instance.gameObject.activeInHierarchy));
+		}
+		else
+			Scenes.InDistrict("bankDistrict", null, device);
+		device.Run(0.5f);
 		return UnityEngine.Object.FindObjectOfType(typeof(InterstitialPopup)) as InterstitialPopup;
 	}
 
@@ -58,37 +67,39 @@ public class AdTests
 		using (Device device = AdDevice())
 		{
 			LevelUpTo(GameDataManager.Instance.integerConstants["MIN_LEVEL_TO_START_INTERSTITIALS"]);
-			InterstitialPopup popup = Offer(device);
+			InterstitialPopup popup = Enter(device);
 			Assert.Equal(1, popup.imageDisplay.renderer.material.mainTexture.width); // the host's 1x1 picture, read from the phone
 			Close(device, popup);
 		}
 	}
 
-	// Below the level an offer shows nothing and counts nothing. At it, an ad shows; the offers after it are skipped
-	// until as many as the throttle says have passed, or until the time between ads has.
+	// Below the level an offer shows nothing and counts nothing. At it, an ad shows, once for each time the district's HUD
+	// is made (it comes in again when the ad closes); the offers after it are skipped until as many as the throttle says
+	// have passed, or until the time between ads has.
 	[Fact]
 	public void AnAdWaitsForItsLevelThenForTheOffersOrTheTimeBetweenAds()
 	{
 		using (Device device = AdDevice())
 		{
 			PlayerStateManager.PersistantData data = PlayerStateManager.Instance.Data;
-			Assert.Null(Offer(device));
+			Assert.Null(Enter(device));
 			Assert.Equal(0, data.skippedOpportunitiesSinceShownInterstitial);
 
 			LevelUpTo(GameDataManager.Instance.integerConstants["MIN_LEVEL_TO_START_INTERSTITIALS"]);
-			Close(device, Offer(device));
+			Close(device, Enter(device));
+			Assert.Equal(0, data.skippedOpportunitiesSinceShownInterstitial);
 			int offers = GameDataManager.Instance.integerConstants["OPPORTUNITIES_BETWEEN_INTERSTITIAL_DISPLAY"];
 			for (int i = 1; i <= offers; i++)
 			{
-				Assert.Null(Offer(device));
+				Assert.Null(Enter(device));
 				Assert.Equal(i, data.skippedOpportunitiesSinceShownInterstitial);
 			}
-			Close(device, Offer(device));
+			Close(device, Enter(device));
 			Assert.Equal(0, data.skippedOpportunitiesSinceShownInterstitial);
 
-			Assert.Null(Offer(device));
+			Assert.Null(Enter(device));
 			data.lastTimeShownInterstitial -= GameDataManager.Instance.integerConstants["SECONDS_BETWEEN_INTERSTITIAL_DISPLAY"];
-			Close(device, Offer(device));
+			Close(device, Enter(device));
 		}
 	}
 }
