@@ -94,9 +94,7 @@ public class CityTests
 			string user = SystemInfo.deviceUniqueIdentifier + "@guest";
 			ServerDataTests.SignIn(device.Server, user);
 			File.WriteAllText(Path.Combine(device.Server.AccountFolder(user), "modifications.json"), "[{\"name\":\"SKIP_FTUE\",\"value\":true,\"operation\":\"RESET\"}]");
-			Scenes.Holds("cityView", () => Scenes.City());
-			device.Boot();
-			Assert.True(device.RunUntil(() => HUD.Instance != null && HUD.Instance is CityHUD));
+			Scenes.InCity(device);
 			CityHUD city = (CityHUD)HUD.Instance;
 			Assert.True(device.RunUntil(() => city.unpinnedRoot.childCount == GameDataManager.Instance.districts.Count));
 

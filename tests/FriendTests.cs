@@ -10,12 +10,21 @@ using Xunit;
 // friends popup, send each other sidekicks, and use them as reinforcements.
 public class FriendTests
 {
-	// A phone of its own (its device id names its account), booted into the city view.
+	// A phone of its own (its device id names its account), booted into the city.
 	static Device Phone(string deviceId, Func<Device> make)
 	{
 		SystemInfo.deviceUniqueIdentifier = deviceId;
-		Device device = make().Boot();
-		Assert.True(device.RunUntil(() => Application.loadedLevelName == "cityView"));
+		return Scenes.InCity(make());
+	}
+
+	// A new phone whose player the operator has moved past the first-time tutorial (a reset that skips it, taken at its
+	// start), after which a fight opens with the pre-battle popup.
+	static Device Veteran()
+	{
+		Device device = new Device();
+		string user = SystemInfo.deviceUniqueIdentifier + "@guest";
+		ServerDataTests.SignIn(device.Server, user);
+		File.WriteAllText(Path.Combine(device.Server.AccountFolder(user), "modifications.json"), "[{\"name\":\"SKIP_FTUE\",\"value\":true,\"operation\":\"RESET\"}]");
 		return device;
 	}
 
@@ -36,20 +45,19 @@ public class FriendTests
 
 	static FriendPopup OpenFriends(Device device)
 	{
-		CityHUD hud = AvatarTests.CityHud();
-		FirstScene.Child(hud.gameObject, "btn_friends").AddComponent<GUIButton>().SendMessage("OnButtonClicked");
+		HUD.Instance.transform.Find("btn_friends").SendMessage("OnButtonClicked");
 		device.Run(0.2f);
 		return (FriendPopup)UnityEngine.Object.FindObjectOfType(typeof(FriendPopup));
 	}
 
-	// The pre-battle popup's reinforcement part: the count, the checkmark and btn_useFriend.
-	static PreBattlePopup PreBattle()
+	// The pre-battle popup of the story invasion, as the story list's play button opens it in the story mission's district.
+	static PreBattlePopup PreBattle(Device device)
 	{
-		PreBattlePopup popup = new GameObject("popup_preBattle").AddComponent<PreBattlePopup>();
-		popup.friendCount = FirstScene.Text(popup.gameObject, "friendCount");
-		popup.friendCheckmark = FirstScene.Child(popup.gameObject, "friendCheckmark");
-		popup.useFriendButton = FirstScene.Child(popup.gameObject, "btn_useFriend").AddComponent<GUIButton>();
-		return popup;
+		Scenes.InDistrict(MissionManager.Instance.getCurrentStoryMissionData().locationID, null, device);
+		MapManager.Instance.StartStoryInvasion();
+		Assert.True(device.RunUntil(() => UnityEngine.Object.FindObjectOfType(typeof(PreBattlePopup)) != null));
+		device.Run(0.5f);
+		return (PreBattlePopup)UnityEngine.Object.FindObjectOfType(typeof(PreBattlePopup));
 	}
 
 	static T Answer<T>(Device device, Action<Action<T>, Action<string>> call) where T : class
@@ -74,17 +82,17 @@ public class FriendTests
 		string ownId = SystemInfo.deviceUniqueIdentifier;
 		try
 		{
-			using (Device a = Phone("phone-a", () => new Device()))
+			using (Device a = Phone("phone-a", Veteran))
 			{
 				Link(a, "fb-a");
-				AvatarTests.CityHud().changeAvatarIcon("avatar_03");
+				HUD.Instance.changeAvatarIcon("avatar_03");
 				AccountManager.Instance.SetLevel(4);
 				Close(a, "avatar_03");
 
 				using (Device b = Phone("phone-b", () => new Device(a.Server)))
 				{
 					Link(b, "fb-b");
-					AvatarTests.CityHud().changeAvatarIcon("avatar_07");
+					HUD.Instance.changeAvatarIcon("avatar_07");
 					int friendA = Assert.Single(Answer<List<int>>(b, (ok, fail) => WebRequestManager.Instance.RegisterFriends("facebook", new List<string> { "fb-a" }, ok, fail)));
 					SendDravotixResult sent = Answer<SendDravotixResult>(b, (ok, fail) => WebRequestManager.Instance.SendSidekick(friendA, ok, fail));
 					Assert.Equal(new[] { 4, 4 }, new[] { sent.sends_remaining, sent.sidekick_count });
@@ -103,10 +111,13 @@ public class FriendTests
 					{
 						// The sidekick that B sent is A's fourth reinforcement, counted by the server.
 						Assert.True(again.RunUntil(() => AccountManager.Instance.Reinforcements == 4));
-						item = Assert.Single(OpenFriends(again).GetComponentsInChildren<FriendItem>());
+						popup = OpenFriends(again);
+						item = Assert.Single(popup.GetComponentsInChildren<FriendItem>());
 						Assert.Equal(new[] { "phone-b", "1", "avatar_07" }, new[] { item.nameText.Text, item.levelText.Text, item.icon.material.mainTexture.name });
+						popup.closeButton.SendMessage("OnButtonClicked");
 
-						PreBattlePopup preBattle = PreBattle();
+						PreBattlePopup preBattle = PreBattle(again);
+						Assert.Equal("4", preBattle.friendCount.Text);
 						preBattle.useFriendButton.SendMessage("OnButtonClicked");
 						Assert.True(again.RunUntil(() => AccountManager.Instance.IsReinforcementIncoming));
 						Assert.Equal(3, AccountManager.Instance.Reinforcements);
@@ -126,9 +137,8 @@ public class FriendTests
 	[Fact]
 	public void SidekicksGoOnlyToFriendsAndNoReinforcementIsLeftAtZero()
 	{
-		using (Device device = new Device().Boot())
+		using (Device device = Veteran().Boot())
 		{
-			Assert.True(device.RunUntil(() => Application.loadedLevelName == "cityView"));
 			Assert.Contains("not a friend", Refusal(device, fail => WebRequestManager.Instance.SendSidekick(2, r => { }, fail)));
 			// The server's three sidekicks are used up; a fourth is refused.
 			for (int left = 2; left >= 0; left--)
@@ -142,7 +152,7 @@ public class FriendTests
 			using (Device again = new Device(device).Boot())
 			{
 				Assert.True(again.RunUntil(() => AccountManager.Instance.Reinforcements == 0));
-				PreBattlePopup preBattle = PreBattle();
+				PreBattlePopup preBattle = PreBattle(again);
 				preBattle.useFriendButton.SendMessage("OnButtonClicked");
 				again.Run(0.5f);
 				Assert.False(AccountManager.Instance.IsReinforcementIncoming);

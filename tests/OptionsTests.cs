@@ -4,15 +4,6 @@ using Xunit;
 // The city HUD's menus: Options (sound and music kept across starts) and, in a developer's configuration, the cheat menu.
 public class OptionsTests
 {
-	// Booted (or started again) to the city view as Scenes.InCity boots: its level holds the city's scene and HUD.
-	static Device InCity(Device device)
-	{
-		Scenes.Holds("cityView", () => Scenes.City());
-		device.Boot();
-		Assert.True(device.RunUntil(() => HUD.Instance != null && HUD.Instance is CityHUD));
-		return device;
-	}
-
 	internal static void Tap(Component screen, string button)
 	{
 		ComplexGuiUtilities.FindRecursively(screen.transform, button).SendMessage("OnButtonClicked");
@@ -28,7 +19,7 @@ public class OptionsTests
 	[Fact]
 	public void TheSoundAndMusicTogglesAreKeptAfterARestart()
 	{
-		using (Device device = InCity(new Device()))
+		using (Device device = Scenes.InCity())
 		{
 			OptionsPopup options = OpenOptions(device);
 			Assert.True(options.sfxButton.IsOn && options.musicButton.IsOn);
@@ -43,7 +34,7 @@ public class OptionsTests
 			// Closed, its calls in flight answered, and started again on the same device.
 			device.Quit();
 			Assert.True(device.RunUntil(() => !EngineLoop.RequestsPending));
-			using (Device again = InCity(new Device(device)))
+			using (Device again = Scenes.InCity(new Device(device)))
 			{
 				Assert.Equal(0f, SoundManager.Instance.GetEffectsVolume());
 				options = OpenOptions(again);
@@ -61,7 +52,7 @@ public class OptionsTests
 		{
 			// A developer's configuration; the README's start stays production, where the city's HUD drops the button.
 			Scenes.Holds("cityView", () => ConfigurationManager.Instance.cheatModeEnabled = true);
-			InCity(device);
+			Scenes.InCity(device);
 			Tap(HUD.Instance, "btn_cheat");
 			device.Run(0.2f);
 			CheatMenu menu = (CheatMenu)Object.FindObjectOfType(typeof(CheatMenu));

@@ -88,4 +88,13 @@ public static class Scenes
 	}
 
 	static void Assert(bool condition) { Xunit.Assert.True(condition); }
+
+	// The city for a device not started yet (started again, or with changes queued for it on its server).
+	public static Device InCity(Device device)
+	{
+		Holds("cityView", () => City());
+		device.Boot();
+		Assert(device.RunUntil(() => HUD.Instance != null && HUD.Instance is CityHUD));
+		return device;
+	}
 }

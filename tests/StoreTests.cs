@@ -8,26 +8,7 @@ using Xunit;
 // The city HUD's HQ store (its tabs, kreons, items, upgrades and the treasury), the golden-ticket spin and the collections wheel.
 public class StoreTests
 {
-	// The city view's scene objects these jobs use: the main camera, and CityHUD with the buttons that open the HQ store,
-	// the golden-ticket spin and the collections wheel. Its Start needs the whole city scene, so it stays off; the ticket
-	// count reaches the golden-ticket button as Start hooks it.
-	static CityHUD City(Device device)
-	{
-		Assert.True(device.RunUntil(() => Application.loadedLevelName == "cityView"));
-		new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
-		CityHUD hud = new GameObject("CityHUD").AddComponent<CityHUD>();
-		hud.enabled = false;
-		hud.guiObjectsToDisableWhileMenuIsOpen = new List<GameObject>();
-		foreach (string name in new[] { "btn_dravotixHQ", "btn_goldenticket", "btn_collections" })
-			FirstScene.Child(hud.gameObject, name).AddComponent<GUIButton>();
-		hud.goldenTicketButton = hud.transform.Find("btn_goldenticket").gameObject;
-		hud.ticketCountIndicator = FirstScene.Text(hud.goldenTicketButton, "count");
-		hud.ticketsUpdated(AccountManager.Instance.Tickets);
-		AccountManager.Instance.ticketsUpdated += hud.ticketsUpdated;
-		return hud;
-	}
-
-	// A new player's device, booted with the operator's changes to the account (README), such as ("COINS", 500, "ADD").
+	// A new player's device, booted to the city with the operator's changes to the account (README), such as ("COINS", 500, "ADD").
 	static Device Booted(params (string name, int value, string operation)[] changes)
 	{
 		Device device = new Device();
@@ -36,7 +17,7 @@ public class StoreTests
 		string queue = Path.Combine(device.Server.AccountFolder(user), "modifications.json");
 		File.WriteAllText(queue, "[" + string.Join(",", changes.Select(c =>
 			"{\"name\":\"" + c.name + "\",\"value\":" + c.value + ",\"operation\":\"" + c.operation + "\"}")) + "]");
-		device.Boot();
+		Scenes.InCity(device);
 		// The game takes the changes whenever their answer arrives.
 		Assert.True(device.RunUntil(() => !File.Exists(queue) && !EngineLoop.RequestsPending));
 		return device;
@@ -48,9 +29,11 @@ public class StoreTests
 		button.SendMessage("OnButtonClicked");
 	}
 
-	static DravotixStoreMenu Store(Device device, CityHUD hud)
+	static CityHUD City { get { return (CityHUD)HUD.Instance; } }
+
+	static DravotixStoreMenu Store(Device device)
 	{
-		Tap(hud.transform.Find("btn_dravotixHQ").gameObject);
+		Tap(City.transform.Find("btn_dravotixHQ").gameObject);
 		device.Run(2.5f); // the first tab fills a second after the store opens, a card a frame or two
 		return DravotixStoreMenu.Instance;
 	}
@@ -71,7 +54,7 @@ public class StoreTests
 	{
 		using (Device device = Booted(("LEVEL", 2, "SET"), ("COINS", 2000, "ADD")))
 		{
-			DravotixStoreMenu store = Store(device, City(device));
+			DravotixStoreMenu store = Store(device);
 			// Each tab lists its cards (TURRET UPGRADES lists building cards, the building screens' views).
 			foreach (KeyValuePair<string, Type> tab in new Dictionary<string, Type> { { "Weapons", typeof(DravotixStoreItem) },
 				{ "Hats", typeof(DravotixStoreHatSuit) }, { "Suits", typeof(DravotixStoreHatSuit) }, { "Items", typeof(DravotixStoreConsumableItem) },
@@ -101,9 +84,9 @@ public class StoreTests
 	[Fact]
 	public void APackBoughtOnItsTreasuryCardIsCreditedOnlyWhenTheServerHasItPaid()
 	{
-		using (Device device = new Device().Boot())
+		using (Device device = Scenes.InCity())
 		{
-			DravotixStoreMenu store = Store(device, City(device));
+			DravotixStoreMenu store = Store(device);
 			Tab(device, store, "TREASURY");
 			GenericNoticePopupMenu notice = (GenericNoticePopupMenu)UnityEngine.Object.FindObjectOfType(typeof(GenericNoticePopupMenu));
 			Assert.Equal("Bricks Cost Money", notice.titleTextMesh.Text);
@@ -138,9 +121,9 @@ public class StoreTests
 	[Fact]
 	public void AGoldenTicketSpinUnlocksALockedKreonThenShowsTheStore()
 	{
-		using (Device device = new Device().Boot())
+		using (Device device = Scenes.InCity())
 		{
-			CityHUD hud = City(device);
+			CityHUD hud = City;
 			List<string> locked = GameDataManager.Instance.kreons.Keys.Where(id => !DravotixManager.Instance.IsUnlocked(id)).ToList();
 			Assert.Equal(1, AccountManager.Instance.Tickets);
 			Tap(hud.goldenTicketButton);
@@ -163,9 +146,9 @@ public class StoreTests
 	[Fact]
 	public void TheCollectionsWheelRefillsTokensForBricksThenASpinTakesOneAndPaysItsPrize()
 	{
-		using (Device device = new Device().Boot())
+		using (Device device = Scenes.InCity())
 		{
-			CityHUD hud = City(device);
+			CityHUD hud = City;
 			Tap(hud.transform.Find("btn_collections").gameObject);
 			device.Run(0.5f);
 			TokenPopup wheel = (TokenPopup)UnityEngine.Object.FindObjectOfType(typeof(TokenPopup));
@@ -217,7 +200,7 @@ public class StoreTests
 	{
 		using (Device device = Booted(("LEVEL", 2, "SET"), ("BRICKS", 1, "SET"), ("TICKETS", 0, "SET")))
 		{
-			CityHUD hud = City(device);
+			CityHUD hud = City;
 			int coins = AccountManager.Instance.Coins;
 			Func<DravotixStoreMenu, bool> onTreasury = store => store.currentTabs == "TREASURY" && store.tabs.Single(t => t.button.IsOn).name == "TREASURY";
 
@@ -266,9 +249,9 @@ public class StoreTests
 	[Fact]
 	public void ItemsBoughtInTheStoreAreEquippedTwoAtATime()
 	{
-		using (Device device = new Device().Boot())
+		using (Device device = Scenes.InCity())
 		{
-			DravotixStoreMenu store = Store(device, City(device));
+			DravotixStoreMenu store = Store(device);
 			Tab(device, store, "Items");
 			Func<string, DravotixStoreConsumableItem> card =
 				id => Card<DravotixStoreConsumableItem>(store, c => c.title.Text == GameDataManager.Instance.items[id].displayName);
@@ -300,7 +283,7 @@ public class StoreTests
 	{
 		using (Device device = Booted(("BRICKS", 100, "SET")))
 		{
-			DravotixStoreMenu store = Store(device, City(device));
+			DravotixStoreMenu store = Store(device);
 			Tab(device, store, "Hats");
 			DravotixStoreHatSuit hat = Card<DravotixStoreHatSuit>(store, c => true);
 			HatData rookieHat = GameDataManager.Instance.hats["hat_rookie"];
@@ -331,7 +314,7 @@ public class StoreTests
 			Assert.Equal(1, stats.power);
 			Assert.False(bat.finishButton.gameObject.activeSelf);
 
-			// A super item for bricks, once confirmed, runs for its duration.
+			// A super item for bricks, once confirmed, runs for its duration, shown on the city's HUD.
 			Tab(device, store, "SuperItems");
 			SuperItem extractor = GameDataManager.Instance.superItems["kr_minionExtractor"];
 			DravotixStoreSuperConsumableItem super = Card<DravotixStoreSuperConsumableItem>(store, c => c.title.Text == extractor.displayName);
@@ -344,6 +327,7 @@ public class StoreTests
 			Assert.InRange(AccountManager.Instance.superConsumableTimeRemaining("kr_minionExtractor"), extractor.duration - 10, extractor.duration);
 			Assert.True(super.finishObjectBase.activeSelf);
 			Assert.False(super.buyButton.gameObject.activeSelf);
+			Assert.Single(City.superItemsMount.GetComponentsInChildren<CityHUDSuperItemDisplay>());
 		}
 	}
 

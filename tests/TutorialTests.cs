@@ -8,26 +8,14 @@ using Xunit;
 // entered for the first time.
 public class TutorialTests
 {
-	// The city's HUD with the objects its tutorial turns on (its own Start needs the whole city scene, so the tutorial is
-	// started by name as Start starts it).
-	static CityHUD CityTutorial()
+	static string Text(string step)
 	{
-		CityHUD hud = AvatarTests.CityHud();
-		hud.storyButton = FirstScene.Child(hud.gameObject, "btn_story");
-		hud.storyButton.AddComponent<Animation>().clips = new[] { new AnimationClip { name = "tut_pulse", length = 1f } };
-		foreach (string step in new[] { "tutorialStep2", "tutorialStep211", "tutorialStep3", "tutorialStep5", "tutorialStep51", "tutorialStep6" })
-		{
-			GameObject o = FirstScene.Child(hud.gameObject, step);
-			o.SetActive(false);
-			typeof(CityHUD).GetField(step).SetValue(hud, o);
-		}
-		hud.StartCoroutine("waitThenSpawnTutorials");
-		return hud;
+		return GameDataManager.Instance.tutorialData[step][0].text;
 	}
 
 	static Tutorial StoryStep(Device device, string step)
 	{
-		string text = GameDataManager.Instance.tutorialData[step][0].text;
+		string text = Text(step);
 		Tutorial shown = null;
 		Assert.True(device.RunUntil(() => (shown = Object.FindObjectsOfType(typeof(Tutorial)).Cast<Tutorial>().FirstOrDefault(t => t.speech.Text == text)) != null));
 		return shown;
@@ -43,11 +31,10 @@ public class TutorialTests
 	[Fact]
 	public void ANewAccountSeesTheCitysStoryStepsOneAfterAnother()
 	{
-		using (Device device = new Device().Boot())
+		using (Device device = Scenes.InCity())
 		{
-			Assert.True(device.RunUntil(() => Application.loadedLevelName == "cityView"));
-			CityTutorial();
-			foreach (string step in new[] { "tutorial_story_1", "tutorial_story_2" })
+			CityHUD hud = (CityHUD)HUD.Instance;
+			foreach (string step in new[] { "tutorial_story_1", "tutorial_story_2", "tutorial_story_9", "tutorial_story_10" })
 			{
 				Tutorial shown = StoryStep(device, step);
 				Assert.False(AccountManager.Instance.allowCityUI);
@@ -55,6 +42,22 @@ public class TutorialTests
 				device.Run(0.1f);
 				Assert.True(shown == null);
 			}
+			// The invasion cloud has moved over the bank; the HUD's own bubbles follow: the story button's, closed by its button,
+			Assert.Same(CityUI.Instance.cityLocationsByDistrictId["bankDistrict"].cloudMount, CityUI.Instance.plotInvasion.transform.parent);
+			Assert.True(device.RunUntil(() => hud.tutorialStep51.activeSelf));
+			Assert.Equal(Text("tutorial_story_11"), hud.tutorialStep51.GetComponent<Tutorial>().speech.Text);
+			hud.tutorialStep51.GetComponentInChildren<GUIButton>().SendMessage("OnButtonClicked");
+			// then the next, closed by the story button, which opens the city and shows the bank's indicator,
+			Assert.True(device.RunUntil(() => hud.tutorialStep211 != null && hud.tutorialStep211.activeSelf));
+			Assert.Equal(Text("tutorial_story_12"), hud.tutorialStep211.GetComponent<Tutorial>().speech.Text);
+			hud.storyButton.SendMessage("OnButtonClicked");
+			Assert.True(device.RunUntil(() => hud.tutorialStep211 == null && hud.tutorialStep6.activeSelf));
+			Assert.True(AccountManager.Instance.allowCityUI);
+			Assert.Equal("btn_LocationBLUE", Assert.Single(hud.unpinnedRoot.GetComponentsInChildren<CityDistrictIndicator>()).name);
+			// and the last asks for a district, which the player enters next.
+			Assert.Equal(Text("tutorial_story_13"), hud.tutorialStep6.GetComponent<Tutorial>().speech.Text);
+			device.Run(3f);
+			Assert.True(hud.tutorialStep6.activeSelf && hud.tutorialStep3.activeSelf);
 		}
 	}
 
@@ -122,14 +125,12 @@ public class TutorialTests
 			device.Quit();
 			string uploaded = Path.Combine(device.Server.AccountFolder(AccountManager.Instance.Username), "state", "Player.txt.json");
 			Assert.True(device.RunUntil(() => UploadedStep(uploaded, TutorialManager.TUTORIAL_STEPS.TUTORIAL_COMPLETE)));
-			using (Device again = new Device(device).Boot())
+			using (Device again = Scenes.InCity(new Device(device)))
 			{
-				Assert.True(again.RunUntil(() => Application.loadedLevelName == "cityView"));
 				Assert.True(TutorialManager.Instance.hasSeenTutorial(TutorialManager.TUTORIAL_STEPS.TUTORIAL_COMPLETE));
-				CityHUD hud = CityTutorial();
+				CityHUD hud = (CityHUD)HUD.Instance;
 				again.Run(3.5f);
-				Assert.True(hud.tutorialStep211.activeSelf);
-				Assert.Empty(Object.FindObjectsOfType(typeof(Tutorial)));
+				Assert.Equal(new[] { hud.tutorialStep211 }, Object.FindObjectsOfType(typeof(Tutorial)).Select(t => ((Tutorial)t).gameObject));
 			}
 		}
 	}
