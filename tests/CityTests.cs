@@ -142,6 +142,17 @@ public class CityTests
 			Assert.Equal(new[] { "district1_upgrade1", "district1_upgrade1" }, new[] { Payout.capKey, Payout.earnKey });
 			Away(device, 24);
 			Assert.True(device.RunUntil(() => Payout.payout == level1.maxCapacity));
+
+			// The next level takes the last 10 bricks; the one after, with too few, takes none and opens the HQ store's treasury.
+			menu.upgradeButton.SendMessage("OnButtonClicked");
+			CostBricksPopupScript.Instance.transform.Find("btn_confirm").SendMessage("OnButtonClicked");
+			menu.upgradeButton.SendMessage("OnButtonClicked");
+			Assert.True(device.RunUntil(() => DravotixStoreMenu.Instance != null));
+			Assert.Equal(0, AccountManager.Instance.Bricks);
+			Assert.Equal("district1_upgrade2", Payout.capKey);
+			device.Run(2.5f);
+			Assert.Equal("TREASURY", Assert.Single(DravotixStoreMenu.Instance.tabs, t => t.button.IsOn).name);
+			Assert.All(DravotixStoreMenu.Instance.purchasableItemsScroller.Entries, e => Assert.NotNull(e.GetComponent<DravotixStoreTreasury>()));
 		}
 	}
 
