@@ -126,6 +126,7 @@ public class StoreTests
 			CityHUD hud = City;
 			List<string> locked = GameDataManager.Instance.kreons.Keys.Where(id => !DravotixManager.Instance.IsUnlocked(id)).ToList();
 			Assert.Equal(1, AccountManager.Instance.Tickets);
+			Assert.Equal("1", hud.ticketCountIndicator.Text);
 			Tap(hud.goldenTicketButton);
 			device.Run(0.5f);
 			SpinIt_Menu spin = (SpinIt_Menu)UnityEngine.Object.FindObjectOfType(typeof(SpinIt_Menu));
