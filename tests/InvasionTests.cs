@@ -15,7 +15,7 @@ public class InvasionTests
 	}
 
 	// A player past the first-time tutorial, as the operator sets one up on the server: a reset that skips it.
-	static Device Veteran()
+	internal static Device Veteran()
 	{
 		Device device = new Device();
 		ServerDataTests.SignIn(device.Server, SystemInfo.deviceUniqueIdentifier + "@guest");
@@ -26,7 +26,7 @@ public class InvasionTests
 	}
 
 	// The same phone started again, once the operator has queued a change to its account.
-	static Device Restart(Device before, string name, int value)
+	internal static Device Restart(Device before, string name, int value)
 	{
 		before.Quit();
 		Assert.True(before.RunUntil(() => !EngineLoop.RequestsPending, 5f));
@@ -38,7 +38,7 @@ public class InvasionTests
 
 	// Into a district as the game enters one (Scenes.InDistrict, for a device already booted); its MapManager points at
 	// the shooting HUD prefab.
-	static void EnterDistrict(Device device, string district, System.Action<MapManager> build = null)
+	internal static void EnterDistrict(Device device, string district, System.Action<MapManager> build = null)
 	{
 		Assert.True(device.RunUntil(() => Application.loadedLevelName == "cityView"));
 		string level = GameDataManager.Instance.districts[district].sceneName;
@@ -53,7 +53,7 @@ public class InvasionTests
 	}
 
 	// A popup that has come in.
-	static T Shown<T>(Device device) where T : Component
+	internal static T Shown<T>(Device device) where T : Component
 	{
 		Assert.True(device.RunUntil(() => Object.FindObjectOfType(typeof(T)) != null, 10f));
 		device.Run(0.5f);
@@ -61,7 +61,7 @@ public class InvasionTests
 	}
 
 	// The pre-battle popup's start, and the fight until the invasion's first enemies are out.
-	static Zombie[] Fight(Device device)
+	internal static Zombie[] Fight(Device device)
 	{
 		Shown<PreBattlePopup>(device).startBattleButton.SendMessage("OnButtonClicked");
 		Assert.True(device.RunUntil(() => MapManager.Shooting && Enemies().Length > 0));
@@ -69,7 +69,7 @@ public class InvasionTests
 		return Enemies();
 	}
 
-	static Zombie[] Enemies()
+	internal static Zombie[] Enemies()
 	{
 		return RegimentRunner.Instance.spawnRoot.GetComponentsInChildren<Zombie>();
 	}
@@ -88,22 +88,26 @@ public class InvasionTests
 	}
 
 	[Fact]
-	public void AStoryInvasionWonShowsTheVictoryAndCreditsItsRewards()
+	public void AStoryInvasionWonCreditsItsFightThenCompletesItsMission()
 	{
 		using (Device device = Veteran())
 		{
 			EnterDistrict(device, "policeDistrict");
-			MissionData mission = MissionManager.Instance.getCurrentStoryMissionData();
+			// The operator's jump unlocked the police district: entering shows it first.
+			Tap(Shown<UnlocksMenu>(device), "btn_continue");
+			string mission = MissionManager.Instance.getCurrentStoryMission();
+			MissionState state = MissionManager.Instance.getMissionState(mission);
+			string unlocked = GameDataManager.Instance.districtUnlockEvents[mission][0];
+			Assert.False(MissionManager.Instance.isZoneUnlocked(unlocked));
 			AccountManager account = AccountManager.Instance;
-			int chances = account.MissionChance, coins = account.Coins, bricks = account.Bricks, tokens = account.Tokens, xp = account.Experience;
+			int coins = account.Coins, bricks = account.Bricks, tokens = account.Tokens, xp = account.Experience;
 
 			// The story list's play button starts the story invasion; the pre-battle popup shows the kreon and the items.
-			MapManager.Instance.StartStoryInvasion();
+			Tap(StoryItem(device), "btn_play");
 			PreBattlePopup popup = Shown<PreBattlePopup>(device);
 			Assert.Equal(DravotixManager.Instance.GetCurrentDravotixData().displayName, popup.currentDravotixName.Text);
 			Assert.Equal(AccountManager.Instance.EquippedConsumables, popup.consumableButtons.Select(b => b.currentConsumable.id));
-			Zombie[] enemies = Fight(device);
-			Assert.Equal(chances - 1, AccountManager.Instance.MissionChance);
+			Fight(device);
 
 			// The fire button held, the player's gun fires; its darts land on one enemy after another until the kills leave
 			// pickups (coins, bricks, tokens by the enemies' loot), which the player walks over.
@@ -134,24 +138,55 @@ public class InvasionTests
 			Assert.True(fight.coinsGainedDuringInvasion + fight.bricksGainedDuringInvasion + fight.tokensGainedDuringInvasion > 0);
 			Assert.Equal(coins + fight.coinsGainedDuringInvasion, AccountManager.Instance.Coins);
 			Assert.Equal(bricks + fight.bricksGainedDuringInvasion, AccountManager.Instance.Bricks);
+			coins = AccountManager.Instance.Coins;
 
-			// The invasion runs out its time with the player standing: it is won, the player escapes, the victory shows.
+			// The invasion runs out its time with the player standing: it is won. While the player escapes, the mission's
+			// complete popup shows its rewards, not paid yet.
+			MissionCompleteDisplay complete = Shown<MissionCompleteDisplay>(device);
+			Assert.Equal(GameDataManager.Instance.missions[mission].description, complete.displayTitle.Text);
+			Assert.Equal(state.getRewardAmount("COINS").ToString(), complete.coinField.Text);
+			Assert.Equal(state.getRewardAmount("XP").ToString(), complete.xpField.Text);
+			Assert.Equal(coins, AccountManager.Instance.Coins);
+
+			// The victory comes in and credits the tokens with those picked up; once the mission's popup closes its rewards
+			// are paid, the next story mission is dealt and the district that the mission unlocks opens.
 			VictoryPopup victory = Shown<VictoryPopup>(device);
-			Assert.Equal(GameDataManager.Instance.invasions[mission.getObjective().invasionId].finishDescription, victory.newspaperTitle.Text);
-			Assert.True(MissionManager.Instance.hasCompleted(mission.id));
-			// The victory's tokens are credited with those picked up.
+			Assert.Equal(GameDataManager.Instance.invasions[state.getMissionObjective().invasionId].finishDescription, victory.newspaperTitle.Text);
 			Assert.Equal(tokens + fight.tokensGainedDuringInvasion, AccountManager.Instance.Tokens);
 			Assert.True(AccountManager.Instance.Tokens > tokens);
+			Assert.True(device.RunUntil(() => complete == null && MissionManager.Instance.hasCompletedMission(mission), 15f));
+			Assert.Equal(coins + state.getRewardAmount("COINS"), AccountManager.Instance.Coins);
+			Assert.Equal(xp + state.getRewardAmount("XP"), AccountManager.Instance.Experience);
+			Assert.Equal(GameDataManager.Instance.missions[mission].nextMission, MissionManager.Instance.getCurrentStoryMission());
+			Assert.True(MissionManager.Instance.isZoneUnlocked(unlocked));
+			xp = AccountManager.Instance.Experience;
+
+			// The victory's finish credits the experience it counted up, and shows the district unlocked.
 			device.Run(10f);
 			WinLoseIncrement results = victory.GetComponent<WinLoseIncrement>();
 			Assert.Equal(killed.ToString(), results.enemiesKilledBoxTextProcessor.Text);
-			// Its finish credits the experience it counted up, and the fight's end is reported.
 			victory.finishBtn.SendMessage("OnButtonClicked");
 			Assert.Equal(xp + int.Parse(results.xpGainedTextProcessor.Text), AccountManager.Instance.Experience);
 			Assert.True(AccountManager.Instance.Experience > xp);
+			UnlocksMenu unlocks = Shown<UnlocksMenu>(device);
+			Assert.Equal(new[] { GameDataManager.Instance.districts[unlocked].displayName }, unlocks.GetComponentsInChildren<StuffUnlocked>().Select(u => u.itemName.Text));
 			device.Quit();
 			Assert.True(device.RunUntil(() => device.AnalyticsEvents().Contains("defence_ended")));
 		}
+	}
+
+	static void Tap(Component view, string button)
+	{
+		view.transform.Find(button).SendMessage("OnButtonClicked");
+	}
+
+	// The build HUD's story button, and its list's item for the district's story mission.
+	internal static StorySelectItem StoryItem(Device device)
+	{
+		((MapCustomizationHud)HUD.Instance).storyStartButton.SendMessage("OnButtonClicked");
+		StorySelectPopup list = Shown<StorySelectPopup>(device);
+		device.Run(0.5f);
+		return list.GetComponentsInChildren<StorySelectItem>().Single();
 	}
 
 	[Fact]
@@ -171,19 +206,24 @@ public class InvasionTests
 		}
 	}
 
-	// A story fight lost (an enemy's hit takes the player's last health) and its failure popup finished: the review
-	// prompts the phone was asked to show.
+	// A story fight lost and finished: the review prompts the phone was asked to show.
 	static int LostFightAsks(Device device)
 	{
 		EnterDistrict(device, "policeDistrict");
+		int prompts = EtceteraAndroid.ReviewPrompts.Count;
 		MapManager.Instance.StartStoryInvasion();
+		Lose(device);
+		return EtceteraAndroid.ReviewPrompts.Count - prompts;
+	}
+
+	// A fight started from its pre-battle popup and lost at once (an enemy's hit takes the player's last health), and its
+	// failure popup finished.
+	internal static void Lose(Device device)
+	{
 		Zombie enemy = Fight(device)[0];
 		Hit(PlayerCharacter.Instance.gameObject, enemy, PlayerCharacter.Instance.healthPoints);
-		FailurePopup failure = Shown<FailurePopup>(device);
-		int prompts = EtceteraAndroid.ReviewPrompts.Count;
-		failure.transform.Find("btn_Finish").SendMessage("OnButtonClicked");
+		Tap(Shown<FailurePopup>(device), "btn_Finish");
 		Assert.True(device.RunUntil(() => HUD.Instance is MapCustomizationHud && !PopupManager.Instance.HasPopups()));
-		return EtceteraAndroid.ReviewPrompts.Count - prompts;
 	}
 
 	[Fact]

@@ -44,67 +44,33 @@ public class MissionTests
 	}
 
 	[Fact]
-	public void AStoryMissionWonInAFightShowsItsCompletePopupThenPays()
+	public void AWonFightThatLevelsUpShowsTheLevelUpScreenAfterTheVictory()
 	{
-		using (Device device = Scenes.InDistrict("policeDistrict", null, PastTheTutorial()))
+		// The operator sets experience at 99% of the way to the next level.
+		using (Device veteran = InvasionTests.Veteran())
+		using (Device device = InvasionTests.Restart(veteran, "XP", 99))
 		{
-			CloseUnlocks(device);
-			// The HUD's queue holds a button for each challenge dealt.
-			int challenges = MissionManager.Instance.MissionsInProgress.Values.Count(m => m.getMissionData().missionType != MissionType.STORY);
-			Assert.Equal(GameDataManager.Instance.integerConstants["ACTIVE_MISSIONS_COUNT"], challenges);
-			Assert.Equal(challenges, HUD.Instance.missionQueue.GetComponentsInChildren<MissionQueueButton>().Length);
-
-			string mission = MissionManager.Instance.getCurrentStoryMission();
-			MissionData data = GameDataManager.Instance.missions[mission];
-			MissionState state = MissionManager.Instance.getMissionState(mission);
-			int coins = AccountManager.Instance.Coins, xp = AccountManager.Instance.Experience;
-			int rewardCoins = state.getRewardAmount("COINS"), rewardXp = state.getRewardAmount("XP");
-			string unlocked = GameDataManager.Instance.districtUnlockEvents[mission][0];
-			Assert.False(MissionManager.Instance.isZoneUnlocked(unlocked));
-
-			// What a won invasion reports (RegimentRunner's ending, before the victory popup).
-			MissionManager.Instance.invasionCompleted(MissionManager.Instance.getInvasionForCurrentStoryMission());
-			MissionCompleteDisplay popup = Shown<MissionCompleteDisplay>(device);
-			Assert.Equal(data.description, popup.displayTitle.Text);
-			Assert.Equal(rewardCoins.ToString(), popup.coinField.Text);
-			Assert.Equal(rewardXp.ToString(), popup.xpField.Text);
-			Assert.Equal(coins, AccountManager.Instance.Coins);
-
-			Assert.True(device.RunUntil(() => popup == null, 10f));
-			Assert.True(device.RunUntil(() => MissionManager.Instance.hasCompletedMission(mission), 1f));
-			Assert.Equal(coins + rewardCoins, AccountManager.Instance.Coins);
-			Assert.Equal(xp + rewardXp, AccountManager.Instance.Experience);
-			Assert.Equal(data.nextMission, MissionManager.Instance.getCurrentStoryMission());
-			Assert.True(MissionManager.Instance.isZoneUnlocked(unlocked));
-			Assert.Contains(unlocked, AccountManager.Instance.enqueuedDistrictUnlocks);
-		}
-	}
-
-	[Fact]
-	public void ALevelUpShowsItsScreenWithWhatTheLevelUnlocks()
-	{
-		using (Device device = Scenes.InDistrict("bankDistrict"))
-		{
-			int level = AccountManager.Instance.Level;
-			// A lost fight whose kills are worth the next level: its failure popup, as the fight's HUD shows it.
-			RegimentRunner.Instance.updateXPGainedDuringInvasion(AccountManager.Instance.LevelUpExperienceRequired);
-			FailurePopup failure = ComplexGuiUtilities.createGameObjectAndGetComponent<FailurePopup>("Prefabs/Popups/popup_failure");
-			failure.SetInvasionDetails(MapManager.Instance.currentInvasion.invasionId);
-			device.Run(0.5f);
-
-			Tap(failure, "btn_Finish");
-			Assert.Equal(level + 1, AccountManager.Instance.Level);
+			InvasionTests.EnterDistrict(device, "bankDistrict");
+			Assert.Equal(5, AccountManager.Instance.Level);
+			// A generic invasion from the build HUD's start button; the player's shot kills an enemy and the time runs out.
+			Tap(HUD.Instance, "btn_startbattle");
+			Zombie enemy = InvasionTests.Fight(device)[0];
+			GameObject player = PlayerCharacter.Instance.gameObject;
+			enemy.SendMessage("OnTakeDamage", new DamageEvent(DamageEvent.DamageSourceType.PLAYER_WEAPON, "kr_dartGun", 10000f, player, player.transform.position));
+			VictoryPopup victory = InvasionTests.Shown<VictoryPopup>(device);
+			device.Run(10f);
+			Tap(victory, "btn_Finish");
+			Assert.Equal(6, AccountManager.Instance.Level);
 			LevelUpMenu menu = Shown<LevelUpMenu>(device);
-			Assert.Equal((level + 1).ToString(), menu.levelText.Text);
+			Assert.Equal("6", menu.levelText.Text);
 			device.Run(0.5f);
 
-			// Continue turns to what the level makes available: at most three, kreons, weapons, then buildings.
+			// Continue turns to what the level makes available (at most three: kreons, weapons, then buildings); the
+			// tables make nothing new at level 6. The next continue closes it.
 			Tap(menu, "btn_continue");
 			Assert.False(menu.levelDisplayState.activeSelf);
 			Assert.True(menu.nowAvailableText.renderer.enabled);
-			string[] cards = menu.unlockedItemsMount.GetComponentsInChildren<LevelUpUnlock>().Select(u => u.itemName.Text).ToArray();
-			Assert.Equal(new[] { "Blaze Bolt", "Water Cannon", "Clinic" }, cards);
-
+			Assert.Empty(menu.unlockedItemsMount.GetComponentsInChildren<LevelUpUnlock>());
 			Tap(menu, "btn_continue");
 			device.Run(0.1f);
 			Assert.True(menu == null);
@@ -112,25 +78,36 @@ public class MissionTests
 	}
 
 	[Fact]
-	public void PlayingFromTheStoryListNeedsAMissionChanceAndWithNoneOffersARefill()
+	public void PlayingFromTheStoryListTakesAMissionChanceAtTheStartAndWithNoneOffersARefill()
 	{
-		using (Device device = Scenes.InDistrict("policeDistrict", null, PastTheTutorial()))
+		using (Device device = Scenes.InDistrict("policeDistrict", map => map.gameHUD = Scenes.Load("ShootingHUD"), PastTheTutorial()))
 		{
 			CloseUnlocks(device);
-			MapCustomizationHud hud = (MapCustomizationHud)HUD.Instance;
-			hud.storyStartButton.SendMessage("OnButtonClicked");
-			StorySelectPopup list = Shown<StorySelectPopup>(device);
-			device.Run(1f);
-			// The first opening gives the free chances; the district's story mission is the one to play.
+			// The HUD's queue holds a button for each challenge dealt.
+			int challenges = MissionManager.Instance.MissionsInProgress.Values.Count(m => m.getMissionData().missionType != MissionType.STORY);
+			Assert.Equal(GameDataManager.Instance.integerConstants["ACTIVE_MISSIONS_COUNT"], challenges);
+			Assert.Equal(challenges, HUD.Instance.missionQueue.GetComponentsInChildren<MissionQueueButton>().Length);
+
+			// The story list's first opening gives the free chances; the district's story mission is the one to play.
+			StorySelectItem item = InvasionTests.StoryItem(device);
 			Assert.Equal(5, AccountManager.Instance.MissionChance);
-			Assert.Equal("5", list.missionChanceText.Text);
-			StorySelectItem item = list.GetComponentsInChildren<StorySelectItem>().Single();
+			Assert.Equal("5", item.GetComponentInParent<StorySelectPopup>().missionChanceText.Text);
 			Assert.True(item.playNewStoryText.gameObject.activeSelf);
 
-			// Each story fight started spends one (PreBattlePopup's btn_StartBattle). With none, play offers a refill
-			// for bricks and takes nothing; the refill gives five chances for TOKEN_REFILL bricks.
-			for (int i = 0; i < 5; i++)
-				AccountManager.Instance.UpdateMissionChance(-1);
+			// Each play takes one chance, at the start of its fight (the pre-battle popup's btn_StartBattle); here each fight
+			// is lost at once.
+			for (int chances = 5; chances > 0; chances--)
+			{
+				Tap(item, "btn_play");
+				Assert.Equal(chances, AccountManager.Instance.MissionChance);
+				InvasionTests.Lose(device);
+				Assert.Equal(chances - 1, AccountManager.Instance.MissionChance);
+				item = InvasionTests.StoryItem(device);
+			}
+
+			// With none, play offers a refill for bricks and takes nothing; the refill gives five chances for TOKEN_REFILL
+			// bricks.
+			MapCustomizationHud hud = (MapCustomizationHud)HUD.Instance;
 			int bricks = AccountManager.Instance.Bricks;
 			Tap(item, "btn_play");
 			FinishNowMenuPopupScript refill = Shown<FinishNowMenuPopupScript>(device);
@@ -145,7 +122,7 @@ public class MissionTests
 			// With a chance, play closes the list and starts the story invasion.
 			Tap(item, "btn_play");
 			Assert.True(hud.startBtnPressed);
-			Assert.True(device.RunUntil(() => list == null, 2f));
+			Assert.True(device.RunUntil(() => item == null && Object.FindObjectOfType(typeof(PreBattlePopup)) != null, 2f));
 		}
 	}
 
