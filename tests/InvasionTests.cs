@@ -5,7 +5,8 @@ using System.Text.Json.Nodes;
 using UnityEngine;
 using Xunit;
 
-// Fighting an invasion from a district: the pre-battle popup, the fight, the victory and failure popups, the retry.
+// Fighting an invasion from a district: the pre-battle popup, the fight, the victory and failure popups, the mission
+// that a won fight completes, the retry, boat fights at the docks.
 // Physics is a stand-in: where the game waits for a collision, the test sends the trigger the collision would.
 public class InvasionTests
 {
@@ -212,15 +213,13 @@ public class InvasionTests
 		EnterDistrict(device, "policeDistrict");
 		int prompts = EtceteraAndroid.ReviewPrompts.Count;
 		MapManager.Instance.StartStoryInvasion();
-		Lose(device);
+		Lose(device, Fight(device)[0]);
 		return EtceteraAndroid.ReviewPrompts.Count - prompts;
 	}
 
-	// A fight started from its pre-battle popup and lost at once (an enemy's hit takes the player's last health), and its
-	// failure popup finished.
-	internal static void Lose(Device device)
+	// A fight lost at once (the enemy's hit takes the player's last health), and its failure popup finished.
+	internal static void Lose(Device device, Zombie enemy)
 	{
-		Zombie enemy = Fight(device)[0];
 		Hit(PlayerCharacter.Instance.gameObject, enemy, PlayerCharacter.Instance.healthPoints);
 		Tap(Shown<FailurePopup>(device), "btn_Finish");
 		Assert.True(device.RunUntil(() => HUD.Instance is MapCustomizationHud && !PopupManager.Instance.HasPopups()));
@@ -306,17 +305,17 @@ public class InvasionTests
 	}
 
 	[Fact]
-	public void AnInvasionsFirstEnemiesAreItsRegimentsEncounterEachFromItsView()
+	public void AnInvasionsFirstEnemiesAreItsRegimentsEncounterEachFromItsViewOnBoatsAtTheDocks()
 	{
-		using (Device device = Veteran())
+		using (Device veteran = Veteran())
 		{
-			EnterDistrict(device, "bankDistrict");
+			EnterDistrict(veteran, "bankDistrict");
 			GameDataManager data = GameDataManager.Instance;
 			InvasionData invasion = InvasionManager.Instance.getCurrentInvasionForDistrict("bankDistrict").getInvasionData();
 			HUD.Instance.transform.Find("btn_startbattle").SendMessage("OnButtonClicked");
-			Fight(device);
+			Fight(veteran);
 			// The initial regiment has come and gone; no swarm yet.
-			Assert.True(device.RunUntil(() => RegimentRunner.Instance.currentRegiments.Count == 0));
+			Assert.True(veteran.RunUntil(() => RegimentRunner.Instance.currentRegiments.Count == 0));
 			Assert.Empty(RegimentRunner.Instance.currentSwarms);
 
 			RegSwarmData regiment = data.regSwarms[invasion.initialRegiments[0]].Single();
@@ -328,6 +327,23 @@ public class InvasionTests
 			{
 				Assert.Contains(enemy.enemyData.id, members);
 				Assert.Equal(Path.GetFileName(enemy.enemyData.prefabLocation) + "(Clone)", enemy.name);
+			}
+
+			// Once the operator has moved the story on to the docks' mission, their district's invasion is fought on the
+			// water (its scene's map uses boats): the enemies come on boats, and the player's boat holds only its water
+			// cannon. An enemy's hit sinks it and the fight is lost.
+			using (Device device = Restart(veteran, "MISSION", 8))
+			{
+				EnterDistrict(device, "dockDistrict", map => map.useBoats = true);
+				HUD.Instance.transform.Find("btn_startbattle").SendMessage("OnButtonClicked");
+				Zombie[] boats = Fight(device);
+				Assert.All(boats, b => Assert.True(b.isBoat && b.GetComponent<EnemyBoat>() != null));
+				PlayerCharacter player = PlayerCharacter.Instance;
+				Assert.NotNull(player.GetComponent<PlayerBoat>());
+				Assert.Equal("boat_wpn_p_water_cannon", player.secondaryWeapon.id);
+				Assert.Equal(WeaponStats.WEAPON_TYPE.SECONDARY, player.currentlySelectedWeapon);
+				Hit(player.gameObject, boats[0], player.healthPoints);
+				Assert.Equal(GameDataManager.Instance.invasions["inv_dock_survive"].failedDescription, Shown<FailurePopup>(device).newspaperTitle.Text);
 			}
 		}
 	}

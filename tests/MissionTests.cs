@@ -100,7 +100,7 @@ public class MissionTests
 			{
 				Tap(item, "btn_play");
 				Assert.Equal(chances, AccountManager.Instance.MissionChance);
-				InvasionTests.Lose(device);
+				InvasionTests.Lose(device, InvasionTests.Fight(device)[0]);
 				Assert.Equal(chances - 1, AccountManager.Instance.MissionChance);
 				item = InvasionTests.StoryItem(device);
 			}
