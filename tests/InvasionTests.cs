@@ -207,13 +207,16 @@ public class InvasionTests
 		}
 	}
 
-	// A story fight lost and finished: the review prompts the phone was asked to show.
+	// A story fight lost and finished, on a game started again: its mission is still the one to play. Returns the review
+	// prompts the phone was asked to show.
 	static int LostFightAsks(Device device)
 	{
 		EnterDistrict(device, "policeDistrict");
+		string mission = MissionManager.Instance.getCurrentStoryMission();
 		int prompts = EtceteraAndroid.ReviewPrompts.Count;
 		MapManager.Instance.StartStoryInvasion();
 		Lose(device, Fight(device)[0]);
+		Assert.Equal(mission, MissionManager.Instance.getCurrentStoryMission());
 		return EtceteraAndroid.ReviewPrompts.Count - prompts;
 	}
 

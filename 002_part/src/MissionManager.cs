@@ -141,6 +141,8 @@ public class MissionManager : MonoBehaviour
 			
 			}
 		}
+		// The unlock marker starts at that story mission, as in Reset.
+		mostRecentUnlockedStoryMission = currentStoryMission;
 
 		// The constants are read before updateGeneralMissions, which uses them to gate and size
 		// the general missions. Until this point, the static defaults apply.
