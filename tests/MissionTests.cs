@@ -3,8 +3,8 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Missions and levelling up: the mission-complete popup, the HUD's mission queue, the story list, the level-up and
-// unlocks screens.
+// Missions and levelling up: the HUD's mission queue, the story list and its mission chances, the level-up and unlocks
+// screens (a story mission completed by its won fight: InvasionTests).
 public class MissionTests
 {
 	// A player whose account the operator changed (modifications taken at boot), booted.
