@@ -97,10 +97,10 @@ public class BuildMenuTests
 
 	static BuildingContextHUD Context { get { return ((MapCustomizationHud)HUD.Instance).BuildingContextHUD.GetComponent<BuildingContextHUD>(); } }
 
-	// The bank district with the plots given. Its main camera is tagged as a scene's is: the HQ store hides it while open.
+	// The bank district with the plots given.
 	internal static Device Bank(Device device, System.Action<MapManager> plots)
 	{
-		return Scenes.InDistrict(device, "bankDistrict", map => { map.mainCamera.tag = "MainCamera"; plots(map); });
+		return Scenes.InDistrict(device, "bankDistrict", plots);
 	}
 
 	// Two free plots for turrets.
