@@ -82,7 +82,7 @@ public class StoreTests
 	}
 
 	[Fact]
-	public void APackBoughtOnItsTreasuryCardIsCreditedOnlyWhenTheServerHasItPaid()
+	public void APackBoughtOnItsTreasuryCardIsCreditedOnceAndOnlyWhenTheServerHasItPaid()
 	{
 		using (Device device = Scenes.InCity())
 		{
@@ -108,13 +108,26 @@ public class StoreTests
 				Assert.True(device.RunUntil(answered));
 				Assert.Equal(before, balance());
 
+				// Paid: credited; reported again, the order is not redeemed twice.
 				device.Server.MarkPurchasePaid("paid-" + id, pack.amount);
-				GoogleIAB.TestCompletePurchase(Purchase("paid-" + id, pack), "signature");
-				Tap(card.buyButton.gameObject);
-				Assert.True(device.RunUntil(answered));
-				device.Run(1f);
-				Assert.Equal(before + pack.amount, balance());
+				for (int i = 0; i < 2; i++)
+				{
+					GoogleIAB.TestCompletePurchase(Purchase("paid-" + id, pack), "signature");
+					Tap(card.buyButton.gameObject);
+					Assert.True(device.RunUntil(answered));
+					device.Run(1f);
+					Assert.Equal(before + pack.amount, balance());
+				}
 			}
+
+			// An order paid later is credited by the check for unredeemed purchases made at load, and it alone.
+			TreasuryData bricks = GameDataManager.Instance.treasury["bricks_small"];
+			int had = AccountManager.Instance.Bricks, coins = AccountManager.Instance.Coins;
+			device.Server.MarkPurchasePaid("unpaid-bricks_small", bricks.amount);
+			StoreManager.Instance.CheckForUnredeemedPurchases();
+			Assert.True(device.RunUntil(() => AccountManager.Instance.Bricks != had));
+			Assert.Equal(had + bricks.amount, AccountManager.Instance.Bricks);
+			Assert.Equal(coins, AccountManager.Instance.Coins);
 		}
 	}
 
