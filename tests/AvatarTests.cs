@@ -41,7 +41,7 @@ public class AvatarTests
 
 			device.Run(PlayerStateManager.Instance.saveGracePeriod + 0.5f);
 			device.Quit();
-			string uploaded = Path.Combine(device.Server.AccountFolder(AccountManager.Instance.Username), "state", "Player.txt.json");
+			string uploaded = device.SavedState;
 			Assert.True(device.RunUntil(() => File.Exists(uploaded) && File.ReadAllText(uploaded).Contains(Icon(5))));
 
 			// The city's HUD, started again, shows the kept icon.

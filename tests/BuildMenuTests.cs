@@ -1,4 +1,3 @@
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -47,24 +46,16 @@ public class BuildMenuTests
 		device.Run(0.5f);
 	}
 
-	// The operator's changes to this device's account (the server's queue), which the game takes at its next start.
-	static void Queue(Device device, string changes)
-	{
-		string user = SystemInfo.deviceUniqueIdentifier + "@guest";
-		if (device.Server.AccountFolder(user) == null) ServerDataTests.SignIn(device.Server, user);
-		File.WriteAllText(Path.Combine(device.Server.AccountFolder(user), "modifications.json"), changes);
-	}
-
 	// A player past the tutorial, as the operator makes one: a RESET that skips it (level 5, every tutorial seen, the
 	// starting coins and bricks), then the changes given, taken at the next start.
 	internal static Device Veteran(string then = null)
 	{
 		Device device = new Device();
-		Queue(device, "[{\"name\":\"SKIP_FTUE\",\"value\":true,\"operation\":\"RESET\"}]");
+		device.Queue(Device.SkipTutorial);
 		if (then == null) return device;
 		device.Boot();
 		Assert.True(device.RunUntil(() => TutorialManager.Instance.hasSeenTutorial(TutorialManager.TUTORIAL_STEPS.TUTORIAL_COMPLETE)));
-		Queue(device, then);
+		device.Queue(then);
 		device.Quit();
 		Assert.True(device.RunUntil(() => !EngineLoop.RequestsPending));
 		return new Device(device);
@@ -115,7 +106,7 @@ public class BuildMenuTests
 	{
 		// A new player whom the operator gave coins and the level of the second turret.
 		Device start = new Device();
-		Queue(start, "[{\"name\":\"COINS\",\"value\":1000,\"operation\":\"ADD\"},{\"name\":\"LEVEL\",\"value\":3,\"operation\":\"SET\"}]");
+		start.Queue("[{\"name\":\"COINS\",\"value\":1000,\"operation\":\"ADD\"},{\"name\":\"LEVEL\",\"value\":3,\"operation\":\"SET\"}]");
 		using (Device device = Scenes.InDistrict(start, "bankDistrict", Turrets))
 		{
 			int coins = Coins;

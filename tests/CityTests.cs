@@ -1,4 +1,3 @@
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -91,9 +90,7 @@ public class CityTests
 		using (Device device = new Device())
 		{
 			// The operator skips the player's first-time tutorial (up to the sixth mission); the game takes it at its start.
-			string user = SystemInfo.deviceUniqueIdentifier + "@guest";
-			ServerDataTests.SignIn(device.Server, user);
-			File.WriteAllText(Path.Combine(device.Server.AccountFolder(user), "modifications.json"), "[{\"name\":\"SKIP_FTUE\",\"value\":true,\"operation\":\"RESET\"}]");
+			device.Queue(Device.SkipTutorial);
 			Scenes.InCity(device);
 			CityHUD city = (CityHUD)HUD.Instance;
 			Assert.True(device.RunUntil(() => city.unpinnedRoot.childCount == GameDataManager.Instance.districts.Count));

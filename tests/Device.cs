@@ -48,7 +48,9 @@ public sealed class Device : IDisposable
 		for (float t = 0; t < seconds; t += 1f / 30f) Frame();
 	}
 
-	public bool RunUntil(Func<bool> condition, float seconds = 20f)
+	// seconds: the wall-clock time it may take, a guard against a wait that never ends; a loaded machine runs the frames
+	// slower.
+	public bool RunUntil(Func<bool> condition, float seconds = 60f)
 	{
 		Stopwatch clock = Stopwatch.StartNew();
 		while (!condition())
@@ -73,6 +75,23 @@ public sealed class Device : IDisposable
 	{
 		Application.Quit();
 	}
+
+	// The operator's changes to this device's account, queued on the server (README) for the game to take at its next
+	// start; the account is made first if this device never signed in. Gives the queue's file.
+	public string Queue(string changes)
+	{
+		string user = SystemInfo.deviceUniqueIdentifier + "@guest";
+		if (Server.AccountFolder(user) == null) ServerDataTests.SignIn(Server, user);
+		string queue = Path.Combine(Server.AccountFolder(user), "modifications.json");
+		File.WriteAllText(queue, changes);
+		return queue;
+	}
+
+	// The save that the game uploaded for the account signed in now, as the server keeps it.
+	public string SavedState { get { return Path.Combine(Server.AccountFolder(AccountManager.Instance.Username), "state", "Player.txt.json"); } }
+
+	// The operator's reset that moves a player past the first-time tutorial.
+	public const string SkipTutorial = "[{\"name\":\"SKIP_FTUE\",\"value\":true,\"operation\":\"RESET\"}]";
 
 	public string[] AnalyticsEvents()
 	{

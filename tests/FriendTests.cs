@@ -22,9 +22,7 @@ public class FriendTests
 	static Device Veteran()
 	{
 		Device device = new Device();
-		string user = SystemInfo.deviceUniqueIdentifier + "@guest";
-		ServerDataTests.SignIn(device.Server, user);
-		File.WriteAllText(Path.Combine(device.Server.AccountFolder(user), "modifications.json"), "[{\"name\":\"SKIP_FTUE\",\"value\":true,\"operation\":\"RESET\"}]");
+		device.Queue(Device.SkipTutorial);
 		return device;
 	}
 
@@ -39,7 +37,7 @@ public class FriendTests
 	static void Close(Device device, string icon)
 	{
 		device.Quit();
-		string uploaded = Path.Combine(device.Server.AccountFolder(AccountManager.Instance.Username), "state", "Player.txt.json");
+		string uploaded = device.SavedState;
 		Assert.True(device.RunUntil(() => File.Exists(uploaded) && File.ReadAllText(uploaded).Contains(icon)));
 	}
 

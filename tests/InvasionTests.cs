@@ -10,17 +10,11 @@ using Xunit;
 // Physics is a stand-in: where the game waits for a collision, the test sends the trigger the collision would.
 public class InvasionTests
 {
-	static string Queue(Device device)
-	{
-		return Path.Combine(device.Server.AccountFolder(SystemInfo.deviceUniqueIdentifier + "@guest"), "modifications.json");
-	}
-
 	// A player past the first-time tutorial, as the operator sets one up on the server: a reset that skips it.
 	internal static Device Veteran()
 	{
 		Device device = new Device();
-		ServerDataTests.SignIn(device.Server, SystemInfo.deviceUniqueIdentifier + "@guest");
-		File.WriteAllText(Queue(device), "[{\"name\":\"SKIP_FTUE\",\"value\":true,\"operation\":\"RESET\"}]");
+		device.Queue(Device.SkipTutorial);
 		device.Boot();
 		Assert.True(device.RunUntil(() => TutorialManager.Instance.hasSeenTutorial(TutorialManager.TUTORIAL_STEPS.TUTORIAL_COMPLETE)));
 		return device;
@@ -31,9 +25,9 @@ public class InvasionTests
 	{
 		before.Quit();
 		Assert.True(before.RunUntil(() => !EngineLoop.RequestsPending, 5f));
-		File.WriteAllText(Queue(before), "[{\"name\":\"" + name + "\",\"value\":" + value + ",\"operation\":\"SET\"}]");
+		string queue = before.Queue("[{\"name\":\"" + name + "\",\"value\":" + value + ",\"operation\":\"SET\"}]");
 		Device device = new Device(before).Boot();
-		Assert.True(device.RunUntil(() => !File.Exists(Queue(device))));
+		Assert.True(device.RunUntil(() => !File.Exists(queue)));
 		return device;
 	}
 
@@ -56,7 +50,7 @@ public class InvasionTests
 	// A popup that has come in.
 	internal static T Shown<T>(Device device) where T : Component
 	{
-		Assert.True(device.RunUntil(() => Object.FindObjectOfType(typeof(T)) != null, 10f));
+		Assert.True(device.RunUntil(() => Object.FindObjectOfType(typeof(T)) != null));
 		device.Run(0.5f);
 		return (T)Object.FindObjectOfType(typeof(T));
 	}
@@ -155,7 +149,7 @@ public class InvasionTests
 			Assert.Equal(GameDataManager.Instance.invasions[state.getMissionObjective().invasionId].finishDescription, victory.newspaperTitle.Text);
 			Assert.Equal(tokens + fight.tokensGainedDuringInvasion, AccountManager.Instance.Tokens);
 			Assert.True(AccountManager.Instance.Tokens > tokens);
-			Assert.True(device.RunUntil(() => complete == null && MissionManager.Instance.hasCompletedMission(mission), 15f));
+			Assert.True(device.RunUntil(() => complete == null && MissionManager.Instance.hasCompletedMission(mission)));
 			Assert.Equal(coins + state.getRewardAmount("COINS"), AccountManager.Instance.Coins);
 			Assert.Equal(xp + state.getRewardAmount("XP"), AccountManager.Instance.Experience);
 			Assert.Equal(GameDataManager.Instance.missions[mission].nextMission, MissionManager.Instance.getCurrentStoryMission());

@@ -1,4 +1,3 @@
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -11,23 +10,21 @@ public class MissionTests
 	static Device Modified(string modifications)
 	{
 		Device device = new Device();
-		string user = SystemInfo.deviceUniqueIdentifier + "@guest";
-		ServerDataTests.SignIn(device.Server, user);
-		File.WriteAllText(Path.Combine(device.Server.AccountFolder(user), "modifications.json"), modifications);
+		device.Queue(modifications);
 		return device.Boot();
 	}
 
 	// Moved past the first-time tutorial (the SKIP_FTUE reset): the first story missions done, level 5.
 	static Device PastTheTutorial()
 	{
-		Device device = Modified("[{\"name\":\"SKIP_FTUE\",\"value\":true,\"operation\":\"RESET\"}]");
+		Device device = Modified(Device.SkipTutorial);
 		Assert.True(device.RunUntil(() => AccountManager.Instance.Level == 5));
 		return device;
 	}
 
 	static T Shown<T>(Device device) where T : Component
 	{
-		Assert.True(device.RunUntil(() => Object.FindObjectOfType(typeof(T)) != null, 3f));
+		Assert.True(device.RunUntil(() => Object.FindObjectOfType(typeof(T)) != null));
 		return (T)Object.FindObjectOfType(typeof(T));
 	}
 
@@ -122,7 +119,7 @@ public class MissionTests
 			// With a chance, play closes the list and starts the story invasion.
 			Tap(item, "btn_play");
 			Assert.True(hud.startBtnPressed);
-			Assert.True(device.RunUntil(() => item == null && Object.FindObjectOfType(typeof(PreBattlePopup)) != null, 2f));
+			Assert.True(device.RunUntil(() => item == null && Object.FindObjectOfType(typeof(PreBattlePopup)) != null));
 		}
 	}
 

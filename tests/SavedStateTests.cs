@@ -11,7 +11,7 @@ public class SavedStateTests
 		using (Device device = new Device().Boot())
 		{
 			// The start uploads the state once (game_start); what follows is saved after it.
-			string uploaded = Path.Combine(device.Server.AccountFolder(AccountManager.Instance.Username), "state", "Player.txt.json");
+			string uploaded = device.SavedState;
 			Assert.True(device.RunUntil(() => File.Exists(uploaded)));
 			PlayerStateManager.PersistantData data = PlayerStateManager.Instance.Data;
 			data.consumable_state["item_grenade"] = new ConsumableState("item_grenade", 7);

@@ -46,10 +46,7 @@ public class ServerDataTests
 	{
 		using (Device device = new Device())
 		{
-			string user = SystemInfo.deviceUniqueIdentifier + "@guest";
-			SignIn(device.Server, user);
-			string queue = Path.Combine(device.Server.AccountFolder(user), "modifications.json");
-			File.WriteAllText(queue, "[{\"name\":\"COINS\",\"value\":500,\"operation\":\"ADD\"}]");
+			string queue = device.Queue("[{\"name\":\"COINS\",\"value\":500,\"operation\":\"ADD\"}]");
 			device.Boot();
 			int coins = GameDataManager.Instance.integerConstants["STARTING_COINS"] + 500;
 			Assert.True(device.RunUntil(() => AccountManager.Instance.Coins == coins));
@@ -75,7 +72,7 @@ public class ServerDataTests
 			AccountManager.Instance.UpdateCoins(321);
 			AccountManager.Instance.UpdateBricks(7);
 			PlayerStateManager.PersistantData mine = PlayerStateManager.Instance.Data;
-			string saved = Path.Combine(first.Server.AccountFolder(AccountManager.Instance.Username), "state", "Player.txt.json");
+			string saved = first.SavedState;
 			first.Quit();
 			Assert.True(first.RunUntil(() => SavedCoins(saved) == mine.config.coins));
 

@@ -12,10 +12,7 @@ public class StoreTests
 	static Device Booted(params (string name, int value, string operation)[] changes)
 	{
 		Device device = new Device();
-		string user = SystemInfo.deviceUniqueIdentifier + "@guest";
-		ServerDataTests.SignIn(device.Server, user);
-		string queue = Path.Combine(device.Server.AccountFolder(user), "modifications.json");
-		File.WriteAllText(queue, "[" + string.Join(",", changes.Select(c =>
+		string queue = device.Queue("[" + string.Join(",", changes.Select(c =>
 			"{\"name\":\"" + c.name + "\",\"value\":" + c.value + ",\"operation\":\"" + c.operation + "\"}")) + "]");
 		Scenes.InCity(device);
 		// The game takes the changes whenever their answer arrives.

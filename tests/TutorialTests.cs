@@ -123,7 +123,7 @@ public class TutorialTests
 			Assert.True(TutorialManager.Instance.hasSeenTutorial(TutorialManager.TUTORIAL_STEPS.TUTORIAL_COMPLETE));
 
 			device.Quit();
-			string uploaded = Path.Combine(device.Server.AccountFolder(AccountManager.Instance.Username), "state", "Player.txt.json");
+			string uploaded = device.SavedState;
 			Assert.True(device.RunUntil(() => UploadedStep(uploaded, TutorialManager.TUTORIAL_STEPS.TUTORIAL_COMPLETE)));
 			using (Device again = Scenes.InCity(new Device(device)))
 			{
