@@ -165,8 +165,26 @@ public class InvasionTests
 			Assert.True(AccountManager.Instance.Experience > xp);
 			UnlocksMenu unlocks = Shown<UnlocksMenu>(device);
 			Assert.Equal(new[] { GameDataManager.Instance.districts[unlocked].displayName }, unlocks.GetComponentsInChildren<StuffUnlocked>().Select(u => u.itemName.Text));
+
+			// The fight's score counts its seconds and kills, and is kept in the save.
+			ScoreManager score = ScoreManager.Instance;
+			Assert.InRange(score.totalSeconds, 1f, GameDataManager.Instance.invasions[state.getMissionObjective().invasionId].duration);
+			Assert.Equal(100000f / score.totalSeconds + 10 * killed, score.totalScore, 2f);
+			float best = score.totalScore;
+			Assert.Equal(best, PlayerStateManager.Instance.Data.stageScores[mission]);
 			device.Quit();
 			Assert.True(device.RunUntil(() => device.AnalyticsEvents().Contains("defence_ended")));
+
+			// Started again, the game loads that save: the same player, the story moved on.
+			int level = AccountManager.Instance.Level;
+			coins = AccountManager.Instance.Coins;
+			using (Device again = new Device(device).Boot())
+			{
+				Assert.Equal(level, AccountManager.Instance.Level);
+				Assert.Equal(coins, AccountManager.Instance.Coins);
+				Assert.Equal(GameDataManager.Instance.missions[mission].nextMission, MissionManager.Instance.getCurrentStoryMission());
+				Assert.Equal(best, PlayerStateManager.Instance.Data.stageScores[mission]);
+			}
 		}
 	}
 

@@ -857,6 +857,7 @@ public class RegimentRunner : MonoBehaviour
         {
             yield return new WaitForSeconds(delta);
             remaining -= delta;
+            ScoreManager.Instance.addSecondsScore(delta);
             if (HUD.Instance is ShootingHUD)
                 HUD.Instance.SendMessage("OnUpdateTime", Mathf.FloorToInt(remaining));
             if (startedEnding)
