@@ -1,5 +1,11 @@
 using System;
 using System.IO;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
 using ServerStandIn;
 using UnityEngine;
 using Xunit;
@@ -11,13 +17,8 @@ public class AdTests
 	// serves name that one. Booted, and waited for until the listing and its picture are on the phone.
 	static Device AdDevice()
 	{
-		string folder = Path.Combine(Path.GetTempPath(), "ads-" + Guid.NewGuid().ToString("N"));
-		StandInServer server = new StandInServer(Device.FreePort(), Path.Combine(folder, "server"));
-		string tables = Path.Combine(folder, "definitions");
-		Directory.CreateDirectory(tables);
-		foreach (string file in Directory.GetFiles(server.DefinitionsFolder))
-			File.WriteAllText(Path.Combine(tables, Path.GetFileName(file)), File.ReadAllText(file).Replace("127.0.0.1:8080", "127.0.0.1:" + server.Port));
-		server.DefinitionsFolder = tables;
+		StandInServer server = new StandInServer(Device.FreePort(), Path.Combine(Path.GetTempPath(), "ads-" + Guid.NewGuid().ToString("N")));
+		Device.ServeTables(server, (name, text) => text.Replace("127.0.0.1:8080", "127.0.0.1:" + server.Port));
 		server.Start();
 		Device device = new Device(server).Boot();
 		string picture = ResourceManager.Instance.getFileLocationForDownloadedFileByName("127.0.0.1:" + server.Port + "/ads/interstitial.png");
@@ -59,6 +60,50 @@ public class AdTests
 		popup.xButton.SendMessage("OnButtonClicked");
 		device.Run(0.1f);
 		Assert.Null(UnityEngine.Object.FindObjectOfType(typeof(InterstitialPopup)));
+	}
+
+	// A listing that its host sends slowly is downloaded while the frames run on: the host holds the rest of the body back
+	// until the game has run a second of frames.
+	[Fact]
+	public void ASlowlySentListingIsDownloadedWhileTheFramesRun()
+	{
+		TcpListener host = new TcpListener(IPAddress.Loopback, 0);
+		host.Start();
+		int port = ((IPEndPoint)host.LocalEndpoint).Port;
+		using (Device device = new Device())
+		{
+			byte[] listing = new HttpClient().GetByteArrayAsync(device.Server.Url + "interstitials.json").Result;
+			ManualResetEventSlim holding = new ManualResetEventSlim(), release = new ManualResetEventSlim();
+			Task<bool> hosting = Task.Run(() =>
+			{
+				while (true)
+					using (TcpClient client = host.AcceptTcpClient())
+					{
+						NetworkStream stream = client.GetStream();
+						StreamReader request = new StreamReader(stream);
+						bool head = request.ReadLine().StartsWith("HEAD");
+						while (request.ReadLine() != "") { }
+						stream.Write(Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nETag: \"1\"\r\nContent-Length: " + listing.Length + "\r\nConnection: close\r\n\r\n"));
+						if (head) continue;
+						stream.Write(listing, 0, 10);
+						holding.Set();
+						bool released = release.Wait(2000);
+						stream.Write(listing, 10, listing.Length - 10);
+						return released;
+					}
+			});
+			Device.ServeTables(device.Server, (name, text) => text.Replace("127.0.0.1:8080/interstitials.json", "127.0.0.1:" + port + "/interstitials.json"));
+			device.Boot();
+			Assert.True(device.RunUntil(() => holding.IsSet));
+			Assert.False(hosting.IsCompleted);
+			device.Run(1f);
+			release.Set();
+			Assert.True(hosting.Result);
+			string file = ResourceManager.Instance.getFileLocationForDownloadedFileByName("Interstitals.json");
+			Assert.True(device.RunUntil(() => File.Exists(file) && File.ReadAllBytes(file).Length == listing.Length));
+			Assert.Equal(listing, File.ReadAllBytes(file));
+			host.Stop();
+		}
 	}
 
 	[Fact]

@@ -109,6 +109,16 @@ public sealed class Device : IDisposable
 		Server.Stop();
 	}
 
+	// The server serves a copy of the tables, each file's text as edit gives it from the file's name and text.
+	public static void ServeTables(StandInServer server, Func<string, string, string> edit)
+	{
+		string tables = Path.Combine(server.DataFolder, "definitions");
+		Directory.CreateDirectory(tables);
+		foreach (string file in Directory.GetFiles(server.DefinitionsFolder))
+			File.WriteAllText(Path.Combine(tables, Path.GetFileName(file)), edit(Path.GetFileName(file), File.ReadAllText(file)));
+		server.DefinitionsFolder = tables;
+	}
+
 	public static int FreePort()
 	{
 		TcpListener l = new TcpListener(IPAddress.Loopback, 0);

@@ -516,6 +516,7 @@ public class ResourceManager : MonoBehaviour {
 					}
 					break;
 				}
+				yield return null;
 			}
 		}
 		

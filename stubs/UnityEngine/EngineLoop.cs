@@ -49,15 +49,16 @@ namespace UnityEngine
 			Input.EndFrame();
 		}
 
-		// Steps frames until the condition holds or maxSeconds of wall-clock time have passed.
+		// Steps frames at the clock's pace, as a device does, until the condition holds or maxSeconds of wall-clock time
+		// have passed.
 		public static bool RunUntil(Func<bool> condition, float deltaTime, float maxSeconds)
 		{
 			Stopwatch sw = Stopwatch.StartNew();
-			while (!condition())
+			for (double played = deltaTime; !condition(); played += deltaTime)
 			{
 				if (sw.Elapsed.TotalSeconds >= maxSeconds) return false;
 				Step(deltaTime);
-				if (WWW.pending > 0 || Scene.pendingLoads.Count > 0) Thread.Sleep(1);
+				Thread.Sleep(TimeSpan.FromSeconds(Math.Max(0, played - sw.Elapsed.TotalSeconds)));
 			}
 			return true;
 		}
