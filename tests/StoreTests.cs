@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
@@ -11,7 +12,11 @@ public class StoreTests
 	// A new player's device, booted to the city with the operator's changes to the account (README), such as ("COINS", 500, "ADD").
 	static Device Booted(params (string name, int value, string operation)[] changes)
 	{
-		Device device = new Device();
+		return Booted(new Device(), changes);
+	}
+
+	static Device Booted(Device device, params (string name, int value, string operation)[] changes)
+	{
 		string queue = device.Queue("[" + string.Join(",", changes.Select(c =>
 			"{\"name\":\"" + c.name + "\",\"value\":" + c.value + ",\"operation\":\"" + c.operation + "\"}")) + "]");
 		Scenes.InCity(device);
@@ -129,9 +134,9 @@ public class StoreTests
 	}
 
 	[Fact]
-	public void AGoldenTicketSpinUnlocksALockedKreonThenShowsTheStore()
+	public void AGoldenTicketSpinAboveTheTopKreonLevelUnlocksALockedKreonThenShowsTheStore()
 	{
-		using (Device device = Scenes.InCity())
+		using (Device device = Booted(("LEVEL", 8, "SET")))
 		{
 			CityHUD hud = City;
 			List<string> locked = GameDataManager.Instance.kreons.Keys.Where(id => !DravotixManager.Instance.IsUnlocked(id)).ToList();
@@ -159,10 +164,7 @@ public class StoreTests
 	{
 		using (Device device = Scenes.InCity())
 		{
-			CityHUD hud = City;
-			Tap(hud.transform.Find("btn_collections").gameObject);
-			device.Run(0.5f);
-			TokenPopup wheel = (TokenPopup)UnityEngine.Object.FindObjectOfType(typeof(TokenPopup));
+			TokenPopup wheel = Wheel(device);
 			Assert.Equal(17, wheel.scroller.NumberOfEntries);
 			Assert.True(wheel.cantAffordText.gameObject.activeSelf);
 
@@ -206,6 +208,50 @@ public class StoreTests
 		}
 	}
 
+	// The wheel's last piece of a row completes it, four pieces for e08: its big icon shows, and the wheel opens again
+	// with every row. The tables served here make the wheel give only e08's pieces.
+	[Fact]
+	public void ARowCompletedOnTheWheelShowsItsBigIconAndTheWheelOpensAgain()
+	{
+		Device wheelOfE08 = new Device();
+		Device.ServeTables(wheelOfE08.Server, (name, text) => Regex.Replace(text,
+			@"^((collections,(?!DRAVOTIX)\w+)|(dravotix_enemy_collect,(?!e08)\w+,\d+,\w+)),\d+", "$1,0", RegexOptions.Multiline));
+		using (Device device = Booted(wheelOfE08, ("BRICKS", 100, "SET")))
+		{
+			TokenPopup wheel = Wheel(device);
+			TokenPopupItem row = wheel.scroller.Entries.Select(e => e.GetComponent<TokenPopupItem>()).Single(r => r.itemID == "e08");
+			for (int spins = 0; !row.checkMark.activeSelf; spins++)
+			{
+				Assert.InRange(spins, 0, 40);
+				if (AccountManager.Instance.Tokens == 0)
+				{
+					Tap(wheel.tokenBtn);
+					device.Run(0.5f);
+					Tap(((FinishNowMenuPopupScript)UnityEngine.Object.FindObjectOfType(typeof(FinishNowMenuPopupScript))).transform.Find("btn_confirm").gameObject);
+				}
+				Tap(wheel.tokenBtn);
+				Assert.True(device.RunUntil(() => wheel.tokenBtn.activeSelf));
+				device.Run(1f);
+			}
+			Assert.Equal(4, PlayerStateManager.Instance.Data.tokenDravotixProgress["e08"]);
+			Assert.True(row.mainIconUnlocked.activeSelf);
+
+			Tap(wheel.transform.Find("btn_X").gameObject);
+			device.Run(0.5f);
+			wheel = Wheel(device);
+			Assert.Equal(17, wheel.scroller.NumberOfEntries);
+			Assert.Equal("x" + AccountManager.Instance.Tokens, wheel.tokenAmount.Text);
+			Assert.True(wheel.scroller.Entries.Single(e => e.GetComponent<TokenPopupItem>().itemID == "e08").GetComponent<TokenPopupItem>().checkMark.activeSelf);
+		}
+	}
+
+	static TokenPopup Wheel(Device device)
+	{
+		Tap(City.transform.Find("btn_collections").gameObject);
+		device.Run(0.5f);
+		return (TokenPopup)UnityEngine.Object.FindObjectOfType(typeof(TokenPopup));
+	}
+
 	[Fact]
 	public void WithTooLittleTheStoreAndTheWheelTakeNothingAndOfferTheTreasury()
 	{
@@ -219,9 +265,7 @@ public class StoreTests
 			Assert.False(hud.goldenTicketButton.activeSelf);
 
 			// No token and too few bricks for a refill: the wheel closes and the store opens on its treasury.
-			Tap(hud.transform.Find("btn_collections").gameObject);
-			device.Run(0.5f);
-			TokenPopup wheel = (TokenPopup)UnityEngine.Object.FindObjectOfType(typeof(TokenPopup));
+			TokenPopup wheel = Wheel(device);
 			Tap(wheel.tokenBtn);
 			device.Run(0.5f);
 			Tap(((FinishNowMenuPopupScript)UnityEngine.Object.FindObjectOfType(typeof(FinishNowMenuPopupScript))).transform.Find("btn_confirm").gameObject);

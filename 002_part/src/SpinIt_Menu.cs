@@ -48,7 +48,7 @@ public class SpinIt_Menu : MonoBehaviour {
 		int targetNumberOfKreonsInSpinIt = GameDataManager.Instance.integerConstants["TARGET_NUMBER_OF_KREONS_IN_SPIN_IT"];
 
 		//This Rectifies the Cases In Which We Have So Many New Kreons Unlocked That We Aren't Able To Get More
-		for(int curTestLevel = AccountManager.Instance.Level; curTestLevel <= highestPlayerLevelInUnlockable; curTestLevel ++){
+		for(int curTestLevel = AccountManager.Instance.Level; curTestLevel <= Mathf.Max(highestPlayerLevelInUnlockable, AccountManager.Instance.Level); curTestLevel ++){
 			if(unlockables == null || unlockables.Count < targetNumberOfKreonsInSpinIt){
 				// The list is rebuilt from scratch at each higher level; a minLevel of zero or
 				// less is always excluded.

@@ -298,10 +298,9 @@ public class TokenPopup : MonoBehaviour {
 						Debug.Log ("KEY: " + PlayerStateManager.Instance.Data.tokenDravotixProgress[pair.Key]);
 						dravotixIconToUnlock = GameDataManager.Instance.tokens[dravotixName].iconOrder;
 						PlayerStateManager.Instance.Data.tokenKreonsUnlocked[dravotixName] = 1;
-						// && binds tighter than ||, so the test is count >= 5, or one of
-						// k08/k09/e06 with stored progress of at least 4. e07 and e08 are not
-						// listed here, so those rows only complete at 5.
-						if(count >= 5 || (dravotixID.Equals("k08") || dravotixID.Equals("k09") || dravotixID.Equals("e06")) && 
+						// && binds tighter than ||, so the test is count >= 5, or one of the
+						// 4-piece rows (k08/k09/e06/e07/e08) with stored progress of at least 4.
+						if(count >= 5 || (dravotixID.Equals("k08") || dravotixID.Equals("k09") || dravotixID.Equals("e06") || dravotixID.Equals("e07") || dravotixID.Equals("e08")) && 
 						   (PlayerStateManager.Instance.Data.tokenDravotixProgress[dravotixID] >= 4)) {
 							// count is a local that is not written back after this, so the stored
 							// progress keeps the value saved above.

@@ -153,10 +153,10 @@ public class TokenPopupItem : MonoBehaviour
 
 			var collectedList = GameDataManager.Instance.GetKreonsUnlockedByEvent("collection:" + itemID);
 			
-			Debug.Log("COUNT " + collectedList.Count);
 			Debug.Log (itemID);
 			if (collectedList != null)
 			{
+				Debug.Log("COUNT " + collectedList.Count);
 				bool shouldsave = false;
 				foreach (var dravotixToCollect in collectedList)
 				{
