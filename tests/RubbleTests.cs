@@ -5,7 +5,7 @@ using Xunit;
 public class RubbleTests
 {
 	[Fact]
-	public void ClearingARubbleTakesItsCoinsOnceAndRunsItsTimer()
+	public void ClearingARubbleTakesItsCoinsOnceAndRunsItsTimerAfterWhichATapFreesThePlot()
 	{
 		using (Device device = Scenes.InDistrict("bankDistrict", map => Scenes.Plot(map, "plot_01", Building.BUILDING_TYPE.DEFENSE_BUILDING, "rubble_small")))
 		{
@@ -26,6 +26,10 @@ public class RubbleTests
 
 			device.Run(rubble.fullRepairTime + 2);
 			Assert.Equal(BuildingState.FINISHED_CLEARING, building.data.currentBuildingState);
+
+			// The finish-clearing icon then over the rubble is tapped: the plot is free, for no more coins.
+			plot.currentIcon.SendMessage("OnButtonClicked");
+			Assert.Equal(Building.BUILDING_TYPE.INSTALLABLE_MOUNT, plot.currentBuilding.ourType);
 			Assert.Equal(coins - rubble.fullRepairCost, AccountManager.Instance.Coins);
 		}
 	}

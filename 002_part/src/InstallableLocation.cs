@@ -203,6 +203,12 @@ public class InstallableLocation : MonoBehaviour
 		}
 	}
 
+	// Tapping the finish-clearing icon that a rubble's ended timer puts over it (DamagableBuilding).
+	void OnGUIButtonClicked(GUIButton b)
+	{
+		OnButtonClicked();
+	}
+
 	// Sent to every plot of the map when the move of the building on from starts (BuyOnSpotMenuScript,
 	// BuildingMenu).
 	void StartMove(InstallableLocation from)
@@ -241,7 +247,7 @@ public class InstallableLocation : MonoBehaviour
 
 	/// <summary>
 	/// An empty plot opens the store of what it takes; a built one opens its building's context
-	/// menu.
+	/// menu, and a rubble whose clearing timer is over is cleared.
 	/// </summary>
 	public void OpenBuildingMenu()
 	{
@@ -253,6 +259,12 @@ public class InstallableLocation : MonoBehaviour
 		{
 			BuyOnSpotMenuScript buyOnSpot = GameDataManager.menuBuyOnSpot.createGameObjectAndGetComponent<BuyOnSpotMenuScript>();
 			buyOnSpot.setCurrentBuilding(currentBuilding, this);
+			return;
+		}
+		DamagableBuilding damagable = currentBuilding.GetComponentInChildren<DamagableBuilding>();
+		if (damagable.data.currentBuildingState == BuildingState.FINISHED_CLEARING)
+		{
+			damagable.CompleteClear();
 			return;
 		}
 		BuildingContextHUD contextHUD = currentBuilding.contextHUD;
