@@ -246,9 +246,9 @@ public class BuildMenuTests
 	}
 
 	[Fact]
-	public void AMovedBuildingIsKeptUnderItsNewPlotACancelledMoveLeavesItAndATurretIsUpgradedInTheHQStore()
+	public void AMovedBuildingIsKeptUnderItsNewPlotACancelledMoveLeavesItAndATurretIsUpgradedTwiceInTheHQStore()
 	{
-		using (Device device = Bank(Veteran(), map =>
+		using (Device device = Bank(Veteran("[{\"name\":\"COINS\",\"value\":1000,\"operation\":\"ADD\"}]"), map =>
 		{
 			Turrets(map);
 			Scenes.Plot(map, "plot_03", Building.BUILDING_TYPE.DEFENSE_BUILDING);
@@ -316,6 +316,13 @@ public class BuildMenuTests
 			Assert.Equal(bricks - price, Bricks);
 			Assert.Equal(1, stats.power);
 			Assert.False(card.finishButton.gameObject.activeSelf);
+
+			// The card's upgrade button is back: a second upgrade in a row takes its coins and runs its timer.
+			coins = Coins;
+			card.upgradeButton.SendMessage("OnButtonClicked");
+			device.Run(0.5f);
+			Assert.Equal(coins - GameDataManager.Instance.upgradeCosts["weapon_turret_02"].costCoins, Coins);
+			Assert.True(card.finishButton.gameObject.activeSelf);
 			Close(device, store);
 
 			// A damaged building isn't moved: the menu says so instead.
