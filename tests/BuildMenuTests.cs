@@ -15,22 +15,13 @@ public class BuildMenuTests
 
 	static DamagableBuilding Built(string plot) { return Scenes.Plot(plot).currentBuilding.GetComponent<DamagableBuilding>(); }
 
-	// The tap on a free plot opens its menu, which fills its scroller with a card for each building it offers.
+	// The tap on a free plot, or on one whose building stands, opens its menu, which fills its scroller with a card for
+	// each building it offers.
 	static BuyOnSpotMenuScript Menu(Device device, string plot)
 	{
 		Scenes.Plot(plot).SendMessage("OnButtonClicked");
 		device.Run(1f);
 		return (BuyOnSpotMenuScript)Object.FindObjectOfType(typeof(BuyOnSpotMenuScript));
-	}
-
-	// The plot's menu on the building it holds, as the game opens it there (BuildingMenu's buy button, the cancelled
-	// move), with the building's buttons.
-	static BuyOnSpotMenuScript MenuOn(Device device, string plot)
-	{
-		BuyOnSpotMenuScript menu = GameDataManager.menuBuyOnSpot.createGameObjectAndGetComponent<BuyOnSpotMenuScript>();
-		menu.setCurrentBuilding(Scenes.Plot(plot).currentBuilding, Scenes.Plot(plot));
-		device.Run(1f);
-		return menu;
 	}
 
 	static string[] Cards(BuyOnSpotMenuScript menu)
@@ -258,8 +249,8 @@ public class BuildMenuTests
 			Building turret = Scenes.Plot("plot_01").currentBuilding;
 			Assert.True(device.RunUntil(() => Built("plot_01").IsWorking));
 
-			// The move starts from the menu; a plot of another type doesn't take the turret, a free turret plot does.
-			MenuOn(device, "plot_01").transform.Find("btn_move").SendMessage("OnButtonClicked");
+			// The move starts from the menu of the turret's plot; another type's plot doesn't take it, a free turret plot does.
+			Menu(device, "plot_01").transform.Find("btn_move").SendMessage("OnButtonClicked");
 			device.Run(0.5f);
 			Assert.NotNull(CancelPopupPrefab.Instance);
 			Scenes.Plot("plot_03").SendMessage("OnButtonClicked");
@@ -281,7 +272,7 @@ public class BuildMenuTests
 			Assert.Same(turret, Scenes.Plot("plot_02").currentBuilding);
 
 			// A cancelled move reopens the menu on the building, which stays where it was.
-			MenuOn(device, "plot_02").transform.Find("btn_move").SendMessage("OnButtonClicked");
+			Menu(device, "plot_02").transform.Find("btn_move").SendMessage("OnButtonClicked");
 			device.Run(0.5f);
 			CancelPopupPrefab.Instance.transform.Find("btn_cancel").SendMessage("OnButtonClicked");
 			device.Run(1f);
@@ -327,7 +318,7 @@ public class BuildMenuTests
 
 			// A damaged building isn't moved: the menu says so instead.
 			turret.SendMessage("OnTakeDamage", new DamageEvent(DamageEvent.DamageSourceType.ENEMY_NORMAL, "enemy", Data("turret_basic").health / 2f, turret.gameObject, Vector3.zero));
-			MenuOn(device, "plot_02").transform.Find("btn_move").SendMessage("OnButtonClicked");
+			Menu(device, "plot_02").transform.Find("btn_move").SendMessage("OnButtonClicked");
 			Assert.True(CancelPopupPrefab.Instance == null);
 			Assert.NotNull(Object.FindObjectOfType(typeof(GenericNoticePopupMenu)));
 		}

@@ -247,7 +247,8 @@ public class InstallableLocation : MonoBehaviour
 
 	/// <summary>
 	/// An empty plot opens the store of what it takes; a built one opens its building's context
-	/// menu, and a rubble whose clearing timer is over is cleared.
+	/// menu, over which a standing building's plot opens that store too, to move the building
+	/// (BuyOnSpotMenuScript); a rubble whose clearing timer is over is cleared.
 	/// </summary>
 	public void OpenBuildingMenu()
 	{
@@ -266,6 +267,10 @@ public class InstallableLocation : MonoBehaviour
 		{
 			damagable.CompleteClear();
 			return;
+		}
+		if (!currentBuilding.isRubble() && damagable.IsWorking)
+		{
+			GameDataManager.menuBuyOnSpot.createGameObjectAndGetComponent<BuyOnSpotMenuScript>().setCurrentBuilding(currentBuilding, this);
 		}
 		BuildingContextHUD contextHUD = currentBuilding.contextHUD;
 		if (contextHUD == null)
