@@ -203,6 +203,12 @@ public class InstallableLocation : MonoBehaviour
 		}
 	}
 
+	// Tapping the finish-clearing icon that a rubble's ended timer puts over it (DamagableBuilding).
+	void OnGUIButtonClicked(GUIButton b)
+	{
+		OnButtonClicked();
+	}
+
 	// Sent to every plot of the map when the move of the building on from starts (BuyOnSpotMenuScript,
 	// BuildingMenu).
 	void StartMove(InstallableLocation from)
@@ -241,7 +247,8 @@ public class InstallableLocation : MonoBehaviour
 
 	/// <summary>
 	/// An empty plot opens the store of what it takes; a built one opens its building's context
-	/// menu.
+	/// menu, over which a standing building's plot opens that store too, to move the building
+	/// (BuyOnSpotMenuScript); a rubble whose clearing timer is over is cleared.
 	/// </summary>
 	public void OpenBuildingMenu()
 	{
@@ -254,6 +261,16 @@ public class InstallableLocation : MonoBehaviour
 			BuyOnSpotMenuScript buyOnSpot = GameDataManager.menuBuyOnSpot.createGameObjectAndGetComponent<BuyOnSpotMenuScript>();
 			buyOnSpot.setCurrentBuilding(currentBuilding, this);
 			return;
+		}
+		DamagableBuilding damagable = currentBuilding.GetComponentInChildren<DamagableBuilding>();
+		if (damagable.data.currentBuildingState == BuildingState.FINISHED_CLEARING)
+		{
+			damagable.CompleteClear();
+			return;
+		}
+		if (!currentBuilding.isRubble() && damagable.IsWorking)
+		{
+			GameDataManager.menuBuyOnSpot.createGameObjectAndGetComponent<BuyOnSpotMenuScript>().setCurrentBuilding(currentBuilding, this);
 		}
 		BuildingContextHUD contextHUD = currentBuilding.contextHUD;
 		if (contextHUD == null)
