@@ -193,13 +193,49 @@ public class InvasionTests
 		view.transform.Find(button).SendMessage("OnButtonClicked");
 	}
 
-	// The build HUD's story button, and its list's item for the district's story mission.
+	// The build HUD's story button, and its list's item for the current story mission (by its objective's text).
 	internal static StorySelectItem StoryItem(Device device)
 	{
 		((MapCustomizationHud)HUD.Instance).storyStartButton.SendMessage("OnButtonClicked");
 		StorySelectPopup list = Shown<StorySelectPopup>(device);
 		device.Run(0.5f);
-		return list.GetComponentsInChildren<StorySelectItem>().Single();
+		string objective = GameDataManager.Instance.objectives[MissionManager.Instance.getCurrentStoryMissionData().objective][0].description;
+		return list.GetComponentsInChildren<StorySelectItem>().Single(i => i.descriptionText.Text == objective);
+	}
+
+	[Fact]
+	public void ABossInvasionIsWonWhenItsBossIsKilledAndNotBefore()
+	{
+		using (Device veteran = Veteran())
+		using (Device device = Restart(veteran, "MISSION", 2))
+		{
+			// Billy Bandit's invasion from the story list: his preview shows, then the fight starts with him in it.
+			EnterDistrict(device, "bankDistrict");
+			Tap(StoryItem(device), "btn_play");
+			Assert.True(Stories(device, () => Object.FindObjectOfType(typeof(PreBattlePopup)) != null));
+			Shown<PreBattlePopup>(device).startBattleButton.SendMessage("OnButtonClicked");
+			Zombie boss = null;
+			Assert.True(device.RunUntil(() => MapManager.Shooting && (boss = Enemies().FirstOrDefault(e => e.isSpecial)) != null));
+			device.Run(5f);
+			Assert.False(RegimentRunner.Instance.startedEnding);
+
+			// The boss killed, the invasion is won.
+			PlayerCharacter player = PlayerCharacter.Instance;
+			Assert.True(boss != null);
+			boss.SendMessage("OnTakeDamage", new DamageEvent(DamageEvent.DamageSourceType.PLAYER_WEAPON, "kr_dartGun", 10000f, player.gameObject, player.transform.position));
+			Assert.True(Stories(device, () => Object.FindObjectOfType(typeof(VictoryPopup)) != null));
+		}
+	}
+
+	// Waits, closing each story popup (the boss's, the mission's) by its button as it comes.
+	static bool Stories(Device device, System.Func<bool> until)
+	{
+		return device.RunUntil(() =>
+		{
+			Tutorial story = (Tutorial)Object.FindObjectOfType(typeof(Tutorial));
+			if (story != null) story.GetComponentInChildren<GUIButton>().SendMessage("OnButtonClicked");
+			return until();
+		});
 	}
 
 	[Fact]

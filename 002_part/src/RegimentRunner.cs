@@ -823,6 +823,7 @@ public class RegimentRunner : MonoBehaviour
 		public GameObject spawnBossEnemy(EnemyData bossEnemyData)
 		{
 			ComplexGuiUtilities.destoryAllChildren(spawnRoot);
+			spawnRoot.DetachChildren();
 			GameObject enemy = Instantiate(ResourceManager.Instance.Load("Prefabs/Characters/" + bossEnemyData.prefabLocation)
 					, bossSpawnOverride.position, bossSpawnOverride.rotation) as GameObject;
 

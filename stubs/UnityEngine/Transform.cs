@@ -94,6 +94,7 @@ namespace UnityEngine
 				return t;
 			}
 		}
+		public void DetachChildren() { foreach (Transform c in children.ToArray()) c.SetParent(null); }
 		public void SetAsFirstSibling() { if (m_parent != null && m_parent.children.Remove(this)) m_parent.children.Insert(0, this); }
 		public int childCount { get { return children.Count; } }
 		public int GetChildCount() { return children.Count; }
