@@ -219,10 +219,19 @@ public class InvasionTests
 			device.Run(5f);
 			Assert.False(RegimentRunner.Instance.startedEnding);
 
-			// The boss killed, the invasion is won.
+			// The bat, as its pickup hands it over, swings while the fire button is held.
 			PlayerCharacter player = PlayerCharacter.Instance;
-			Assert.True(boss != null);
-			boss.SendMessage("OnTakeDamage", new DamageEvent(DamageEvent.DamageSourceType.PLAYER_WEAPON, "kr_dartGun", 10000f, player.gameObject, player.transform.position));
+			player.SetSecondaryWeapon("kr_bat", 40f);
+			ShootingHUD hud = (ShootingHUD)HUD.Instance;
+			Touch(hud, TouchPhase.Began);
+			device.Run(1f / 30f);
+			Touch(hud, TouchPhase.Stationary);
+			Assert.True(device.RunUntil(() => player.overridingAnimation.IsPlaying("player_melee_slash")));
+			Input.touches = new UnityEngine.Touch[0];
+
+			// The boss killed, the invasion is won.
+			Assert.True(boss != null && !RegimentRunner.Instance.startedEnding);
+			boss.SendMessage("OnTakeDamage", new DamageEvent(DamageEvent.DamageSourceType.PLAYER_WEAPON, "kr_bat", 10000f, player.gameObject, player.transform.position));
 			Assert.True(Stories(device, () => Object.FindObjectOfType(typeof(VictoryPopup)) != null));
 		}
 	}
