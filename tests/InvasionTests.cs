@@ -6,7 +6,7 @@ using UnityEngine;
 using Xunit;
 
 // Fighting an invasion from a district: the pre-battle popup, the fight, the victory and failure popups, the mission
-// that a won fight completes, the retry, boat fights at the docks.
+// that a won fight completes, the retry, boat fights at the docks, a boss fight with a friend's reinforcement.
 // Physics is a stand-in: where the game waits for a collision, the test sends the trigger the collision would.
 public class InvasionTests
 {
@@ -204,7 +204,7 @@ public class InvasionTests
 	}
 
 	[Fact]
-	public void ABossInvasionIsWonWhenItsBossIsKilledAndNotBefore()
+	public void ABossInvasionFoughtWithAReinforcementAndTheBatIsWonWhenItsBossIsKilledAndNotBefore()
 	{
 		using (Device veteran = Veteran())
 		using (Device device = Restart(veteran, "MISSION", 2))
@@ -213,16 +213,30 @@ public class InvasionTests
 			EnterDistrict(device, "bankDistrict");
 			Tap(StoryItem(device), "btn_play");
 			Assert.True(Stories(device, () => Object.FindObjectOfType(typeof(PreBattlePopup)) != null));
-			Shown<PreBattlePopup>(device).startBattleButton.SendMessage("OnButtonClicked");
+			// A friend's reinforcement is taken before the start.
+			PreBattlePopup preBattle = Shown<PreBattlePopup>(device);
+			preBattle.useFriendButton.SendMessage("OnButtonClicked");
+			Assert.True(device.RunUntil(() => AccountManager.Instance.IsReinforcementIncoming));
+			preBattle.startBattleButton.SendMessage("OnButtonClicked");
 			Zombie boss = null;
 			Assert.True(device.RunUntil(() => MapManager.Shooting && (boss = Enemies().FirstOrDefault(e => e.isSpecial)) != null));
 			device.Run(5f);
 			Assert.False(RegimentRunner.Instance.startedEnding);
 
-			// The bat, as its pickup hands it over, swings while the fire button is held.
+			// The reinforcement came down beside the player's spawn point, used up; it follows the player, its health shows,
+			// and it fires at the boss in its sight.
 			PlayerCharacter player = PlayerCharacter.Instance;
-			player.SetSecondaryWeapon("kr_bat", 40f);
 			ShootingHUD hud = (ShootingHUD)HUD.Instance;
+			FollowerCharacter friend = FollowerCharacter.Instance;
+			Assert.Equal(60f, Vector3.Distance(MapManager.Instance.playerSpawnPoint.position, friend.transform.position), 1);
+			Assert.False(AccountManager.Instance.IsReinforcementIncoming);
+			Assert.Same(player.transform, friend.GetComponent<SeekDynamic>().target);
+			Assert.True(hud.friendHealthRoot.activeSelf);
+			friend.GetComponentInChildren<RotateToTargetOrMovement>().SendMessage("OnTriggerEnter", boss.collider);
+			Assert.True(device.RunUntil(() => Object.FindObjectOfType(typeof(Bullet)) != null));
+
+			// The bat, as its pickup hands it over, swings while the fire button is held.
+			player.SetSecondaryWeapon("kr_bat", 40f);
 			Touch(hud, TouchPhase.Began);
 			device.Run(1f / 30f);
 			Touch(hud, TouchPhase.Stationary);
