@@ -6,7 +6,7 @@ using UnityEngine;
 using Xunit;
 
 // Fighting an invasion from a district: the pre-battle popup, the fight, the victory and failure popups, the mission
-// that a won fight completes, the retry, boat fights at the docks.
+// that a won fight completes, the retry, boat fights at the docks, a boss fight with a friend's reinforcement.
 // Physics is a stand-in: where the game waits for a collision, the test sends the trigger the collision would.
 public class InvasionTests
 {
@@ -193,13 +193,72 @@ public class InvasionTests
 		view.transform.Find(button).SendMessage("OnButtonClicked");
 	}
 
-	// The build HUD's story button, and its list's item for the district's story mission.
+	// The build HUD's story button, and its list's item for the current story mission (by its objective's text).
 	internal static StorySelectItem StoryItem(Device device)
 	{
 		((MapCustomizationHud)HUD.Instance).storyStartButton.SendMessage("OnButtonClicked");
 		StorySelectPopup list = Shown<StorySelectPopup>(device);
 		device.Run(0.5f);
-		return list.GetComponentsInChildren<StorySelectItem>().Single();
+		string objective = GameDataManager.Instance.objectives[MissionManager.Instance.getCurrentStoryMissionData().objective][0].description;
+		return list.GetComponentsInChildren<StorySelectItem>().Single(i => i.descriptionText.Text == objective);
+	}
+
+	[Fact]
+	public void ABossInvasionFoughtWithAReinforcementAndTheBatIsWonWhenItsBossIsKilledAndNotBefore()
+	{
+		using (Device veteran = Veteran())
+		using (Device device = Restart(veteran, "MISSION", 2))
+		{
+			// Billy Bandit's invasion from the story list: his preview shows, then the fight starts with him in it.
+			EnterDistrict(device, "bankDistrict");
+			Tap(StoryItem(device), "btn_play");
+			Assert.True(Stories(device, () => Object.FindObjectOfType(typeof(PreBattlePopup)) != null));
+			// A friend's reinforcement is taken before the start.
+			PreBattlePopup preBattle = Shown<PreBattlePopup>(device);
+			preBattle.useFriendButton.SendMessage("OnButtonClicked");
+			Assert.True(device.RunUntil(() => AccountManager.Instance.IsReinforcementIncoming));
+			preBattle.startBattleButton.SendMessage("OnButtonClicked");
+			Zombie boss = null;
+			Assert.True(device.RunUntil(() => MapManager.Shooting && (boss = Enemies().FirstOrDefault(e => e.isSpecial)) != null));
+			device.Run(5f);
+			Assert.False(RegimentRunner.Instance.startedEnding);
+
+			// The reinforcement came down beside the player's spawn point, used up; it follows the player, its health shows,
+			// and it fires at the boss in its sight.
+			PlayerCharacter player = PlayerCharacter.Instance;
+			ShootingHUD hud = (ShootingHUD)HUD.Instance;
+			FollowerCharacter friend = FollowerCharacter.Instance;
+			Assert.Equal(60f, Vector3.Distance(MapManager.Instance.playerSpawnPoint.position, friend.transform.position), 1);
+			Assert.False(AccountManager.Instance.IsReinforcementIncoming);
+			Assert.Same(player.transform, friend.GetComponent<SeekDynamic>().target);
+			Assert.True(hud.friendHealthRoot.activeSelf);
+			friend.GetComponentInChildren<RotateToTargetOrMovement>().SendMessage("OnTriggerEnter", boss.collider);
+			Assert.True(device.RunUntil(() => Object.FindObjectOfType(typeof(Bullet)) != null));
+
+			// The bat, as its pickup hands it over, swings while the fire button is held.
+			player.SetSecondaryWeapon("kr_bat", 40f);
+			Touch(hud, TouchPhase.Began);
+			device.Run(1f / 30f);
+			Touch(hud, TouchPhase.Stationary);
+			Assert.True(device.RunUntil(() => player.overridingAnimation.IsPlaying("player_melee_slash")));
+			Input.touches = new UnityEngine.Touch[0];
+
+			// The boss killed, the invasion is won.
+			Assert.True(boss != null && !RegimentRunner.Instance.startedEnding);
+			boss.SendMessage("OnTakeDamage", new DamageEvent(DamageEvent.DamageSourceType.PLAYER_WEAPON, "kr_bat", 10000f, player.gameObject, player.transform.position));
+			Assert.True(Stories(device, () => Object.FindObjectOfType(typeof(VictoryPopup)) != null));
+		}
+	}
+
+	// Waits, closing each story popup (the boss's, the mission's) by its button as it comes.
+	static bool Stories(Device device, System.Func<bool> until)
+	{
+		return device.RunUntil(() =>
+		{
+			Tutorial story = (Tutorial)Object.FindObjectOfType(typeof(Tutorial));
+			if (story != null) story.GetComponentInChildren<GUIButton>().SendMessage("OnButtonClicked");
+			return until();
+		});
 	}
 
 	[Fact]
