@@ -19,7 +19,8 @@ public class AdTests
 			File.WriteAllText(Path.Combine(tables, Path.GetFileName(file)), File.ReadAllText(file).Replace("127.0.0.1:8080", "127.0.0.1:" + server.Port));
 		server.DefinitionsFolder = tables;
 		server.Start();
-		Device device = new Device(server).Boot();
+		// A player past the tutorial, set back to the first level by the operator.
+		Device device = BuildMenuTests.Veteran("[{\"name\":\"LEVEL\",\"value\":1,\"operation\":\"SET\"}]", server).Boot();
 		string picture = ResourceManager.Instance.getFileLocationForDownloadedFileByName("127.0.0.1:" + server.Port + "/ads/interstitial.png");
 		Assert.True(device.RunUntil(() => File.Exists(picture) && new FileInfo(picture).Length > 0));
 		return device;

@@ -47,10 +47,10 @@ public class BuildMenuTests
 	}
 
 	// A player past the tutorial, as the operator makes one: a RESET that skips it (level 5, every tutorial seen, the
-	// starting coins and bricks), then the changes given, taken at the next start.
-	internal static Device Veteran(string then = null)
+	// starting coins and bricks), then the changes given, taken at the next start; on the server given, or a new one.
+	internal static Device Veteran(string then = null, ServerStandIn.StandInServer server = null)
 	{
-		Device device = new Device();
+		Device device = new Device(server);
 		device.Queue(Device.SkipTutorial);
 		if (then == null) return device;
 		device.Boot();
@@ -104,9 +104,10 @@ public class BuildMenuTests
 	[Fact]
 	public void ABuildingBoughtThroughThePlotsMenuIsBuiltAndKeptAcrossARestart()
 	{
-		// A new player whom the operator gave coins and the level of the second turret.
-		Device start = new Device();
-		start.Queue("[{\"name\":\"COINS\",\"value\":1000,\"operation\":\"ADD\"},{\"name\":\"LEVEL\",\"value\":3,\"operation\":\"SET\"}]");
+		// A player past the tutorial whom the operator set back to the bank's third story mission (no challenges, which
+		// pay coins, are dealt before the bank's last; the story holds the player at level 3, that of the second turret) and
+		// gave coins and that level.
+		Device start = Veteran("[{\"name\":\"MISSION\",\"value\":3,\"operation\":\"SET\"},{\"name\":\"COINS\",\"value\":1000,\"operation\":\"ADD\"},{\"name\":\"LEVEL\",\"value\":3,\"operation\":\"SET\"}]");
 		using (Device device = Scenes.InDistrict(start, "bankDistrict", Turrets))
 		{
 			int coins = Coins;

@@ -9,10 +9,17 @@ public class CityTests
 
 	static double SecondsToNotice { get { return PlayerStateManager.Instance.Data.endNotificationTime - WebRequestManager.Instance.serverSecondsSinceEpoc; } }
 
+	// A player past the tutorial whom the operator set back to the bank's second story mission (no challenges, which pay
+	// coins, are dealt before the bank's last).
+	static Device InTheBankStory()
+	{
+		return BuildMenuTests.Veteran("[{\"name\":\"MISSION\",\"value\":2,\"operation\":\"SET\"}]");
+	}
+
 	// The bank district with a vault on its plot (what the buy button hands the plot), counted by the district's payout.
 	static Device WithVault()
 	{
-		Device device = Scenes.InDistrict("bankDistrict", map => Scenes.Plot(map, "plot_01", Building.BUILDING_TYPE.DEFENSE_BUILDING));
+		Device device = Scenes.InDistrict(InTheBankStory(), "bankDistrict", map => Scenes.Plot(map, "plot_01", Building.BUILDING_TYPE.DEFENSE_BUILDING));
 		Scenes.Plot("plot_01").installBuilding(GameDataManager.Instance.GetInstallableData("bldg_vault"), true, true);
 		Assert.True(device.RunUntil(() => Payout.lastBuildingCount == 1));
 		return device;
@@ -29,7 +36,7 @@ public class CityTests
 	[Fact]
 	public void TheCityLeadsIntoTheBankDistrictInBuildModeAndBack()
 	{
-		using (Device device = Scenes.InCity())
+		using (Device device = Scenes.InCity(InTheBankStory()))
 		{
 			Scenes.Holds("Level_1_Bank", () => Scenes.District("bankDistrict", null));
 			CityHUD city = (CityHUD)HUD.Instance;
@@ -158,12 +165,13 @@ public class CityTests
 	{
 		using (Device device = WithVault())
 		{
-			// Back in the city, the bank's coin icon pays and the notice is set for when the next level's capacity (400)
-			// fills at its rate (30 an hour) from one vault.
+			// Back in the city (where the daily bonus offered first is closed), the bank's coin icon pays and the notice is
+			// set for when the next level's capacity (400) fills at its rate (30 an hour) from one vault.
 			Scenes.Holds("cityView", () => Scenes.City());
 			HUD.Instance.transform.Find("btn_cityView").SendMessage("OnButtonClicked");
 			Assert.True(device.RunUntil(() => HUD.Instance is CityHUD));
 			CityHUD city = (CityHUD)HUD.Instance;
+			InvasionTests.Shown<DailyBonusPopup>(device).closeButton.SendMessage("OnButtonClicked");
 			int coins = AccountManager.Instance.Coins;
 			Away(device, 3);
 			Assert.True(device.RunUntil(() => city.locationGoldMount.childCount == 1));
