@@ -193,13 +193,13 @@ public class InvasionTests
 		view.transform.Find(button).SendMessage("OnButtonClicked");
 	}
 
-	// The build HUD's story button, and its list's item for the district's story mission.
+	// The build HUD's story button, and its list's item for the district's story mission (the one playable).
 	internal static StorySelectItem StoryItem(Device device)
 	{
 		((MapCustomizationHud)HUD.Instance).storyStartButton.SendMessage("OnButtonClicked");
 		StorySelectPopup list = Shown<StorySelectPopup>(device);
 		device.Run(0.5f);
-		return list.GetComponentsInChildren<StorySelectItem>().Single();
+		return list.GetComponentsInChildren<StorySelectItem>().Single(i => !i.playButton.isDisabled());
 	}
 
 	[Fact]

@@ -4,8 +4,8 @@ using System.Text.Json.Nodes;
 using UnityEngine;
 using Xunit;
 
-// The first-time tutorial: the city's story steps, the end of the tutorial's first fight, and the sequence of a district
-// entered for the first time.
+// The first-time tutorial: a new account led by taps from the city's story to the end of the flow, the popups of a
+// story sequence, and the sequence of a district entered for the first time.
 public class TutorialTests
 {
 	static string Text(string step)
@@ -17,7 +17,7 @@ public class TutorialTests
 	{
 		string text = Text(step);
 		Tutorial shown = null;
-		Assert.True(device.RunUntil(() => (shown = Object.FindObjectsOfType(typeof(Tutorial)).Cast<Tutorial>().FirstOrDefault(t => t.speech.Text == text)) != null));
+		Assert.True(device.RunUntil(() => (shown = Object.FindObjectsOfType(typeof(Tutorial)).Cast<Tutorial>().FirstOrDefault(t => t.speech != null && t.speech.Text == text)) != null));
 		return shown;
 	}
 
@@ -26,39 +26,6 @@ public class TutorialTests
 	{
 		try { return (bool)JsonNode.Parse((string)JsonNode.Parse(File.ReadAllText(file))["data"])["tutorial_states"][(int)step]; }
 		catch (System.Exception) { return false; }
-	}
-
-	[Fact]
-	public void ANewAccountSeesTheCitysStoryStepsOneAfterAnother()
-	{
-		using (Device device = Scenes.InCity())
-		{
-			CityHUD hud = (CityHUD)HUD.Instance;
-			foreach (string step in new[] { "tutorial_story_1", "tutorial_story_2", "tutorial_story_9", "tutorial_story_10" })
-			{
-				Tutorial shown = StoryStep(device, step);
-				Assert.False(AccountManager.Instance.allowCityUI);
-				shown.GetComponentInChildren<GUIButton>().SendMessage("OnButtonClicked");
-				device.Run(0.1f);
-				Assert.True(shown == null);
-			}
-			// The invasion cloud has moved over the bank; the HUD's own bubbles follow: the story button's, closed by its button,
-			Assert.Same(CityUI.Instance.cityLocationsByDistrictId["bankDistrict"].cloudMount, CityUI.Instance.plotInvasion.transform.parent);
-			Assert.True(device.RunUntil(() => hud.tutorialStep51.activeSelf));
-			Assert.Equal(Text("tutorial_story_11"), hud.tutorialStep51.GetComponent<Tutorial>().speech.Text);
-			hud.tutorialStep51.GetComponentInChildren<GUIButton>().SendMessage("OnButtonClicked");
-			// then the next, closed by the story button, which opens the city and shows the bank's indicator,
-			Assert.True(device.RunUntil(() => hud.tutorialStep211 != null && hud.tutorialStep211.activeSelf));
-			Assert.Equal(Text("tutorial_story_12"), hud.tutorialStep211.GetComponent<Tutorial>().speech.Text);
-			hud.storyButton.SendMessage("OnButtonClicked");
-			Assert.True(device.RunUntil(() => hud.tutorialStep211 == null && hud.tutorialStep6.activeSelf));
-			Assert.True(AccountManager.Instance.allowCityUI);
-			Assert.Equal("btn_LocationBLUE", Assert.Single(hud.unpinnedRoot.GetComponentsInChildren<CityDistrictIndicator>()).name);
-			// and the last asks for a district, which the player enters next.
-			Assert.Equal(Text("tutorial_story_13"), hud.tutorialStep6.GetComponent<Tutorial>().speech.Text);
-			device.Run(3f);
-			Assert.True(hud.tutorialStep6.activeSelf && hud.tutorialStep3.activeSelf);
-		}
 	}
 
 	// A sequence shows its rows in order, each in its side's popup (the enemy's is the bad one), each closed by its button.
@@ -108,29 +75,105 @@ public class TutorialTests
 		}
 	}
 
-	// The tutorial's first fight is won when its last enemy is gone: from then on the tutorial is complete, also after a
-	// restart, where the city goes on to its store step instead of the story.
-	[Fact]
-	public void WinningTheTutorialsFirstFightCompletesTheTutorialForGood()
+	// A tutorial object of the HUD up now (the district's, made again after each fight), once it shows.
+	static GameObject Step<T>(Device device, System.Func<T, GameObject> step) where T : HUD
 	{
-		using (Device device = new Device().Boot())
-		{
-			DamageTests.Fight(device, "inv_bank_defend");
-			device.Run(0.1f);
-			Assert.True(TutorialManager.Instance.hasntSeenTutorial(TutorialManager.TUTORIAL_STEPS.TUTORIAL_COMPLETE));
-			RegimentRunner.Instance.SendMessage("OnSpawnDestroyed");
-			device.Run(0.1f);
-			Assert.True(TutorialManager.Instance.hasSeenTutorial(TutorialManager.TUTORIAL_STEPS.TUTORIAL_COMPLETE));
+		T hud = null;
+		Assert.True(device.RunUntil(() => (hud = HUD.Instance as T) != null && step(hud) != null && step(hud).activeSelf));
+		return step(hud);
+	}
 
+	// A tutorial's button, or a button, tapped.
+	static void Tap(Component step)
+	{
+		step.GetComponentInChildren<GUIButton>().SendMessage("OnButtonClicked");
+	}
+
+	static void Tap(GameObject step)
+	{
+		Tap(step.transform);
+	}
+
+	// The bank district's scene: the fight's HUD, a plot for a turret and one for a building that holds a rubble.
+	static void Bank()
+	{
+		Scenes.Holds("Level_1_Bank", () => Scenes.District("bankDistrict", map =>
+		{
+			map.gameHUD = Scenes.Load("ShootingHUD");
+			Scenes.Plot(map, "plot_01", Building.BUILDING_TYPE.TURRET);
+			Scenes.Plot(map, "plot_03", Building.BUILDING_TYPE.SUPPLY_BUILDING, "rubble_small");
+		}));
+	}
+
+	// The city's story button shows the bank's indicator, whose tap enters the district.
+	static void IntoTheBank(Device device)
+	{
+		CityHUD city = null;
+		Assert.True(device.RunUntil(() => (city = HUD.Instance as CityHUD) != null && city.unpinnedRoot.childCount > 0));
+		city.storyButton.SendMessage("OnButtonClicked");
+		CityDistrictIndicator bank = null;
+		Assert.True(device.RunUntil(() => (bank = city.unpinnedRoot.GetComponentsInChildren<CityDistrictIndicator>().SingleOrDefault()) != null));
+		Assert.Equal("btn_LocationBLUE", bank.name);
+		bank.SendMessage("OnButtonClicked");
+		Assert.True(device.RunUntil(() => HUD.Instance is MapCustomizationHud && HUD.Instance.gameObject.activeInHierarchy));
+	}
+
+	static bool Seen(TutorialManager.TUTORIAL_STEPS step)
+	{
+		return TutorialManager.Instance.hasSeenTutorial(step);
+	}
+
+	// A new account is led by taps from the city's story through the first fight to the turret step. Started again after
+	// its first fight, the game resumes at the step reached.
+	[Fact]
+	public void ANewAccountIsLedByTapsThroughTheFirstTimeFlow()
+	{
+		using (Device device = Scenes.InCity())
+		{
+			// The city's story popups, with the city's UI held back; the invasion cloud moves over the bank; the HUD's
+			// bubbles follow, the second closed by the story button, which leads into the bank.
+			foreach (string step in new[] { "tutorial_story_1", "tutorial_story_2", "tutorial_story_9", "tutorial_story_10" })
+			{
+				Tap(StoryStep(device, step));
+				Assert.False(AccountManager.Instance.allowCityUI);
+			}
+			Assert.Same(CityUI.Instance.cityLocationsByDistrictId["bankDistrict"].cloudMount, CityUI.Instance.plotInvasion.transform.parent);
+			Tap(Step<CityHUD>(device, h => h.tutorialStep51));
+			Step<CityHUD>(device, h => h.tutorialStep211);
+			Bank();
+			IntoTheBank(device);
+			Assert.True(AccountManager.Instance.allowCityUI);
+
+			// In the bank its story popup, then the spotlight on the story button; the story's play opens the pre-battle
+			// popup, whose start leads into the first fight and its popups. Won, the tutorial is complete; the victory
+			// levels the player up.
+			Tap(StoryStep(device, "tutorial_story_14"));
+			Step<MapCustomizationHud>(device, h => h.tutorialStepSpotlight);
+			InvasionTests.StoryItem(device).playButton.SendMessage("OnButtonClicked");
+			InvasionTests.Shown<PreBattlePopup>(device).startBattleButton.SendMessage("OnButtonClicked");
+			Tap(StoryStep(device, "tutorial_story_17"));
+			Tap(StoryStep(device, "tutorial_story_18"));
+			Assert.True(device.RunUntil(() => Seen(TutorialManager.TUTORIAL_STEPS.TUTORIAL_COMPLETE)));
+			InvasionTests.Shown<VictoryPopup>(device).finishBtn.SendMessage("OnButtonClicked");
+			Transform levelUp = InvasionTests.Shown<LevelUpMenu>(device).transform.Find("btn_continue");
+			levelUp.SendMessage("OnButtonClicked");
+			levelUp.SendMessage("OnButtonClicked");
 			device.Quit();
 			string uploaded = device.SavedState;
 			Assert.True(device.RunUntil(() => UploadedStep(uploaded, TutorialManager.TUTORIAL_STEPS.TUTORIAL_COMPLETE)));
+
+			// Started again, the city offers no daily bonus yet and resumes at its store step, which leads into the bank again.
 			using (Device again = Scenes.InCity(new Device(device)))
 			{
-				Assert.True(TutorialManager.Instance.hasSeenTutorial(TutorialManager.TUTORIAL_STEPS.TUTORIAL_COMPLETE));
-				CityHUD hud = (CityHUD)HUD.Instance;
-				again.Run(3.5f);
-				Assert.Equal(new[] { hud.tutorialStep211 }, Object.FindObjectsOfType(typeof(Tutorial)).Select(t => ((Tutorial)t).gameObject));
+				Bank();
+				Step<CityHUD>(again, h => h.tutorialStep211);
+				Assert.Null(Object.FindObjectOfType(typeof(DailyBonusPopup)));
+				IntoTheBank(again);
+
+				// The turret's two popups, then the bubble on the turret plot.
+				Tap(StoryStep(again, "tutorial_story_33"));
+				Tap(StoryStep(again, "tutorial_story_34"));
+				Step<MapCustomizationHud>(again, h => h.tutorialStep6);
 			}
 		}
 	}
