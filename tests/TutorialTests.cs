@@ -83,6 +83,13 @@ public class TutorialTests
 		return step(hud);
 	}
 
+	// A tutorial object of a view, once it shows.
+	static GameObject Shows(Device device, GameObject step)
+	{
+		Assert.True(device.RunUntil(() => step != null && step.activeSelf));
+		return step;
+	}
+
 	// A tutorial's button, or a button, tapped.
 	static void Tap(Component step)
 	{
@@ -118,13 +125,42 @@ public class TutorialTests
 		Assert.True(device.RunUntil(() => HUD.Instance is MapCustomizationHud && HUD.Instance.gameObject.activeInHierarchy));
 	}
 
+	// The plot's menu, tapped open.
+	static BuyOnSpotMenuScript Menu(Device device, string plot)
+	{
+		Scenes.Plot(plot).SendMessage("OnButtonClicked");
+		return InvasionTests.Shown<BuyOnSpotMenuScript>(device);
+	}
+
+	static void Buy(BuyOnSpotMenuScript menu, string id)
+	{
+		menu.purchasableItemsScroller.Entries.Select(e => e.GetComponent<InstallableOptionDisplayScript>()).Single(c => c.installableData.id == id).buyButton.SendMessage("OnButtonClicked");
+	}
+
+	// A timer finished at once with bricks, from the context HUD's button.
+	static void FinishNow(Device device, GameObject button)
+	{
+		button.SendMessage("OnButtonClicked");
+		InvasionTests.Shown<FinishNowMenuPopupScript>(device).transform.Find("btn_confirm").SendMessage("OnButtonClicked");
+	}
+
+	// The fight started from the pre-battle popup and won (it runs out its time with the player standing); the victory's
+	// finish returns to the district.
+	static void Win(Device device, PreBattlePopup popup)
+	{
+		popup.startBattleButton.SendMessage("OnButtonClicked");
+		InvasionTests.Shown<VictoryPopup>(device).finishBtn.SendMessage("OnButtonClicked");
+	}
+
 	static bool Seen(TutorialManager.TUTORIAL_STEPS step)
 	{
 		return TutorialManager.Instance.hasSeenTutorial(step);
 	}
 
-	// A new account is led by taps from the city's story through the first fight to the turret step. Started again after
-	// its first fight, the game resumes at the step reached.
+	// A new account is led by taps from the city's story through the first fight, the turret, the HQ store, the rubble
+	// and the building steps and the FTUE fight to the step after the first mission-complete popup (AFTER_FTUE). Started
+	// again after its first fight, the game resumes at the step reached; the daily bonus is offered from the first start
+	// after the flow.
 	[Fact]
 	public void ANewAccountIsLedByTapsThroughTheFirstTimeFlow()
 	{
@@ -170,10 +206,95 @@ public class TutorialTests
 				Assert.Null(Object.FindObjectOfType(typeof(DailyBonusPopup)));
 				IntoTheBank(again);
 
-				// The turret's two popups, then the bubble on the turret plot.
+				// The turret: two popups, the bubble on the turret plot, whose menu's popup is tapped away before the turret
+				// is bought; after the congratulations a bubble waits for a fight.
 				Tap(StoryStep(again, "tutorial_story_33"));
 				Tap(StoryStep(again, "tutorial_story_34"));
 				Step<MapCustomizationHud>(again, h => h.tutorialStep6);
+				BuyOnSpotMenuScript menu = Menu(again, "plot_01");
+				Tap(Shows(again, menu.tutorial6));
+				Shows(again, menu.tutorial3);
+				Buy(menu, "turret_basic");
+				Tap(Step<MapCustomizationHud>(again, h => h.congratsTutorial2));
+				Step<MapCustomizationHud>(again, h => h.lastTutorial3);
+				Tap(Step<MapCustomizationHud>(again, h => h.genericStartButton));
+				Win(again, InvasionTests.Shown<PreBattlePopup>(again));
+
+				// The HQ store: its steps tapped away until its close button shows; a fight after its popup, whose pre-battle
+				// popup shows the health steps, the first closed by the next kreon.
+				Step<MapCustomizationHud>(again, h => h.lastTutorial);
+				HUD.Instance.transform.Find("btn_dravotixHQ").SendMessage("OnButtonClicked");
+				DravotixStoreMenu store = InvasionTests.Shown<DravotixStoreMenu>(again);
+				GameObject shown = null;
+				while (again.RunUntil(() => (shown = store.tutorials1.FirstOrDefault(t => t != null && t.activeSelf)) != null || store.closeBtn.activeSelf) && shown != null)
+				{
+					Tap(shown);
+					again.Run(0.1f);
+				}
+				store.closeBtn.SendMessage("OnButtonClicked");
+				Assert.True(again.RunUntil(() => Seen(TutorialManager.TUTORIAL_STEPS.STORE_TUTORIAL)));
+				Tap(Step<MapCustomizationHud>(again, h => h.afterStoreTutorial));
+				Tap(Step<MapCustomizationHud>(again, h => h.genericStartButton));
+				PreBattlePopup preBattle = InvasionTests.Shown<PreBattlePopup>(again);
+				Shows(again, preBattle.tutorialhealth1);
+				preBattle.nextBtn.SendMessage("OnButtonClicked");
+				Shows(again, preBattle.tutorialhealth2);
+				Win(again, preBattle);
+
+				// The rubble: its plot's context HUD points at the clear button, then at the finish, paid with bricks.
+				Step<MapCustomizationHud>(again, h => h.tutorialStep7);
+				Scenes.Plot("plot_03").SendMessage("OnButtonClicked");
+				BuildingContextHUD context = ((MapCustomizationHud)HUD.Instance).BuildingContextHUD.GetComponent<BuildingContextHUD>();
+				Shows(again, context.tutorial11);
+				context.clearRubbleButton.SendMessage("OnButtonClicked");
+				Shows(again, context.tutorial21);
+				FinishNow(again, context.rubbleFinishButton);
+				Assert.True(again.RunUntil(() => Seen(TutorialManager.TUTORIAL_STEPS.RUBBLE_TUTORIAL)));
+
+				// The building on the cleared plot: the menu's popups tapped away, the building bought and finished with bricks.
+				Step<MapCustomizationHud>(again, h => h.tutorialStep8);
+				menu = Menu(again, "plot_03");
+				foreach (GameObject step in new[] { menu.tutorial0, menu.tutorial1, menu.tutorial5 })
+					Tap(Shows(again, step));
+				Shows(again, menu.tutorial11);
+				Buy(menu, "bldg_supplyDepot");
+				Assert.True(again.RunUntil(() => ((MapCustomizationHud)HUD.Instance).tutorialStep8 == null));
+				FinishNow(again, context.finishBuildButton);
+				Assert.True(again.RunUntil(() => Seen(TutorialManager.TUTORIAL_STEPS.BUILD_TUTORIAL2)));
+
+				// Back from the city the district congratulates; after a fight, the steps before the invasion point at the
+				// start button, whose pre-battle popup shows the last two popups: the FTUE fight.
+				HUD.Instance.transform.Find("btn_cityView").SendMessage("OnButtonClicked");
+				IntoTheBank(again);
+				Tap(Step<MapCustomizationHud>(again, h => h.congratsTutorial));
+				Tap(Step<MapCustomizationHud>(again, h => h.congratsTutorial2));
+				Tap(Step<MapCustomizationHud>(again, h => h.genericStartButton));
+				Win(again, InvasionTests.Shown<PreBattlePopup>(again));
+				foreach (System.Func<MapCustomizationHud, GameObject> step in new System.Func<MapCustomizationHud, GameObject>[] {
+					h => h.tutorialStep9, h => h.preInvasion, h => h.tutorials[2], h => h.tutorials[4], h => h.genericStartButton })
+					Tap(Step(again, step));
+				preBattle = InvasionTests.Shown<PreBattlePopup>(again);
+				Tap(StoryStep(again, "tutorial_story_80"));
+				Tap(StoryStep(again, "tutorial_story_81"));
+				Assert.True(again.RunUntil(() => Seen(TutorialManager.TUTORIAL_STEPS.FTUE)));
+				Win(again, preBattle);
+
+				// A story mission won then (the first fight's, played again) shows its complete popup; once it closes the flow
+				// is over, and the district says so.
+				Tap(Step<MapCustomizationHud>(again, h => h.storyStartButton.gameObject));
+				InvasionTests.Shown<StorySelectPopup>(again).GetComponentsInChildren<StorySelectItem>().Single(i => i.replayStoryText.gameObject.activeSelf).playButton.SendMessage("OnButtonClicked");
+				InvasionTests.Shown<PreBattlePopup>(again).startBattleButton.SendMessage("OnButtonClicked");
+				MissionCompleteDisplay complete = InvasionTests.Shown<MissionCompleteDisplay>(again);
+				Assert.False(Seen(TutorialManager.TUTORIAL_STEPS.AFTER_FTUE));
+				InvasionTests.Shown<VictoryPopup>(again).finishBtn.SendMessage("OnButtonClicked");
+				Tap(StoryStep(again, "ftue_finish_1"));
+				Assert.True(complete == null && Seen(TutorialManager.TUTORIAL_STEPS.AFTER_FTUE));
+
+				// The next start offers the daily bonus.
+				again.Quit();
+				Assert.True(again.RunUntil(() => UploadedStep(uploaded, TutorialManager.TUTORIAL_STEPS.AFTER_FTUE)));
+				using (Device next = Scenes.InCity(new Device(again)))
+					InvasionTests.Shown<DailyBonusPopup>(next);
 			}
 		}
 	}
