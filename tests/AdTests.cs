@@ -20,7 +20,8 @@ public class AdTests
 		StandInServer server = new StandInServer(Device.FreePort(), Path.Combine(Path.GetTempPath(), "ads-" + Guid.NewGuid().ToString("N")));
 		Device.ServeTables(server, (name, text) => text.Replace("127.0.0.1:8080", "127.0.0.1:" + server.Port));
 		server.Start();
-		Device device = new Device(server).Boot();
+		// A player past the tutorial, set back to the first level by the operator.
+		Device device = BuildMenuTests.Veteran("[{\"name\":\"LEVEL\",\"value\":1,\"operation\":\"SET\"}]", server).Boot();
 		string picture = ResourceManager.Instance.getFileLocationForDownloadedFileByName("127.0.0.1:" + server.Port + "/ads/interstitial.png");
 		Assert.True(device.RunUntil(() => File.Exists(picture) && new FileInfo(picture).Length > 0));
 		return device;
