@@ -17,7 +17,7 @@ public class BuildMenuTests
 
 	// The tap on a free plot, or on one whose building stands, opens its menu, which fills its scroller with a card for
 	// each building it offers.
-	static BuyOnSpotMenuScript Menu(Device device, string plot)
+	internal static BuyOnSpotMenuScript Menu(Device device, string plot)
 	{
 		Scenes.Plot(plot).SendMessage("OnButtonClicked");
 		device.Run(1f);
@@ -30,7 +30,7 @@ public class BuildMenuTests
 	}
 
 	// A card's buy button tapped; the menu closes.
-	static void Buy(Device device, BuyOnSpotMenuScript menu, string id)
+	internal static void Buy(Device device, BuyOnSpotMenuScript menu, string id)
 	{
 		InstallableOptionDisplayScript card = menu.purchasableItemsScroller.Entries.Select(e => e.GetComponent<InstallableOptionDisplayScript>()).First(c => c.installableData.id == id);
 		card.buyButton.SendMessage("OnButtonClicked");

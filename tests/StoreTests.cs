@@ -227,7 +227,7 @@ public class StoreTests
 				{
 					Tap(wheel.tokenBtn);
 					device.Run(0.5f);
-					Tap(((FinishNowMenuPopupScript)UnityEngine.Object.FindObjectOfType(typeof(FinishNowMenuPopupScript))).transform.Find("btn_confirm").gameObject);
+					Tap(FinishNowMenuPopupScript.Instance.transform.Find("btn_confirm").gameObject);
 				}
 				Tap(wheel.tokenBtn);
 				Assert.True(device.RunUntil(() => wheel.tokenBtn.activeSelf));

@@ -125,18 +125,6 @@ public class TutorialTests
 		Assert.True(device.RunUntil(() => HUD.Instance is MapCustomizationHud && HUD.Instance.gameObject.activeInHierarchy));
 	}
 
-	// The plot's menu, tapped open.
-	static BuyOnSpotMenuScript Menu(Device device, string plot)
-	{
-		Scenes.Plot(plot).SendMessage("OnButtonClicked");
-		return InvasionTests.Shown<BuyOnSpotMenuScript>(device);
-	}
-
-	static void Buy(BuyOnSpotMenuScript menu, string id)
-	{
-		menu.purchasableItemsScroller.Entries.Select(e => e.GetComponent<InstallableOptionDisplayScript>()).Single(c => c.installableData.id == id).buyButton.SendMessage("OnButtonClicked");
-	}
-
 	// A timer finished at once with bricks, from the context HUD's button.
 	static void FinishNow(Device device, GameObject button)
 	{
@@ -211,10 +199,10 @@ public class TutorialTests
 				Tap(StoryStep(again, "tutorial_story_33"));
 				Tap(StoryStep(again, "tutorial_story_34"));
 				Step<MapCustomizationHud>(again, h => h.tutorialStep6);
-				BuyOnSpotMenuScript menu = Menu(again, "plot_01");
+				BuyOnSpotMenuScript menu = BuildMenuTests.Menu(again, "plot_01");
 				Tap(Shows(again, menu.tutorial6));
 				Shows(again, menu.tutorial3);
-				Buy(menu, "turret_basic");
+				BuildMenuTests.Buy(again, menu, "turret_basic");
 				Tap(Step<MapCustomizationHud>(again, h => h.congratsTutorial2));
 				Step<MapCustomizationHud>(again, h => h.lastTutorial3);
 				Tap(Step<MapCustomizationHud>(again, h => h.genericStartButton));
@@ -253,11 +241,11 @@ public class TutorialTests
 
 				// The building on the cleared plot: the menu's popups tapped away, the building bought and finished with bricks.
 				Step<MapCustomizationHud>(again, h => h.tutorialStep8);
-				menu = Menu(again, "plot_03");
+				menu = BuildMenuTests.Menu(again, "plot_03");
 				foreach (GameObject step in new[] { menu.tutorial0, menu.tutorial1, menu.tutorial5 })
 					Tap(Shows(again, step));
 				Shows(again, menu.tutorial11);
-				Buy(menu, "bldg_supplyDepot");
+				BuildMenuTests.Buy(again, menu, "bldg_supplyDepot");
 				Assert.True(again.RunUntil(() => ((MapCustomizationHud)HUD.Instance).tutorialStep8 == null));
 				FinishNow(again, context.finishBuildButton);
 				Assert.True(again.RunUntil(() => Seen(TutorialManager.TUTORIAL_STEPS.BUILD_TUTORIAL2)));
