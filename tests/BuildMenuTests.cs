@@ -317,11 +317,12 @@ public class BuildMenuTests
 			Assert.True(card.finishButton.gameObject.activeSelf);
 			Close(device, store);
 
-			// A damaged building isn't moved: the menu says so instead.
+			// A damaged building isn't moved: the menu says so instead, under the building's name.
 			turret.SendMessage("OnTakeDamage", new DamageEvent(DamageEvent.DamageSourceType.ENEMY_NORMAL, "enemy", Data("turret_basic").health / 2f, turret.gameObject, Vector3.zero));
 			Menu(device, "plot_02").transform.Find("btn_move").SendMessage("OnButtonClicked");
 			Assert.True(CancelPopupPrefab.Instance == null);
-			Assert.NotNull(Object.FindObjectOfType(typeof(GenericNoticePopupMenu)));
+			GenericNoticePopupMenu notice = (GenericNoticePopupMenu)Object.FindObjectOfType(typeof(GenericNoticePopupMenu));
+			Assert.Equal("Dart Turret is Damaged", notice.titleTextMesh.GetComponent<TextMesh>().text);
 		}
 	}
 }

@@ -10,10 +10,12 @@ using Xunit;
 // Physics is a stand-in: where the game waits for a collision, the test sends the trigger the collision would.
 public class InvasionTests
 {
-	// A player past the first-time tutorial, as the operator sets one up on the server: a reset that skips it.
-	internal static Device Veteran()
+	// A player past the first-time tutorial, as the operator sets one up on the server: a reset that skips it. With tables,
+	// the server serves the tables so edited.
+	internal static Device Veteran(System.Func<string, string, string> tables = null)
 	{
 		Device device = new Device();
+		if (tables != null) Device.ServeTables(device.Server, tables);
 		device.Queue(Device.SkipTutorial);
 		device.Boot();
 		Assert.True(device.RunUntil(() => TutorialManager.Instance.hasSeenTutorial(TutorialManager.TUTORIAL_STEPS.TUTORIAL_COMPLETE)));
@@ -85,7 +87,8 @@ public class InvasionTests
 	[Fact]
 	public void AStoryInvasionWonCreditsItsFightThenCompletesItsMission()
 	{
-		using (Device device = Veteran())
+		// The police district's story fight lasts 65 s.
+		using (Device device = Veteran((name, text) => text.Replace("inv_police_story_02a,SURVIVAL,policeDistrict,20,False,,90,", "inv_police_story_02a,SURVIVAL,policeDistrict,20,False,,65,")))
 		{
 			EnterDistrict(device, "policeDistrict");
 			// The operator's jump unlocked the police district: entering shows it first.
@@ -160,6 +163,7 @@ public class InvasionTests
 			device.Run(10f);
 			WinLoseIncrement results = victory.GetComponent<WinLoseIncrement>();
 			Assert.Equal(killed.ToString(), results.enemiesKilledBoxTextProcessor.Text);
+			Assert.Equal(" 1:05", results.timeTakenText.Text);
 			victory.finishBtn.SendMessage("OnButtonClicked");
 			Assert.Equal(xp + int.Parse(results.xpGainedTextProcessor.Text), AccountManager.Instance.Experience);
 			Assert.True(AccountManager.Instance.Experience > xp);

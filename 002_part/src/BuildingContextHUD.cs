@@ -620,12 +620,12 @@ public class BuildingContextHUD : MonoBehaviour
 		case "btn_delete":
 		{
 			// The title substitutes the building's localized name for XXX, using localizationKey.
-			GenericNoticePopupMenu.makeNewPopup(LanguageManager.Instance.getCurrentLanguageStringFromEnglishStringWithSingleLocalizedReplaceFromKey("XXX is Damaged", currentBuilding.ourData.localizationKey), "You must repair the building before you can delete it.", "OK", GenericNoticePopupMenu.BUTTON_COLOR.GREEN);
+			GenericNoticePopupMenu.makeNewPopupNoLocalizing(LanguageManager.Instance.getCurrentLanguageStringFromKeyWithSingleLocalizedReplace("loc_XXX_is_Damaged", currentBuilding.ourData.localizationKey), LanguageManager.Instance.getCurrentLanguageStringFromEnglishString("You must repair the building before you can delete it."), LanguageManager.Instance.getCurrentLanguageStringFromEnglishString("OK"), GenericNoticePopupMenu.BUTTON_COLOR.GREEN);
 			break;
 		}
 		case "btn_move":
 		{
-			GenericNoticePopupMenu.makeNewPopup(LanguageManager.Instance.getCurrentLanguageStringFromEnglishStringWithSingleLocalizedReplaceFromKey("XXX is Damaged", currentBuilding.ourData.localizationKey), "Before you can move the building you must repair it.", "OK", GenericNoticePopupMenu.BUTTON_COLOR.GREEN);
+			GenericNoticePopupMenu.makeNewPopupNoLocalizing(LanguageManager.Instance.getCurrentLanguageStringFromKeyWithSingleLocalizedReplace("loc_XXX_is_Damaged", currentBuilding.ourData.localizationKey), LanguageManager.Instance.getCurrentLanguageStringFromEnglishString("Before you can move the building you must repair it."), LanguageManager.Instance.getCurrentLanguageStringFromEnglishString("OK"), GenericNoticePopupMenu.BUTTON_COLOR.GREEN);
 			break;
 		}
 		case "btn_remove":

@@ -184,14 +184,14 @@ public class BuildingContextPopup : MonoBehaviour {
 				GameObject.Destroy(tutorial2);
 			break;
 		case "btn_delete":
-			GenericNoticePopupMenu.makeNewPopup(LanguageManager.Instance.getCurrentLanguageStringFromEnglishStringWithSingleLocalizedReplaceFromKey("XXX is Damaged", currentBuilding.ourData.localizationKey),
-			                                    "You must repair the building before you can delete it.",
-												"OK", GenericNoticePopupMenu.BUTTON_COLOR.GREEN);
+			GenericNoticePopupMenu.makeNewPopupNoLocalizing(LanguageManager.Instance.getCurrentLanguageStringFromKeyWithSingleLocalizedReplace("loc_XXX_is_Damaged", currentBuilding.ourData.localizationKey),
+			                                    LanguageManager.Instance.getCurrentLanguageStringFromEnglishString("You must repair the building before you can delete it."),
+												LanguageManager.Instance.getCurrentLanguageStringFromEnglishString("OK"), GenericNoticePopupMenu.BUTTON_COLOR.GREEN);
 			break;
 		case "btn_move":
-			GenericNoticePopupMenu.makeNewPopup(LanguageManager.Instance.getCurrentLanguageStringFromEnglishStringWithSingleLocalizedReplaceFromKey("XXX is Damaged", currentBuilding.ourData.localizationKey),
-			                                    "Before you can move the building you must repair it.",
-												"OK", GenericNoticePopupMenu.BUTTON_COLOR.GREEN);
+			GenericNoticePopupMenu.makeNewPopupNoLocalizing(LanguageManager.Instance.getCurrentLanguageStringFromKeyWithSingleLocalizedReplace("loc_XXX_is_Damaged", currentBuilding.ourData.localizationKey),
+			                                    LanguageManager.Instance.getCurrentLanguageStringFromEnglishString("Before you can move the building you must repair it."),
+												LanguageManager.Instance.getCurrentLanguageStringFromEnglishString("OK"), GenericNoticePopupMenu.BUTTON_COLOR.GREEN);
 			break;
 		case "btn_remove":
 			YesNoPopupMenuScript yesNoPopup = YesNoPopupMenuScript.makeNewPopupNoLocalizing(LanguageManager.Instance.getCurrentLanguageStringFromEnglishStringWithReplace("Delete XXX ?",currentBuilding.ourData.displayName),

@@ -227,10 +227,10 @@ public class BuyOnSpotMenuScript : StoreMenuBase
 		{
 			switch (b.name) {
 			case "btn_delete":
-				GenericNoticePopupMenu.makeNewPopup(LanguageManager.Instance.getCurrentLanguageStringFromEnglishStringWithSingleLocalizedReplaceFromKey("XXX is Damaged", currentInstallationLocation.currentBuilding.ourData.localizationKey), "You must repair the building before you can delete it.", "OK", GenericNoticePopupMenu.BUTTON_COLOR.GREEN);
+				GenericNoticePopupMenu.makeNewPopupNoLocalizing(LanguageManager.Instance.getCurrentLanguageStringFromKeyWithSingleLocalizedReplace("loc_XXX_is_Damaged", currentInstallationLocation.currentBuilding.ourData.localizationKey), LanguageManager.Instance.getCurrentLanguageStringFromEnglishString("You must repair the building before you can delete it."), LanguageManager.Instance.getCurrentLanguageStringFromEnglishString("OK"), GenericNoticePopupMenu.BUTTON_COLOR.GREEN);
 				return;
 			case "btn_move":
-				GenericNoticePopupMenu.makeNewPopup(LanguageManager.Instance.getCurrentLanguageStringFromEnglishStringWithSingleLocalizedReplaceFromKey("XXX is Damaged", currentInstallationLocation.currentBuilding.ourData.localizationKey), "Before you can move the building you must repair it.", "OK", GenericNoticePopupMenu.BUTTON_COLOR.GREEN);
+				GenericNoticePopupMenu.makeNewPopupNoLocalizing(LanguageManager.Instance.getCurrentLanguageStringFromKeyWithSingleLocalizedReplace("loc_XXX_is_Damaged", currentInstallationLocation.currentBuilding.ourData.localizationKey), LanguageManager.Instance.getCurrentLanguageStringFromEnglishString("Before you can move the building you must repair it."), LanguageManager.Instance.getCurrentLanguageStringFromEnglishString("OK"), GenericNoticePopupMenu.BUTTON_COLOR.GREEN);
 				return;
 			}
 		}

@@ -887,12 +887,11 @@ public class WinLoseIncrement : MonoBehaviour
 								timeTitleObj.SetActive (true);
 								// Waits one frame so the title is active before its text is set.
 								yield return new WaitForEndOfFrame();
-								// For example, 125 s shows as " 2:5". Seconds are not padded to
-								// two digits.
+								// For example, 125 s shows as " 2:05".
 								int mins = (int)(ScoreManager.Instance.totalSeconds/60f);
 								int secs = (int)(ScoreManager.Instance.totalSeconds%60f);
 
-								timeTakenText.OnSetTextNoLocalizing (" " + mins + ":" + secs);
+								timeTakenText.OnSetTextNoLocalizing (" " + mins + ":" + secs.ToString("00"));
 				yield return new WaitForSeconds(0.5f);
 				// Each star is revealed 0.5 s after the previous one. The star count must not
 				// exceed starObjs.Count.
