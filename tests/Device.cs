@@ -32,6 +32,7 @@ public sealed class Device : IDisposable
 		Server = server ?? new StandInServer(FreePort(), Path.Combine(Folder, "server"));
 		if (server == null) Server.Start();
 		Application.persistentDataPath = Path.Combine(Folder, "device");
+		Application.systemLanguage = SystemLanguage.English;
 		Directory.CreateDirectory(Application.persistentDataPath);
 	}
 

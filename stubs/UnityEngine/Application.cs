@@ -1,4 +1,6 @@
-// Stands in for Unity's Application: folders set by the host, the Android platform, level loading and quitting.
+// Stands in for Unity's Application: folders set by the host, the Android platform, the phone's language, level loading
+// and quitting.
+using System.Globalization;
 using System.IO;
 
 namespace UnityEngine
@@ -20,7 +22,15 @@ namespace UnityEngine
 		public static string dataPath { get { return Folder(data, "Data", false); } set { data = value; } }
 
 		public static RuntimePlatform platform { get; set; } = RuntimePlatform.Android;
-		public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
+		// The phone's language is the machine's (LANG=fr_FR.UTF-8 is French); Unknown for one that SystemLanguage doesn't name.
+		public static SystemLanguage systemLanguage { get; set; } = Language(CultureInfo.CurrentUICulture);
+
+		static SystemLanguage Language(CultureInfo culture)
+		{
+			while (culture.Parent.Name != "") culture = culture.Parent;
+			SystemLanguage language;
+			return System.Enum.TryParse(culture.EnglishName, out language) ? language : SystemLanguage.Unknown;
+		}
 		public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
 		public static bool isEditor { get { return false; } }
 
