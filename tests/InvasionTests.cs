@@ -136,8 +136,9 @@ public class InvasionTests
 			coins = AccountManager.Instance.Coins;
 
 			// The invasion runs out its time with the player standing: it is won. While the player escapes, the mission's
-			// complete popup shows its rewards, not paid yet.
+			// complete popup shows its rewards, not paid yet; one popup, though the operator's reset set the missions anew.
 			MissionCompleteDisplay complete = Shown<MissionCompleteDisplay>(device);
+			Assert.Single(Object.FindObjectsOfType(typeof(MissionCompleteDisplay)));
 			Assert.Equal(GameDataManager.Instance.missions[mission].description, complete.displayTitle.Text);
 			Assert.Equal(state.getRewardAmount("COINS").ToString(), complete.coinField.Text);
 			Assert.Equal(state.getRewardAmount("XP").ToString(), complete.xpField.Text);

@@ -151,9 +151,10 @@ public class MissionManager : MonoBehaviour
 		
 		updateGeneralMissions();
 
-		// The completion poller is only started from here. Calling this method again starts a
-		// second poller.
-		StartCoroutine(CheckForFinishedMissions());
+		// The completion poller is only started from here, by name, so that calling this method
+		// again (Reset, goToMission) replaces it instead of starting a second one.
+		StopCoroutine("CheckForFinishedMissions");
+		StartCoroutine("CheckForFinishedMissions");
 	}
 
 
