@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
@@ -421,5 +422,49 @@ public class InvasionTests
 				Assert.Equal(GameDataManager.Instance.invasions["inv_dock_survive"].failedDescription, Shown<FailurePopup>(device).newspaperTitle.Text);
 			}
 		}
+	}
+
+	[Fact]
+	public void AStarPowerPickedUpInAFightKeepsThePlayerFromHarmForItsTimeAndACoinMagnetRunsForItsOwn()
+	{
+		using (Device device = BuildMenuTests.Veteran())
+		{
+			// The tables served drop only the power-ups of the fight's supply drops, one or two seconds apart.
+			Device.ServeTables(device.Server, (name, text) => name != "Droppables.csv" ? text : Regex.Replace(text, @"^globalDrops,(\w+),.*\n",
+				m => m.Groups[1].Value == "ITEM" ? m.Value.Replace(",15,30", ",1,2") : "", RegexOptions.Multiline));
+			EnterDistrict(device.Boot(), "bankDistrict");
+			HUD.Instance.transform.Find("btn_startbattle").SendMessage("OnButtonClicked");
+			Zombie enemy = Fight(device)[0];
+			PlayerCharacter player = PlayerCharacter.Instance;
+			float health = player.healthPoints;
+
+			// A Star Power picked up: its effect shows and no hit harms the player for its 10 s, then it goes.
+			PickUp(device, "starPower");
+			Assert.True(player.isStarPower && player.starPowerEffect.enableEmission);
+			device.Run(9.5f);
+			Hit(player.gameObject, enemy, 10f);
+			Assert.Equal(health, player.healthPoints);
+			device.Run(1f);
+			Assert.False(player.isStarPower || player.starPowerEffect.enableEmission);
+			Hit(player.gameObject, enemy, 10f);
+			Assert.Equal(health - 10f, player.healthPoints);
+
+			// A Coin Magnet picked up: its magnet runs for its 15 s.
+			PickUp(device, "coinMagnet");
+			Assert.True(player.isCoinMagnet && player.magnetEffect.enableEmission);
+			device.Run(14.5f);
+			Assert.True(player.isCoinMagnet);
+			device.Run(1f);
+			Assert.False(player.isCoinMagnet || player.magnetEffect.enableEmission);
+		}
+	}
+
+	// A power-up of the supply drops, walked over by the player once its crate has let it down (2 s).
+	static void PickUp(Device device, string effect)
+	{
+		RewardStatusEffect pickup = null;
+		Assert.True(device.RunUntil(() => (pickup = Object.FindObjectsOfType(typeof(RewardStatusEffect)).Cast<RewardStatusEffect>().FirstOrDefault(p => p.effectName == effect)) != null));
+		device.Run(2f);
+		pickup.SendMessage("OnTriggerEnter", PlayerCharacter.Instance.collider);
 	}
 }
