@@ -459,11 +459,12 @@ public class InvasionTests
 		}
 	}
 
-	// A power-up of the supply drops, walked over by the player once its crate has let it down (2 s).
+	// The next power-up of the supply drops, walked over by the player once its crate has let it down (2 s).
 	static void PickUp(Device device, string effect)
 	{
+		Object[] before = Object.FindObjectsOfType(typeof(RewardStatusEffect));
 		RewardStatusEffect pickup = null;
-		Assert.True(device.RunUntil(() => (pickup = Object.FindObjectsOfType(typeof(RewardStatusEffect)).Cast<RewardStatusEffect>().FirstOrDefault(p => p.effectName == effect)) != null));
+		Assert.True(device.RunUntil(() => (pickup = Object.FindObjectsOfType(typeof(RewardStatusEffect)).Cast<RewardStatusEffect>().FirstOrDefault(p => p.effectName == effect && !before.Contains(p))) != null));
 		device.Run(2f);
 		pickup.SendMessage("OnTriggerEnter", PlayerCharacter.Instance.collider);
 	}
