@@ -307,7 +307,7 @@ public class InvasionTests
 		using (Device veteran = Veteran())
 		using (Device device = Restart(veteran, "BRICKS", 7))
 		{
-			EnterDistrict(device, "bankDistrict", map => Sites(Scenes.Plot(map, "plot_01", Building.BUILDING_TYPE.DEFENSE_BUILDING)));
+			EnterDistrict(device, "bankDistrict", map => Scenes.Plot(map, "plot_01", Building.BUILDING_TYPE.DEFENSE_BUILDING));
 			// A vault on the plot, as the buy button hands it over.
 			Scenes.Plot("plot_01").installBuilding(GameDataManager.Instance.GetInstallableData("bldg_vault"), true, true);
 			int cost = GameDataManager.Instance.integerConstants["RETRY_BRICKS_COST"];
@@ -350,17 +350,6 @@ public class InvasionTests
 		string log = Path.Combine(device.Server.DataFolder, "analytics.log");
 		return !File.Exists(log) ? new int[0] : File.ReadAllLines(log).Where(l => l.Contains(" defence_retry "))
 			.Select(l => (int)JsonNode.Parse(l.Substring(l.IndexOf('{')))["retry_cost"]).ToArray();
-	}
-
-	// The plot's construction and repair sites, as the district's scene holds them.
-	static void Sites(InstallableLocation plot)
-	{
-		plot.stateManager = plot.gameObject.AddComponent<BuildingStates>();
-		plot.stateManager.Repair_Site = FirstScene.Child(plot.gameObject, "Repair_Site");
-		plot.stateManager.Repair_Site.SetActive(false);
-		plot.stateManager.Repair_Site_Anim_Container = FirstScene.Child(plot.stateManager.Repair_Site, "animation");
-		plot.stateManager.Repair_Site_Anim_Container.AddComponent<Animation>().clips = new[] {
-			new AnimationClip { name = "building_birth" }, new AnimationClip { name = "building_death" } };
 	}
 
 	static DamagableBuilding Vault()
@@ -467,5 +456,57 @@ public class InvasionTests
 		Assert.True(device.RunUntil(() => (pickup = Object.FindObjectsOfType(typeof(RewardStatusEffect)).Cast<RewardStatusEffect>().FirstOrDefault(p => p.effectName == effect && !before.Contains(p))) != null));
 		device.Run(2f);
 		pickup.SendMessage("OnTriggerEnter", PlayerCharacter.Instance.collider);
+	}
+
+	[Fact]
+	public void OnceTheBanksStoryIsWonTheFirstInvasionIsTheForcedSurviveThenADefendOfTheSupplyDepotWhoseSaleRollsItAgain()
+	{
+		using (Device veteran = Veteran())
+		{
+			// Saved as an app version older than the first-invasion steps saves, which the next start adds as unseen.
+			List<bool> steps = PlayerStateManager.Instance.Data.tutorial_states;
+			steps.RemoveRange((int)TutorialManager.TUTORIAL_STEPS.DONE_FIRST_SURVIVE_INVASION, steps.Count - (int)TutorialManager.TUTORIAL_STEPS.DONE_FIRST_SURVIVE_INVASION);
+			PlayerStateManager.Instance.Save();
+			veteran.Run(PlayerStateManager.Instance.saveGracePeriod + 0.5f);
+			using (Device device = Restart(veteran, "COINS", 1000))
+			{
+				// The bank's story is won (the operator's reset moved the player past it): its first invasion is the survive,
+				// forced.
+				EnterDistrict(device, "bankDistrict", map => Scenes.Plot(map, "plot_02", Building.BUILDING_TYPE.SUPPLY_BUILDING));
+				Assert.Equal("inv_bank_survive", InvasionManager.Instance.getCurrentInvasionForDistrict("bankDistrict").invasionId);
+				Assert.True(TutorialManager.Instance.hasSeenTutorial(TutorialManager.TUTORIAL_STEPS.DONE_FIRST_SURVIVE_INVASION));
+
+				// A supply depot built and finished with bricks; the survive won, the next is a defend of the depot's plot,
+				// whose cone shows; fought there.
+				BuildMenuTests.Buy(device, BuildMenuTests.Menu(device, "plot_02"), "bldg_supplyDepot");
+				Context().finishBuildButton.SendMessage("OnButtonClicked");
+				Shown<FinishNowMenuPopupScript>(device).transform.Find("btn_confirm").SendMessage("OnButtonClicked");
+				HUD.Instance.transform.Find("btn_startbattle").SendMessage("OnButtonClicked");
+				Fight(device);
+				Shown<VictoryPopup>(device).finishBtn.SendMessage("OnButtonClicked");
+				GameObject cone = Scenes.Plot("plot_02").transform.Find("Invasion_cone").gameObject;
+				Assert.True(device.RunUntil(() => cone.activeSelf));
+				InvasionState defend = InvasionManager.Instance.getCurrentInvasionForDistrict("bankDistrict");
+				Assert.Equal(new[] { "inv_bank_defend", "plot_02" }, new[] { defend.invasionId, defend.selectedPlot });
+				HUD.Instance.transform.Find("btn_startbattle").SendMessage("OnButtonClicked");
+				Lose(device, Fight(device)[0]);
+
+				// The depot sold, the next entry rolls the invasion again: the plot is no target.
+				Scenes.Plot("plot_02").SendMessage("OnButtonClicked");
+				Context().removeButton.SendMessage("OnButtonClicked");
+				Shown<YesNoPopupMenuScript>(device).transform.Find("YesButton").SendMessage("OnButtonClicked");
+				HUD.Instance.transform.Find("btn_cityView").SendMessage("OnButtonClicked");
+				Assert.True(device.RunUntil(() => Application.loadedLevelName == "cityView"));
+				SceneManager.Instance.OnLoadScene(GameDataManager.Instance.districts["bankDistrict"].sceneName);
+				Assert.True(device.RunUntil(() => HUD.Instance is MapCustomizationHud && InvasionManager.Instance.getCurrentInvasionForDistrict("bankDistrict") != defend));
+				Assert.Equal("inv_bank_survive", InvasionManager.Instance.getCurrentInvasionForDistrict("bankDistrict").invasionId);
+				Assert.False(Scenes.Plot("plot_02").transform.Find("Invasion_cone").gameObject.activeSelf);
+			}
+		}
+	}
+
+	static BuildingContextHUD Context()
+	{
+		return ((MapCustomizationHud)HUD.Instance).BuildingContextHUD.GetComponent<BuildingContextHUD>();
 	}
 }

@@ -32,20 +32,24 @@ public static class Scenes
 		return manager;
 	}
 
-	// A plot of the district that takes one type of building, empty or holding a rubble.
+	// A plot of the district that takes one type of building, empty or holding a rubble: as the district's scene holds
+	// it, under the targetables root with its invasion cone, the player's spawn point for its defence and its
+	// construction, repair and rubble sites (Plot.json), by a spawn line as the scene's plots stand by its roads.
 	public static InstallableLocation Plot(MapManager map, string name, Building.BUILDING_TYPE takes, string rubble = null)
 	{
-		InstallableLocation plot = FirstScene.Child(map.gameObject, name).AddComponent<InstallableLocation>();
+		GameObject placed = (GameObject)Object.Instantiate(Load("Plot"));
+		placed.name = name;
+		placed.transform.parent = map.targetablesRoot;
+		InstallableLocation plot = placed.GetComponent<InstallableLocation>();
 		plot.acceptableBuildingType = takes;
 		plot.emptyNode = (GameObject)Resources.Load("Prefabs/Installables/installable_mount");
 		if (rubble != null) plot.rubble = (GameObject)Resources.Load("Prefabs/Installables/" + rubble);
-		plot.installableRoot = FirstScene.Child(plot.gameObject, "installableRoot").transform;
 		return plot;
 	}
 
 	public static InstallableLocation Plot(string name)
 	{
-		return MapManager.Instance.transform.Find(name).GetComponent<InstallableLocation>();
+		return MapManager.Instance.targetablesRoot.Find(name).GetComponent<InstallableLocation>();
 	}
 
 	// The city's scene: CityUI with a CityLocation, camera point and tunnel per district, and the CityHUD prefab it makes.

@@ -132,11 +132,23 @@ public class TutorialTests
 		InvasionTests.Shown<FinishNowMenuPopupScript>(device).transform.Find("btn_confirm").SendMessage("OnButtonClicked");
 	}
 
-	// The fight started from the pre-battle popup and won (it runs out its time with the player standing); the victory's
-	// finish returns to the district.
+	// The fight started from the pre-battle popup and won: a survive runs out its time with the player standing; a defend
+	// (the supply plot is a target) has no clock and is won once the enemies it sends are beaten, each hit by the player
+	// a few frames after it came (it makes its corpse in its first 0.1 s). The victory's finish returns to the district.
 	static void Win(Device device, PreBattlePopup popup)
 	{
 		popup.startBattleButton.SendMessage("OnButtonClicked");
+		int frame = 0;
+		Zombie[] come = new Zombie[0];
+		Assert.True(device.RunUntil(() =>
+		{
+			if (frame++ % 5 > 0) return Object.FindObjectOfType(typeof(VictoryPopup)) != null;
+			bool defend = MapManager.Shooting && MapManager.Instance.targetedPlot != null;
+			foreach (Zombie enemy in come.Where(e => e != null && defend))
+				enemy.SendMessage("OnTakeDamage", new DamageEvent(DamageEvent.DamageSourceType.PLAYER_WEAPON, "kr_dartGun", 10000f, PlayerCharacter.Instance.gameObject, enemy.transform.position));
+			come = defend ? InvasionTests.Enemies() : new Zombie[0];
+			return Object.FindObjectOfType(typeof(VictoryPopup)) != null;
+		}));
 		InvasionTests.Shown<VictoryPopup>(device).finishBtn.SendMessage("OnButtonClicked");
 	}
 
