@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
@@ -139,8 +140,9 @@ public class InvasionTests
 			coins = AccountManager.Instance.Coins;
 
 			// The invasion runs out its time with the player standing: it is won. While the player escapes, the mission's
-			// complete popup shows its rewards, not paid yet.
+			// complete popup shows its rewards, not paid yet; one popup, though the operator's reset set the missions anew.
 			MissionCompleteDisplay complete = Shown<MissionCompleteDisplay>(device);
+			Assert.Single(Object.FindObjectsOfType(typeof(MissionCompleteDisplay)));
 			Assert.Equal(GameDataManager.Instance.missions[mission].description, complete.displayTitle.Text);
 			Assert.Equal(state.getRewardAmount("COINS").ToString(), complete.coinField.Text);
 			Assert.Equal(state.getRewardAmount("XP").ToString(), complete.xpField.Text);
@@ -309,7 +311,7 @@ public class InvasionTests
 		using (Device veteran = Veteran())
 		using (Device device = Restart(veteran, "BRICKS", 7))
 		{
-			EnterDistrict(device, "bankDistrict", map => Sites(Scenes.Plot(map, "plot_01", Building.BUILDING_TYPE.DEFENSE_BUILDING)));
+			EnterDistrict(device, "bankDistrict", map => Scenes.Plot(map, "plot_01", Building.BUILDING_TYPE.DEFENSE_BUILDING));
 			// A vault on the plot, as the buy button hands it over.
 			Scenes.Plot("plot_01").installBuilding(GameDataManager.Instance.GetInstallableData("bldg_vault"), true, true);
 			int cost = GameDataManager.Instance.integerConstants["RETRY_BRICKS_COST"];
@@ -352,17 +354,6 @@ public class InvasionTests
 		string log = Path.Combine(device.Server.DataFolder, "analytics.log");
 		return !File.Exists(log) ? new int[0] : File.ReadAllLines(log).Where(l => l.Contains(" defence_retry "))
 			.Select(l => (int)JsonNode.Parse(l.Substring(l.IndexOf('{')))["retry_cost"]).ToArray();
-	}
-
-	// The plot's construction and repair sites, as the district's scene holds them.
-	static void Sites(InstallableLocation plot)
-	{
-		plot.stateManager = plot.gameObject.AddComponent<BuildingStates>();
-		plot.stateManager.Repair_Site = FirstScene.Child(plot.gameObject, "Repair_Site");
-		plot.stateManager.Repair_Site.SetActive(false);
-		plot.stateManager.Repair_Site_Anim_Container = FirstScene.Child(plot.stateManager.Repair_Site, "animation");
-		plot.stateManager.Repair_Site_Anim_Container.AddComponent<Animation>().clips = new[] {
-			new AnimationClip { name = "building_birth" }, new AnimationClip { name = "building_death" } };
 	}
 
 	static DamagableBuilding Vault()
@@ -424,5 +415,102 @@ public class InvasionTests
 				Assert.Equal(GameDataManager.Instance.invasions["inv_dock_survive"].failedDescription, Shown<FailurePopup>(device).newspaperTitle.Text);
 			}
 		}
+	}
+
+	[Fact]
+	public void AStarPowerPickedUpInAFightKeepsThePlayerFromHarmForItsTimeAndACoinMagnetRunsForItsOwn()
+	{
+		using (Device device = BuildMenuTests.Veteran())
+		{
+			// The tables served drop only the power-ups of the fight's supply drops, one or two seconds apart.
+			Device.ServeTables(device.Server, (name, text) => name != "Droppables.csv" ? text : Regex.Replace(text, @"^globalDrops,(\w+),.*\n",
+				m => m.Groups[1].Value == "ITEM" ? m.Value.Replace(",15,30", ",1,2") : "", RegexOptions.Multiline));
+			EnterDistrict(device.Boot(), "bankDistrict");
+			HUD.Instance.transform.Find("btn_startbattle").SendMessage("OnButtonClicked");
+			Zombie enemy = Fight(device)[0];
+			PlayerCharacter player = PlayerCharacter.Instance;
+			float health = player.healthPoints;
+
+			// A Star Power picked up: its effect shows and no hit harms the player for its 10 s, then it goes.
+			PickUp(device, "starPower");
+			Assert.True(player.isStarPower && player.starPowerEffect.enableEmission);
+			device.Run(9.5f);
+			Hit(player.gameObject, enemy, 10f);
+			Assert.Equal(health, player.healthPoints);
+			device.Run(1f);
+			Assert.False(player.isStarPower || player.starPowerEffect.enableEmission);
+			Hit(player.gameObject, enemy, 10f);
+			Assert.Equal(health - 10f, player.healthPoints);
+
+			// A Coin Magnet picked up: its magnet runs for its 15 s.
+			PickUp(device, "coinMagnet");
+			Assert.True(player.isCoinMagnet && player.magnetEffect.enableEmission);
+			device.Run(14.5f);
+			Assert.True(player.isCoinMagnet);
+			device.Run(1f);
+			Assert.False(player.isCoinMagnet || player.magnetEffect.enableEmission);
+		}
+	}
+
+	// The next power-up of the supply drops, walked over by the player once its crate has let it down (2 s).
+	static void PickUp(Device device, string effect)
+	{
+		Object[] before = Object.FindObjectsOfType(typeof(RewardStatusEffect));
+		RewardStatusEffect pickup = null;
+		Assert.True(device.RunUntil(() => (pickup = Object.FindObjectsOfType(typeof(RewardStatusEffect)).Cast<RewardStatusEffect>().FirstOrDefault(p => p.effectName == effect && !before.Contains(p))) != null));
+		device.Run(2f);
+		pickup.SendMessage("OnTriggerEnter", PlayerCharacter.Instance.collider);
+	}
+
+	[Fact]
+	public void OnceTheBanksStoryIsWonTheFirstInvasionIsTheForcedSurviveThenADefendOfTheSupplyDepotWhoseSaleRollsItAgain()
+	{
+		using (Device veteran = Veteran())
+		{
+			// Saved as an app version older than the first-invasion steps saves, which the next start adds as unseen.
+			List<bool> steps = PlayerStateManager.Instance.Data.tutorial_states;
+			steps.RemoveRange((int)TutorialManager.TUTORIAL_STEPS.DONE_FIRST_SURVIVE_INVASION, steps.Count - (int)TutorialManager.TUTORIAL_STEPS.DONE_FIRST_SURVIVE_INVASION);
+			PlayerStateManager.Instance.Save();
+			veteran.Run(PlayerStateManager.Instance.saveGracePeriod + 0.5f);
+			using (Device device = Restart(veteran, "COINS", 1000))
+			{
+				// The bank's story is won (the operator's reset moved the player past it): its first invasion is the survive,
+				// forced.
+				EnterDistrict(device, "bankDistrict", map => Scenes.Plot(map, "plot_02", Building.BUILDING_TYPE.SUPPLY_BUILDING));
+				Assert.Equal("inv_bank_survive", InvasionManager.Instance.getCurrentInvasionForDistrict("bankDistrict").invasionId);
+				Assert.True(TutorialManager.Instance.hasSeenTutorial(TutorialManager.TUTORIAL_STEPS.DONE_FIRST_SURVIVE_INVASION));
+
+				// A supply depot built and finished with bricks; the survive won, the next is a defend of the depot's plot,
+				// whose cone shows; fought there.
+				BuildMenuTests.Buy(device, BuildMenuTests.Menu(device, "plot_02"), "bldg_supplyDepot");
+				Context().finishBuildButton.SendMessage("OnButtonClicked");
+				Shown<FinishNowMenuPopupScript>(device).transform.Find("btn_confirm").SendMessage("OnButtonClicked");
+				HUD.Instance.transform.Find("btn_startbattle").SendMessage("OnButtonClicked");
+				Fight(device);
+				Shown<VictoryPopup>(device).finishBtn.SendMessage("OnButtonClicked");
+				GameObject cone = Scenes.Plot("plot_02").transform.Find("Invasion_cone").gameObject;
+				Assert.True(device.RunUntil(() => cone.activeSelf));
+				InvasionState defend = InvasionManager.Instance.getCurrentInvasionForDistrict("bankDistrict");
+				Assert.Equal(new[] { "inv_bank_defend", "plot_02" }, new[] { defend.invasionId, defend.selectedPlot });
+				HUD.Instance.transform.Find("btn_startbattle").SendMessage("OnButtonClicked");
+				Lose(device, Fight(device)[0]);
+
+				// The depot sold, the next entry rolls the invasion again: the plot is no target.
+				Scenes.Plot("plot_02").SendMessage("OnButtonClicked");
+				Context().removeButton.SendMessage("OnButtonClicked");
+				Shown<YesNoPopupMenuScript>(device).transform.Find("YesButton").SendMessage("OnButtonClicked");
+				HUD.Instance.transform.Find("btn_cityView").SendMessage("OnButtonClicked");
+				Assert.True(device.RunUntil(() => Application.loadedLevelName == "cityView"));
+				SceneManager.Instance.OnLoadScene(GameDataManager.Instance.districts["bankDistrict"].sceneName);
+				Assert.True(device.RunUntil(() => HUD.Instance is MapCustomizationHud && InvasionManager.Instance.getCurrentInvasionForDistrict("bankDistrict") != defend));
+				Assert.Equal("inv_bank_survive", InvasionManager.Instance.getCurrentInvasionForDistrict("bankDistrict").invasionId);
+				Assert.False(Scenes.Plot("plot_02").transform.Find("Invasion_cone").gameObject.activeSelf);
+			}
+		}
+	}
+
+	static BuildingContextHUD Context()
+	{
+		return ((MapCustomizationHud)HUD.Instance).BuildingContextHUD.GetComponent<BuildingContextHUD>();
 	}
 }
