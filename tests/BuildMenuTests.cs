@@ -77,7 +77,7 @@ public class BuildMenuTests
 		Close(device, store);
 	}
 
-	static BuildingContextHUD Context { get { return ((MapCustomizationHud)HUD.Instance).BuildingContextHUD.GetComponent<BuildingContextHUD>(); } }
+	internal static BuildingContextHUD Context { get { return ((MapCustomizationHud)HUD.Instance).BuildingContextHUD.GetComponent<BuildingContextHUD>(); } }
 
 	// The bank district with the plots given.
 	internal static Device Bank(Device device, System.Action<MapManager> plots)

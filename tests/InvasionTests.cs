@@ -420,12 +420,11 @@ public class InvasionTests
 	[Fact]
 	public void AStarPowerPickedUpInAFightKeepsThePlayerFromHarmForItsTimeAndACoinMagnetRunsForItsOwn()
 	{
-		using (Device device = BuildMenuTests.Veteran())
+		// The tables served drop only the power-ups of the fight's supply drops, one or two seconds apart.
+		using (Device device = Veteran((name, text) => name != "Droppables.csv" ? text : Regex.Replace(text, @"^globalDrops,(\w+),.*\n",
+			m => m.Groups[1].Value == "ITEM" ? m.Value.Replace(",15,30", ",1,2") : "", RegexOptions.Multiline)))
 		{
-			// The tables served drop only the power-ups of the fight's supply drops, one or two seconds apart.
-			Device.ServeTables(device.Server, (name, text) => name != "Droppables.csv" ? text : Regex.Replace(text, @"^globalDrops,(\w+),.*\n",
-				m => m.Groups[1].Value == "ITEM" ? m.Value.Replace(",15,30", ",1,2") : "", RegexOptions.Multiline));
-			EnterDistrict(device.Boot(), "bankDistrict");
+			EnterDistrict(device, "bankDistrict");
 			HUD.Instance.transform.Find("btn_startbattle").SendMessage("OnButtonClicked");
 			Zombie enemy = Fight(device)[0];
 			PlayerCharacter player = PlayerCharacter.Instance;
@@ -483,8 +482,7 @@ public class InvasionTests
 				// A supply depot built and finished with bricks; the survive won, the next is a defend of the depot's plot,
 				// whose cone shows; fought there.
 				BuildMenuTests.Buy(device, BuildMenuTests.Menu(device, "plot_02"), "bldg_supplyDepot");
-				Context().finishBuildButton.SendMessage("OnButtonClicked");
-				Shown<FinishNowMenuPopupScript>(device).transform.Find("btn_confirm").SendMessage("OnButtonClicked");
+				TutorialTests.FinishNow(device, BuildMenuTests.Context.finishBuildButton);
 				HUD.Instance.transform.Find("btn_startbattle").SendMessage("OnButtonClicked");
 				Fight(device);
 				Shown<VictoryPopup>(device).finishBtn.SendMessage("OnButtonClicked");
@@ -497,7 +495,7 @@ public class InvasionTests
 
 				// The depot sold, the next entry rolls the invasion again: the plot is no target.
 				Scenes.Plot("plot_02").SendMessage("OnButtonClicked");
-				Context().removeButton.SendMessage("OnButtonClicked");
+				BuildMenuTests.Context.removeButton.SendMessage("OnButtonClicked");
 				Shown<YesNoPopupMenuScript>(device).transform.Find("YesButton").SendMessage("OnButtonClicked");
 				HUD.Instance.transform.Find("btn_cityView").SendMessage("OnButtonClicked");
 				Assert.True(device.RunUntil(() => Application.loadedLevelName == "cityView"));
@@ -507,10 +505,5 @@ public class InvasionTests
 				Assert.False(Scenes.Plot("plot_02").transform.Find("Invasion_cone").gameObject.activeSelf);
 			}
 		}
-	}
-
-	static BuildingContextHUD Context()
-	{
-		return ((MapCustomizationHud)HUD.Instance).BuildingContextHUD.GetComponent<BuildingContextHUD>();
 	}
 }

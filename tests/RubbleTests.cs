@@ -15,7 +15,7 @@ public class RubbleTests
 
 			// The tap on the plot opens its context HUD; its clear button starts the clearing.
 			plot.SendMessage("OnButtonClicked");
-			BuildingContextHUD context = ((MapCustomizationHud)HUD.Instance).BuildingContextHUD.GetComponent<BuildingContextHUD>();
+			BuildingContextHUD context = BuildMenuTests.Context;
 			context.clearRubbleButton.SendMessage("OnButtonClicked");
 			device.Run(0.1f);
 			context.clearRubbleButton.SendMessage("OnButtonClicked");

@@ -126,7 +126,7 @@ public class TutorialTests
 	}
 
 	// A timer finished at once with bricks, from the context HUD's button.
-	static void FinishNow(Device device, GameObject button)
+	internal static void FinishNow(Device device, GameObject button)
 	{
 		button.SendMessage("OnButtonClicked");
 		InvasionTests.Shown<FinishNowMenuPopupScript>(device).transform.Find("btn_confirm").SendMessage("OnButtonClicked");
@@ -244,7 +244,7 @@ public class TutorialTests
 				// The rubble: its plot's context HUD points at the clear button, then at the finish, paid with bricks.
 				Step<MapCustomizationHud>(again, h => h.tutorialStep7);
 				Scenes.Plot("plot_03").SendMessage("OnButtonClicked");
-				BuildingContextHUD context = ((MapCustomizationHud)HUD.Instance).BuildingContextHUD.GetComponent<BuildingContextHUD>();
+				BuildingContextHUD context = BuildMenuTests.Context;
 				Shows(again, context.tutorial11);
 				context.clearRubbleButton.SendMessage("OnButtonClicked");
 				Shows(again, context.tutorial21);
