@@ -77,6 +77,9 @@ public class BuildMenuTests
 		Close(device, store);
 	}
 
+	// The plot's construction site, shown from the purchase until the finished building comes out of it.
+	static bool Site(string plot) { return Scenes.Plot(plot).stateManager.Construction_Site.activeSelf; }
+
 	internal static BuildingContextHUD Context { get { return ((MapCustomizationHud)HUD.Instance).BuildingContextHUD.GetComponent<BuildingContextHUD>(); } }
 
 	// The bank district with the plots given.
@@ -135,7 +138,8 @@ public class BuildMenuTests
 			Scenes.Plot(map, "plot_03", Building.BUILDING_TYPE.DEFENSE_BUILDING, "rubble_small");
 		}))
 		{
-			// The bought building's context HUD shows its construction; its finish button offers the speed-up.
+			// The bought building's context HUD shows its construction; its finish button offers the speed-up, and once it is
+			// paid the turret comes out of its site.
 			Buy(device, Menu(device, "plot_01"), "turret_basic");
 			Context.finishBuildButton.SendMessage("OnButtonClicked");
 			device.Run(0.1f);
@@ -145,6 +149,7 @@ public class BuildMenuTests
 			Assert.Equal(bricks - price, Bricks);
 			Assert.Equal(BuildingState.HEALTHY, turret.data.currentBuildingState);
 			device.Run(0.5f);
+			Assert.False(Site("plot_01"));
 
 			// A rubble being cleared: its finish button clears it at once, which frees the plot.
 			Scenes.Plot("plot_03").SendMessage("OnButtonClicked");
@@ -203,8 +208,13 @@ public class BuildMenuTests
 			Assert.Equal(0, Bricks);
 			DamagableBuilding building = Built("plot_01");
 			Assert.Equal(BuildingState.CONSTRUCTING, building.data.currentBuildingState);
+			Assert.True(Site("plot_01"));
 			Treasury(device);
+			// The timer runs out: the clinic comes out of its site.
 			Assert.True(device.RunUntil(() => building.data.currentBuildingState == BuildingState.HEALTHY));
+			device.Run(3f);
+			Assert.False(Site("plot_01"));
+			Assert.True(building.gameObject.activeInHierarchy);
 
 			// A half-wrecked building: its repair costs the not-destroyed share of the full cost for the damage taken, and
 			// runs its timer; a second repair the coins left don't cover takes nothing.

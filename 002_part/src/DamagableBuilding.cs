@@ -615,11 +615,11 @@ public class DamagableBuilding : GameStateSerializable
                 Destroy(contructionBarInstance);
             }
 
+            this.ourParentInstallable.ShiftFromBuilding(this.root);
             if (TutorialManager.Instance.hasSeenTutorial(TutorialManager.TUTORIAL_STEPS.AFTER_STORE))
             {
                 if (TutorialManager.Instance.hasntSeenTutorial(TutorialManager.TUTORIAL_STEPS.BUILD_TUTORIAL2))
                 {
-                    this.ourParentInstallable.ShiftFromBuilding(this.root);
                     TutorialManager.Instance.setSeenTutorial(TutorialManager.TUTORIAL_STEPS.BUILD_TUTORIAL, true);
                     TutorialManager.Instance.setSeenTutorial(TutorialManager.TUTORIAL_STEPS.BUILD_TUTORIAL2, true);
                 }
