@@ -7,7 +7,8 @@ using UnityEngine;
 using Xunit;
 
 // Fighting an invasion from a district: the pre-battle popup, the fight, the victory and failure popups, the mission
-// that a won fight completes, the retry, boat fights at the docks, a boss fight with a friend's reinforcement.
+// that a won fight completes, the retry, boat fights at the docks, a boss fight with a friend's reinforcement, a defend
+// story won on its target.
 // Physics is a stand-in: where the game waits for a collision, the test sends the trigger the collision would.
 public class InvasionTests
 {
@@ -257,7 +258,7 @@ public class InvasionTests
 	}
 
 	// Waits, closing each story popup (the boss's, the mission's) by its button as it comes.
-	static bool Stories(Device device, System.Func<bool> until)
+	internal static bool Stories(Device device, System.Func<bool> until)
 	{
 		return device.RunUntil(() =>
 		{
@@ -504,6 +505,50 @@ public class InvasionTests
 				Assert.Equal("inv_bank_survive", InvasionManager.Instance.getCurrentInvasionForDistrict("bankDistrict").invasionId);
 				Assert.False(Scenes.Plot("plot_02").transform.Find("Invasion_cone").gameObject.activeSelf);
 			}
+		}
+	}
+
+	// The bank's defend story, won on its target plot once its enemies are beaten: it has no clock, yet the victory shows
+	// the time it took, its score counts those seconds, and the next start reads the save back.
+	[Fact]
+	public void ADefendStoryWonOnItsTargetShowsItsTimeAndItsSaveIsReadAtTheNextStart()
+	{
+		using (Device veteran = Veteran())
+		using (Device device = Restart(veteran, "MISSION", 5))
+		{
+			EnterDistrict(device, "bankDistrict", map => Scenes.Plot(map, "plot_02", Building.BUILDING_TYPE.SUPPLY_BUILDING));
+			BuildMenuTests.Buy(device, BuildMenuTests.Menu(device, "plot_02"), "bldg_supplyDepot");
+			TutorialTests.FinishNow(device, BuildMenuTests.Context.finishBuildButton);
+			string mission = MissionManager.Instance.getCurrentStoryMission();
+			Tap(StoryItem(device), "btn_play");
+			float start = Time.time;
+			VictoryPopup victory = TutorialTests.Beat(device, Shown<PreBattlePopup>(device), Stories);
+			Assert.Equal("plot_02", MapManager.Instance.targetedPlot.name);
+			float seconds = ScoreManager.Instance.totalSeconds;
+			Assert.InRange(seconds, 1f, Time.time - start);
+			device.Run(10f);
+			Assert.Equal(string.Format(" {0}:{1:00}", (int)seconds / 60, (int)seconds % 60), victory.GetComponent<WinLoseIncrement>().timeTakenText.Text);
+			float best = PlayerStateManager.Instance.Data.stageScores[mission];
+			Assert.Equal(100000f / seconds + 10 * ScoreManager.Instance.totalEnemies, best, 2f);
+			victory.finishBtn.SendMessage("OnButtonClicked");
+			Assert.True(device.RunUntil(() => MissionManager.Instance.hasCompletedMission(mission)));
+			int level = AccountManager.Instance.Level, coins = AccountManager.Instance.Coins;
+			device.Quit();
+			Assert.True(device.RunUntil(() => !EngineLoop.RequestsPending));
+
+			// Started again on the same folder, then on a fresh one: the same player, the story moved on.
+			System.Action kept = () =>
+			{
+				Assert.Equal(level, AccountManager.Instance.Level);
+				Assert.Equal(coins, AccountManager.Instance.Coins);
+				Assert.Equal(GameDataManager.Instance.missions[mission].nextMission, MissionManager.Instance.getCurrentStoryMission());
+				Assert.Equal(best, PlayerStateManager.Instance.Data.stageScores[mission]);
+			};
+			Device again = new Device(device).Boot();
+			kept();
+			again.Quit();
+			Assert.True(again.RunUntil(() => !EngineLoop.RequestsPending));
+			using (new Device(device.Server).Boot()) kept();
 		}
 	}
 }

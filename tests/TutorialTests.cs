@@ -137,10 +137,16 @@ public class TutorialTests
 	// a few frames after it came (it makes its corpse in its first 0.1 s). The victory's finish returns to the district.
 	static void Win(Device device, PreBattlePopup popup)
 	{
+		Beat(device, popup).finishBtn.SendMessage("OnButtonClicked");
+	}
+
+	// The same, up to the victory shown; the caller may wait its own way (InvasionTests.Stories closes a story's popups).
+	internal static VictoryPopup Beat(Device device, PreBattlePopup popup, System.Func<Device, System.Func<bool>, bool> wait = null)
+	{
 		popup.startBattleButton.SendMessage("OnButtonClicked");
 		int frame = 0;
 		Zombie[] come = new Zombie[0];
-		Assert.True(device.RunUntil(() =>
+		Assert.True((wait ?? ((d, until) => d.RunUntil(until)))(device, () =>
 		{
 			if (frame++ % 5 > 0) return Object.FindObjectOfType(typeof(VictoryPopup)) != null;
 			bool defend = MapManager.Shooting && MapManager.Instance.targetedPlot != null;
@@ -149,7 +155,7 @@ public class TutorialTests
 			come = defend ? InvasionTests.Enemies() : new Zombie[0];
 			return Object.FindObjectOfType(typeof(VictoryPopup)) != null;
 		}));
-		InvasionTests.Shown<VictoryPopup>(device).finishBtn.SendMessage("OnButtonClicked");
+		return InvasionTests.Shown<VictoryPopup>(device);
 	}
 
 	static bool Seen(TutorialManager.TUTORIAL_STEPS step)

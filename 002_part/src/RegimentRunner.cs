@@ -644,7 +644,7 @@ public class RegimentRunner : MonoBehaviour
 		}
 
 		// Stopped first so a restarted invasion never runs two clocks; targeted invasions have no
-		// clock at all.
+		// clock at all, so FixedUpdate counts their seconds for the score.
 		StopCoroutine("CountDownDuration");
 		if (currentInvasion.invasionType != InvasionData.InvasionType.TARGETED)
 		{
@@ -1066,11 +1066,13 @@ public class RegimentRunner : MonoBehaviour
     }
 
     /// <summary>
-    /// Feeds one queued regiment or swarm each fixed step, then lets regiments and swarms update
-    /// and drop out once they finish.
+    /// Counts a targeted invasion's seconds until it retreats or ends, feeds one queued regiment or
+    /// swarm each fixed step, then lets regiments and swarms update and drop out once they finish.
     /// </summary>
     void FixedUpdate()
     {
+        if (currentInvasion != null && currentInvasion.invasionType == InvasionData.InvasionType.TARGETED && !isRetreating && !startedEnding)
+            ScoreManager.Instance.addSecondsScore(Time.deltaTime);
         if (feedingQueue.Count > 0)
         {
             // Targeted regiments are limited by remainingRegSpawns; spawnQuota drops by the number
