@@ -521,9 +521,10 @@ public class InvasionTests
 			TutorialTests.FinishNow(device, BuildMenuTests.Context.finishBuildButton);
 			string mission = MissionManager.Instance.getCurrentStoryMission();
 			Tap(StoryItem(device), "btn_play");
-			float start = Time.time;
-			VictoryPopup victory = TutorialTests.Beat(device, Shown<PreBattlePopup>(device), Stories);
+			PreBattlePopup preBattle = Shown<PreBattlePopup>(device);
 			Assert.Equal("plot_02", MapManager.Instance.targetedPlot.name);
+			float start = Time.time;
+			VictoryPopup victory = TutorialTests.Beat(device, preBattle, Stories);
 			float seconds = ScoreManager.Instance.totalSeconds;
 			Assert.InRange(seconds, 1f, Time.time - start);
 			device.Run(10f);
