@@ -150,6 +150,11 @@ public class BuildMenuTests
 			Assert.Equal(BuildingState.HEALTHY, turret.data.currentBuildingState);
 			device.Run(0.5f);
 			Assert.False(Site("plot_01"));
+			// Its finishing smoke plays under the plot until its particles die, then goes.
+			GameObject smoke = Scenes.Plot("plot_01").stateManager.transform.Find("FX_STOMP_SMOKE(Clone)").gameObject;
+			Assert.True(smoke.GetComponent<ParticleSystem>().IsAlive());
+			device.Run(10f);
+			Assert.True(smoke.GetComponent<ParticleSystem>() == null);
 
 			// A rubble being cleared: its finish button clears it at once, which frees the plot.
 			Scenes.Plot("plot_03").SendMessage("OnButtonClicked");

@@ -11,7 +11,8 @@ public class DamageTests
 	}
 
 	// The few objects of a fight that a hit reaches: the district's MapManager (its own start-up, which builds the
-	// district, is not part of a hit), the RegimentRunner with the invasion, and the fight's HUD with its boss meter.
+	// district, is not part of a hit), the RegimentRunner with the invasion, the ScoreManager that counts its seconds,
+	// and the fight's HUD with its boss meter.
 	internal static ShootingHUD Fight(Device device, string invasionId)
 	{
 		Assert.True(device.RunUntil(() => Application.loadedLevelName == "cityView"));
@@ -20,6 +21,7 @@ public class DamageTests
 		map.enabled = false;
 		map.currentInvasion = new InvasionState(invasionId);
 		new GameObject("RegimentRunner").AddComponent<RegimentRunner>().currentInvasion = invasion;
+		new GameObject("ScoreManager").AddComponent<ScoreManager>();
 		ShootingHUD hud = new GameObject("ShootingHUD").AddComponent<ShootingHUD>();
 		hud.superItemsMount = new GameObject("superItemsMount").transform;
 		hud.bossMeterRoot = new GameObject("bossMeter");
