@@ -251,7 +251,13 @@ public class AGAPHelper
 		ProcessEvents( force : true ) ;
 		// Waits for the flush thread up to the configured timeout; anything still unsent is then
 		// written out by DumpEvents.
+		System.Threading.Thread pending = transmissionThread ;
 		WaitForCompletion();
+		if ( pending != null && pending.IsAlive )
+		{
+			stopSending = true ;
+			pending.Join() ;
+		}
 		metric.DumpEvents();
 
 		api.End_Session();
@@ -364,7 +370,7 @@ public class AGAPHelper
 			}
 
 			// Keep processing until we pass a bad request, or until there are no more async messages to process
-			self.stopSending = ( self.LastError != Error.OK ) || ( self.metric.HasBatch( config.ActiveConfig.message_batch_size ) == false ) ;
+			self.stopSending = self.stopSending || ( self.LastError != Error.OK ) || ( self.metric.HasBatch( config.ActiveConfig.message_batch_size ) == false ) ;
 
 		}
 	}
@@ -439,7 +445,7 @@ public class AGAPHelper
 
 	public bool IsInitialized
 	{
-		get { return api.Authenticated ; }
+		get { return api != null && api.Authenticated ; }
 	}
 
 	public void SendSurvey( Dictionary<string,string> bundledsurvey )
