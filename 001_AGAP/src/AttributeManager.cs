@@ -101,7 +101,7 @@ namespace AGAP
                 string d = string.Empty;
                 foreach (KeyValuePair<string, object> p in data)
                 {
-                    d += "  " + p.Key + " = " + p.Value + " type(" + p.Value.GetType() + ")\n";
+                    d += "  " + p.Key + " = " + p.Value + " type(" + (p.Value == null ? "null" : p.Value.GetType().ToString()) + ")\n";
                 }
                 AGAPHelper.LogError("Data object was " + d);
 
@@ -115,7 +115,7 @@ namespace AGAP
                 string d = string.Empty;
                 foreach (KeyValuePair<string, object> p in data)
                 {
-                    d += "  " + p.Key + " = " + p.Value + " type(" + p.Value.GetType() + ")\n";
+                    d += "  " + p.Key + " = " + p.Value + " type(" + (p.Value == null ? "null" : p.Value.GetType().ToString()) + ")\n";
                 }
                 AGAPHelper.LogError("Data object was " + d);
 
