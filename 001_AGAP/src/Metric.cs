@@ -193,11 +193,13 @@ namespace AGAP
                         catch(JsonException e) 
                         {
                             AGAPHelper.LogError("Exception "+e.ToString()+" while loading events, purging event file");
+                            reader.Close();
                             PurgeOfflineEvents();
                         }
                         
                         if(eventList == null)
                             eventList = new List<AGAP.Events.General>();
+                        CacheEventListData();
                         
                         AGAPHelper.Log("Loaded " + eventList.Count + " events from previous run");
                     }
