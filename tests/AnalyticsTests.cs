@@ -78,6 +78,22 @@ public class AnalyticsTests
 	}
 
 	[Fact]
+	public void ABatchSentOnceTheServerHasStoppedEndsUnreachable()
+	{
+		StandInServer server = new StandInServer(Device.FreePort(), Path.Combine(folder, "server"));
+		server.Start();
+		AGAPHelper agap = Session(server.Port);
+		agap.StartSession();
+		// The tenth event queued fills a batch and starts a send, which signs the session in.
+		for (int i = 0; i < 9; i++) agap.SendGeneralEvent("level_gained");
+		agap.WaitForCompletion();
+		server.Stop();
+		for (int i = 0; i < 10; i++) agap.SendGeneralEvent("level_gained");
+		agap.WaitForCompletion();
+		Assert.Equal(Error.UNREACHABLE, agap.LastError);
+	}
+
+	[Fact]
 	public void AnInvalidDeviceIdStartsNoSession()
 	{
 		Dictionary<string, string> info = DeviceInfo();

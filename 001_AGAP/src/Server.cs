@@ -106,6 +106,8 @@ namespace AGAP
         {
             AGAPHelper.Log("Reading AGAP messagse from server");
             HttpWebRequest req = (HttpWebRequest)result.AsyncState;
+            try
+            {
             using(HttpWebResponse resp = (HttpWebResponse)req.EndGetResponse(result))
             {
                 using (Stream stream = resp.GetResponseStream())
@@ -121,7 +123,16 @@ namespace AGAP
 
                 }
             }
-            allDone.Set();
+            }
+            catch(WebException)
+            {
+                AGAPHelper.LogError("Transmission failed, no valid response from host");
+                success = Error.UNREACHABLE;
+            }
+            finally
+            {
+                allDone.Set();
+            }
         }
 
         private static Error PostEventRawAsync(string pageuri, string json)
@@ -193,6 +204,8 @@ namespace AGAP
             // It seems that C# treats a 404 response code as an error
             catch (System.Net.WebException e)
             {
+                if (e.Response == null)
+                    return;
                 StreamReader streambReader = new StreamReader(
                     e.Response.GetResponseStream());
                 string tmp = streambReader.ReadToEnd();
