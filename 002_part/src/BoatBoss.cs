@@ -150,8 +150,8 @@ public class BoatBoss : MonoBehaviour
 
 	void OnStatusEffect(string effect)
 	{
-		// Only deals damage when the current target is not the player.
-		if (seekingTarget != PlayerCharacter.Instance.transform)
+		// Only deals damage when the current target is the player.
+		if (PlayerCharacter.Instance != null && seekingTarget == PlayerCharacter.Instance.transform)
 		{
 			float water_cannon_damage = GameDataManager.Instance.floatConstants["WATER_CANNON_DAMAGE_AGAINST_SHARKBOSS"];
 			DamageEvent waterCannonDamage = new DamageEvent(DamageEvent.DamageSourceType.ENEMY_BOSS_BOAT, enemyData.id, water_cannon_damage, null, Vector3.zero);
