@@ -80,9 +80,8 @@ public class BoatMotor : MonoBehaviour
 		speedTier = 1;
 		ReckonTierState();
 
-		// Based on the tier-1 minimum, which ReckonTierState sets to 0, so this is 0 unless the
-		// tier is changed first.
-		minSlowedSpeed = GameDataManager.Instance.floatConstants["BOAT_MIN_PERCENT_TIER_1"] * tierMinSpeed;
+		// Based on the tier-1 top speed, which ReckonTierState has just set.
+		minSlowedSpeed = GameDataManager.Instance.floatConstants["BOAT_MIN_PERCENT_TIER_1"] * tierMaxSpeed;
 	}
 
 	public void DoWobble(Vector3 impactForce) {
