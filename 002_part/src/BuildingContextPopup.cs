@@ -83,8 +83,8 @@ public class BuildingContextPopup : MonoBehaviour {
 		{
 			this.BuildingContext.SetActive(true);
 			
-			// Repair stays enabled only while current health is above starting health.
-			if(this.currentDamagableBuilding.data.currentHealth <= this.currentDamagableBuilding.data.startingHealth)
+			// Repair stays enabled only while current health is below starting health.
+			if(this.currentDamagableBuilding.data.currentHealth >= this.currentDamagableBuilding.data.startingHealth)
 			{
 				this.BuildingContext.transform.FindChild("btn_repair").GetComponentInChildren<GUIButton>().disable();
 			}
@@ -95,7 +95,7 @@ public class BuildingContextPopup : MonoBehaviour {
 		{
 			this.TurretContext.SetActive(true);
 			
-			if(this.currentDamagableBuilding.data.currentHealth <= this.currentDamagableBuilding.data.startingHealth)
+			if(this.currentDamagableBuilding.data.currentHealth >= this.currentDamagableBuilding.data.startingHealth)
 			{
 				this.TurretContext.transform.FindChild("btn_repair").GetComponentInChildren<GUIButton>().disable();
 			}
@@ -332,6 +332,10 @@ public class BuildingContextPopup : MonoBehaviour {
 				prompt.noButtonPressed+= delegate() {
 					this.gameObject.SetActive(true);
 				};
+			}
+			else
+			{
+				this.gameObject.SetActive(true);
 			}
 		}
 		

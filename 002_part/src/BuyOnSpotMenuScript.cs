@@ -425,7 +425,7 @@ public class BuyOnSpotMenuScript : StoreMenuBase
 	
 	/// <summary>
 	/// Hides this menu while the brick speed-up popup is up, and shows it again on Yes or No. When
-	/// the player can't afford it, no popup opens and the menu stays hidden.
+	/// the player can't afford it, no popup opens and the menu shows again at once.
 	/// </summary>
 	private void FinishRepair()
 	{
@@ -467,6 +467,10 @@ public class BuyOnSpotMenuScript : StoreMenuBase
 			newYesNoPopup.noButtonPressed += () => {
 				this.gameObject.SetActive(true);
 			};
+		}
+		else
+		{
+			this.gameObject.SetActive(true);
 		}
 	}
 	
