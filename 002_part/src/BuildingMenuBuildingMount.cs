@@ -28,11 +28,11 @@ public class BuildingMenuBuildingMount : MonoBehaviour
 
 		Vector3 targetSize = collider.bounds.size;
 		Vector3 renderSize = totalBounds.size;
-		// Each axis factor is render size over target size, or 1 when the target is larger.
-		// Example: render X 20 and target X 10 give 2, and with Z at 1 the smaller value, 1, is
+		// Each axis factor is target size over render size, or 1 when the target is larger.
+		// Example: render X 20 and target X 10 give 0.5, and with Z at 1 the smaller value, 0.5, is
 		// used.
-		float scaleZ = (targetSize.z > renderSize.z) ? 1f : renderSize.z / targetSize.z;
-		float scaleX = (targetSize.x > renderSize.x) ? 1f : renderSize.x / targetSize.x;
+		float scaleZ = (targetSize.z > renderSize.z) ? 1f : targetSize.z / renderSize.z;
+		float scaleX = (targetSize.x > renderSize.x) ? 1f : targetSize.x / renderSize.x;
 		float scaleFactor = (scaleZ > scaleX) ? (scaleX) : (scaleZ);
 		
 		buildingTransform.localScale = new Vector3(scaleFactor, scaleFactor, scaleFactor);
