@@ -17,7 +17,7 @@ public class Bullet : MonoBehaviour
 
 		/// <summary>
 		/// Fields filled here from data override the inspector values; damage, speed and hit-once
-		/// keep their defaults when data is null, but data.upSpeed is still read below.
+		/// keep their defaults when data is null, and no upward speed is added then.
 		/// </summary>
 		private void Init (ProjectileData data)
 		{
@@ -31,7 +31,7 @@ public class Bullet : MonoBehaviour
 
 				
 				// only set velocity *after* having received stats
-				Vector3 vel = this.projectileSpeed * this.transform.forward + data.upSpeed * this.transform.up;
+				Vector3 vel = this.projectileSpeed * this.transform.forward + (data != null ? data.upSpeed : 0f) * this.transform.up;
 		
 				this.rigidbody.velocity = vel;
 		
