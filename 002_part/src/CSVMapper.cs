@@ -85,7 +85,7 @@ public class CSVMapper {
 				// A malformed value throws here, and the exception ends the enumeration.
 				fieldInfo.SetValue(ob, int.Parse(val));
 			} else if(fieldInfo.FieldType == typeof(float)) {
-				fieldInfo.SetValue(ob, float.Parse(val));
+				fieldInfo.SetValue(ob, float.Parse(val, System.Globalization.CultureInfo.InvariantCulture));
 			} else if(fieldInfo.FieldType == typeof(bool)) {
 				fieldInfo.SetValue(ob, bool.Parse(val));
 			} else if(fieldInfo.FieldType.IsEnum) {

@@ -257,9 +257,9 @@ public class PlayerCharacter : MonoBehaviour
 		// These constants are stored as strings and parsed here, so a value that is not a number
 		// throws at start.
 		coinsToSpawn = int.Parse(GameDataManager.Instance.stringConstants["COINS_TO_SPAWN"]);
-		invincibilitySecs = float.Parse(GameDataManager.Instance.stringConstants["INVINCIBILITY_SECONDS"]);
-		minRadius = float.Parse(GameDataManager.Instance.stringConstants["COINS_MIN_RADIUS"]);
-		maxRadius = float.Parse(GameDataManager.Instance.stringConstants["COINS_MAX_RADIUS"]);
+		invincibilitySecs = float.Parse(GameDataManager.Instance.stringConstants["INVINCIBILITY_SECONDS"], System.Globalization.CultureInfo.InvariantCulture);
+		minRadius = float.Parse(GameDataManager.Instance.stringConstants["COINS_MIN_RADIUS"], System.Globalization.CultureInfo.InvariantCulture);
+		maxRadius = float.Parse(GameDataManager.Instance.stringConstants["COINS_MAX_RADIUS"], System.Globalization.CultureInfo.InvariantCulture);
 	}
 
 

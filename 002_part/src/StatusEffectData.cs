@@ -37,13 +37,13 @@ public class StatusEffectData : DefinitionBase {
                 Debug.LogError(string.Format("StatusEffects don't know about stat-({0})", keyval[0]));
                 continue;
             }
-            modField.SetValue(tempStats, float.Parse(keyval[1]));
+            modField.SetValue(tempStats, float.Parse(keyval[1], System.Globalization.CultureInfo.InvariantCulture));
             compiledEffect.stats = (CharacterStats)tempStats;
         }
     }
 
     void durationFromString(string toParse) {
-        compiledEffect.secondsRemaining = float.Parse(toParse);
+        compiledEffect.secondsRemaining = float.Parse(toParse, System.Globalization.CultureInfo.InvariantCulture);
     }
 
 }

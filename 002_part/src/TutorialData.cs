@@ -26,16 +26,16 @@ public class TutorialData : DefinitionBase
     void spotlightPositionFromString(string toParse)
     {
         string[] positions = toParse.Split(',');
-        spotlightPosition.x = float.Parse(positions[0]);
-        spotlightPosition.y = float.Parse(positions[1]);
-        spotlightPosition.z = float.Parse(positions[2]);
+        spotlightPosition.x = float.Parse(positions[0], System.Globalization.CultureInfo.InvariantCulture);
+        spotlightPosition.y = float.Parse(positions[1], System.Globalization.CultureInfo.InvariantCulture);
+        spotlightPosition.z = float.Parse(positions[2], System.Globalization.CultureInfo.InvariantCulture);
     }
 
     void arrowPositionFromString(string toParse)
     {
         string[] positions = toParse.Split(',');
-        arrowPosition.x = float.Parse(positions[0]);
-        arrowPosition.y = float.Parse(positions[1]);
+        arrowPosition.x = float.Parse(positions[0], System.Globalization.CultureInfo.InvariantCulture);
+        arrowPosition.y = float.Parse(positions[1], System.Globalization.CultureInfo.InvariantCulture);
     }
 
     void arrowDirectionFromString(string toParse)
@@ -46,9 +46,9 @@ public class TutorialData : DefinitionBase
         // must be loaded before tutorials; an unknown key throws.
         string parsed = GameDataManager.Instance.stringConstants[toParse];
         string[] directions = parsed.Split(',');
-        arrowDirection.x = float.Parse(directions[0]);
-        arrowDirection.y = float.Parse(directions[1]);
-        arrowDirection.z = float.Parse(directions[2]);
+        arrowDirection.x = float.Parse(directions[0], System.Globalization.CultureInfo.InvariantCulture);
+        arrowDirection.y = float.Parse(directions[1], System.Globalization.CultureInfo.InvariantCulture);
+        arrowDirection.z = float.Parse(directions[2], System.Globalization.CultureInfo.InvariantCulture);
     }
 
     #region Translation
