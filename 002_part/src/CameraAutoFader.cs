@@ -175,7 +175,7 @@ public class CameraAutoFader : MonoBehaviour {
 		// The ray starts DISTANCE_BACK_TO_START_SPHERE_CAST_AT units behind the camera, on the
 		// line to the target, so objects at or just behind the camera are hit too.
 		Vector3 offset_from_player_tocamera = (objectToFilterAround.position - ourTransform.position).normalized * DISTANCE_BACK_TO_START_SPHERE_CAST_AT;
-		RaycastHit[] allHitsThisFrame = Physics.RaycastAll(ourTransform.position - offset_from_player_tocamera, objectToFilterAround.position - ourTransform.position, float.PositiveInfinity, layersToTryToFade);
+		RaycastHit[] allHitsThisFrame = Physics.SphereCastAll(new Ray(ourTransform.position - offset_from_player_tocamera, objectToFilterAround.position - ourTransform.position), objectSize, (objectToFilterAround.position - ourTransform.position).magnitude + DISTANCE_BACK_TO_START_SPHERE_CAST_AT, layersToTryToFade);
 		foreach (RaycastHit hitInfo in allHitsThisFrame) {
 			Transform hitObject = hitInfo.transform;
 			// Parts of the followed object itself are never faded.
