@@ -186,7 +186,7 @@ public class CitizenDravotixAnimator : MonoBehaviour
         }
 
         // transition from idle/non-idle, or change the duration interval
-        if (isIdle != previousState || isFleePending)
+        if (isIdle != previousState || (isFleePending && !isIdle))
         {
             // Clips change only on an idle switch or a pending flee change, so a steady walk keeps
             // its clip between samples.
