@@ -68,7 +68,7 @@ public class ConfigurationManager : MonoBehaviour
         Instance = this;
         foreach (ConfigEntry entry in configurations)
         {
-            if (!entry.url.StartsWith("http://"))
+            if (!entry.url.StartsWith("http://") && !entry.url.StartsWith("https://"))
                 entry.url = "http://" + entry.url;
             if (!entry.url.EndsWith("/"))
                 entry.url += "/";
