@@ -1011,6 +1011,7 @@ public class DamagableBuilding : GameStateSerializable
                 if (thebreaks > 1 - GameDataManager.Instance.floatConstants["AOE_EXPLOSION_DAMAGE_CHANCE"] + GameDataManager.Instance.floatConstants["AOE_EXPLOSION_ADDITIONAL_DECREASED_CHANCE"])
                 {
                     chosenBuildings.Add(d);
+                    buildingsDamaged++;
                     Debug.Log("Damaging a building with AOE");
                     Debug.Log(d.data.currentHealth);
                 }
