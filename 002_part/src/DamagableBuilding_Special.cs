@@ -260,7 +260,7 @@ public class DamagableBuilding_Special : DamagableBuilding
 				state.id = "district3_upgrade";
 				break;
 			case "dockDistrict":
-				state.id = "district1_upgrade";
+				state.id = "district4_upgrade";
 				break;
 			case "towerDistrict":
 				state.id = "district5_upgrade";
