@@ -15,6 +15,7 @@ public class DownloadResult
 	public string text="";
 	public byte[] byteArray;
 	public bool cancelled;
+	internal bool textReady;
 	
 	public DownloadResult()
 	{
@@ -30,7 +31,7 @@ public class DownloadResult
 	
 	public bool isDone()
 	{
-		return (error != null) || (texture != null);
+		return (error != null) || (texture != null) || textReady;
 	}
 }
 
@@ -186,6 +187,7 @@ public class DownloadManager : MonoBehaviour {
 						else
 						{
 							r.text = www.text;
+							r.textReady = true;
 							// Only text on iPhone is written to the cache. Textures are never
 							// written here.
 							if (Application.platform == RuntimePlatform.IPhonePlayer)
