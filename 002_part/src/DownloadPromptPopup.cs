@@ -291,7 +291,7 @@ public class DownloadPromptPopup : MonoBehaviour
         if (ResourceManager.Instance.timeoutCheck && !ResourceManager.Instance.IsAssetBundleDownloaded("Resources"))
             resourcesDownload = false;
         else
-            resourcesDownload = (ResourceManager.Instance.IsAssetBundleDownloaded("Resources") || !ResourceManager.Instance.districtsUpToDate["Resources"]);
+            resourcesDownload = (ResourceManager.Instance.IsAssetBundleDownloaded("Resources") && ResourceManager.Instance.districtsUpToDate["Resources"]);
         Debug.LogError("RESOURCE DOWNLOAD IS : " + resourcesDownload);
         if (districtData != null)
         {
