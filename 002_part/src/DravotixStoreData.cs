@@ -33,8 +33,7 @@ public class DravotixStoreData : StoreData
 	}
 
 	/// <summary>
-	/// Copies only the listed fields; speed, fireRate and the unlock fields are handled here but
-	/// fireRate is not copied.
+	/// Copies only the listed fields; speed, fireRate and the unlock fields are handled here.
 	/// </summary>
 	public DravotixStoreData(DravotixStoreData d) : base(d)
 	{
@@ -45,6 +44,7 @@ public class DravotixStoreData : StoreData
 		energy = d.energy;
 		power = d.power;
 		speed = d.speed;
+		fireRate = d.fireRate;
 		unlockCoins = d.unlockCoins;
 		unlockBricks = d.unlockBricks;
 		iconIdentifier = d.iconIdentifier;
