@@ -276,9 +276,10 @@ public class DravotixStoreHatSuit : StoreItem
 		}
 		else
 		{
-			// An item with no secondary stat always falls back to the single upgrade button. This
-			// runs after showPipBars has activated both bars, so the hiding here overrides it.
-			upgradeSingleButton.gameObject.SetActive(true);
+			// An item with no secondary stat falls back to the single upgrade button while an upgrade
+			// can be started. This runs after showPipBars has activated both bars, so the hiding here
+			// overrides it.
+			upgradeSingleButton.gameObject.SetActive(item.canBeUpgraded() && !item.isWaitingForUpgradeToFinish());
 			upgradeButton.gameObject.SetActive(false);
 			upgrade2Label.gameObject.SetActive(false);
 			speedBar.gameObject.SetActive(false);
