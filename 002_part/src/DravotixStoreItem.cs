@@ -127,7 +127,8 @@ public class DravotixStoreItem : StoreItem
         }
         else
         {
-            previewButton.gameObject.SetActive(true);
+            if (previewButton != null)
+                previewButton.gameObject.SetActive(true);
             if (useButton != null)
                 useButton.enable();
         }
@@ -185,7 +186,8 @@ public class DravotixStoreItem : StoreItem
                 // completed here at once.
                 if (weapon.upgradedStats.TimeLeft > 0)
                 {
-                    StartCoroutine(OnStartUpgrade(weapon.upgradedStats.upgradingStat));
+                    StopCoroutine("OnStartUpgrade");
+                    StartCoroutine("OnStartUpgrade", weapon.upgradedStats.upgradingStat);
                 }
                 else if (weapon.upgradedStats.TimeLeft < 0)
                 {
