@@ -331,6 +331,11 @@ public class BuildMenuTests
 			Assert.Equal(coins - GameDataManager.Instance.upgradeCosts["weapon_turret_02"].costCoins, Coins);
 			Assert.True(card.finishButton.gameObject.activeSelf);
 			Close(device, store);
+			// Closed again at once, before the store has hidden the scene behind it, it still closes.
+			Scenes.Plot("plot_02").SendMessage("OnButtonClicked");
+			Context.turretUpgradeButton.SendMessage("OnButtonClicked");
+			device.Run(0.1f);
+			Close(device, DravotixStoreMenu.Instance);
 
 			// A damaged building isn't moved: the menu says so instead, under the building's name.
 			turret.SendMessage("OnTakeDamage", new DamageEvent(DamageEvent.DamageSourceType.ENEMY_NORMAL, "enemy", Data("turret_basic").health / 2f, turret.gameObject, Vector3.zero));

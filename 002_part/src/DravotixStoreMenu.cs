@@ -126,7 +126,7 @@ public class DravotixStoreMenu : StoreMenuBase
 
     protected override void OnClose()
     {
-        sceneCamera.enabled = true;
+        if (sceneCamera != null) sceneCamera.enabled = true;
 
         if (popupCameraToEnableOnClose != null)
         {
