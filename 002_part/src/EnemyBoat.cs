@@ -138,6 +138,9 @@ public class EnemyBoat : MonoBehaviour
 		Vector3 modIntent = intendedDirection;
 		foreach (RaycastHit hit in Physics.SphereCastAll(moveRay, boatRadius, distance, wallLayers)) {
 			// Walls push harder the closer they are; the push from a hit scales with 1/distance.
+			if (hit.distance <= 0f) {
+				continue;
+			}
 			modIntent += hit.normal * wallStrength / hit.distance;
 			Debug.DrawLine(moveRay.origin, hit.point, Color.magenta, pollingPeriod);
 		}
