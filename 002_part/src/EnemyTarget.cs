@@ -30,8 +30,11 @@ public class EnemyTarget : MonoBehaviour
 	{
 		isACurrentTarget = false;
 		DamagableBuilding building = GetComponent<DamagableBuilding>();
-		// Requires a DamagableBuilding on the same object.
-		building.isTargeted = false;
+		// Clears the targeted flag on any DamagableBuilding on the same object.
+		if (building != null)
+		{
+			building.isTargeted = false;
+		}
 	}
 
 	/// <summary>
