@@ -76,6 +76,7 @@ public class ExplosiveProjectile : MonoBehaviour {
 				}
 				
 				clone.SendMessage("Init", projectileData, SendMessageOptions.DontRequireReceiver);
+				armed = false;
 			}
 			
 			//Either way stop FX spawn
