@@ -311,6 +311,9 @@ public class LanguageManager : MonoBehaviour {
 	
 	public string getCurrentLanguageStringFromKey(string key) {
 		LocalizationData data = null;
+		if (key == null) {
+			return string.Empty;
+		}
 		// Bundled entries win over the downloaded game data, so keys needed before that data loads
 		// still resolve.
 		if (bundledLocalizationDict.ContainsKey(key)) {
@@ -415,8 +418,8 @@ public class LanguageManager : MonoBehaviour {
 			convertedString = convertedString.Substring(0, TRANSLATION_KEY_MAX_LENGTH);
 		}
 
-		// Returns null for null or empty input. The lookup then fails on that null key, because
-		// dictionary lookups throw on null.
+		// Returns null for null or empty input. The lookup then gives an empty string for that
+		// null key.
 		return "loc_" + convertedString;
 	}
 	
