@@ -48,6 +48,10 @@ public class FermatSpiralTester : MonoBehaviour {
 				// startIteration, forever.
 				yield return new WaitForEndOfFrame();
 			}
+			if(count <= 0)
+			{
+				yield return new WaitForEndOfFrame();
+			}
 		}
 	}
 }
