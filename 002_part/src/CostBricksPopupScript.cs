@@ -4,7 +4,7 @@ using UnityEngine;
 
 /// <summary>
 /// Asks the player to confirm a brick spend. Only the most recent instance is tracked, and
-/// closePopup destroys that one.
+/// closePopup destroys the popup it is called on.
 /// </summary>
 public class CostBricksPopupScript : MonoBehaviour
 {
@@ -201,11 +201,11 @@ public class CostBricksPopupScript : MonoBehaviour
         }
 
         // The handlers are cleared before destruction so later references can't invoke them again.
-        if (instance != null)
+        if (this != null)
         {
-            instance.cancelButtonPressed = null;
-            instance.confirmButtonPressed = null;
-            Destroy(instance.gameObject);
+            this.cancelButtonPressed = null;
+            this.confirmButtonPressed = null;
+            Destroy(this.gameObject);
         }
         AccountManager.Instance.tutorialState = false;
     }

@@ -7,8 +7,7 @@ using System.Collections;
 public class FinishNowMenuPopupScript : MonoBehaviour
 {
     /// <summary>
-    /// Set in Awake and read by closePopup, so only the most recently created popup is reachable
-    /// through it; opening a second popup makes closePopup destroy the newer one.
+    /// Set in Awake, so only the most recently created popup is reachable through it.
     /// </summary>
     private static FinishNowMenuPopupScript instance; 
     public GameObject closeBtn;
@@ -487,13 +486,13 @@ public class FinishNowMenuPopupScript : MonoBehaviour
 
         #endregion
 
-        // Goes through the static instance, not this, and clears the callbacks before Destroy so
-        // none can fire during teardown.
-        if (instance != null)
+        // Closes this popup and clears the callbacks before Destroy so none can fire during
+        // teardown.
+        if (this != null)
         {
-            instance.cancelButtonPressed = null;
-            instance.confirmButtonPressed = null; 
-            Destroy(instance.gameObject);
+            this.cancelButtonPressed = null;
+            this.confirmButtonPressed = null; 
+            Destroy(this.gameObject);
         }
 
         AccountManager.Instance.tutorialState = false;
