@@ -238,6 +238,7 @@ public class FollowerCharacter : MonoBehaviour
 		if(inputDirection.sqrMagnitude > 0.001f){
 			myRotater.inputMoveDirection = inputDirection.normalized;
 		}
+		lastPos = transform.position;
 	}
 	
 	private void LateUpdate(){
