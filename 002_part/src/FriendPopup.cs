@@ -18,10 +18,15 @@ public class FriendPopup : MonoBehaviour
 	{
         // This title is set once in Start and is not changed when friends load.
         title.OnSetText("You have NO friends!!");
-        // Subscribed in Start with no matching unsubscribe, so FriendManager keeps a reference to
-        // this popup after it is destroyed.
+        // Subscribed in Start and unsubscribed in OnDestroy, so FriendManager drops its reference
+        // to this popup when it is destroyed.
         FriendManager.Instance.OnFriendsUpdated += PopulateList;
 	}
+
+    public void OnDestroy()
+    {
+        FriendManager.Instance.OnFriendsUpdated -= PopulateList;
+    }
 
     /// <summary>
     /// Rebuilt on every enable, so the list reflects friend changes made while the popup was
@@ -67,9 +72,12 @@ public class FriendPopup : MonoBehaviour
     {
         if (dravotixCharger == null)
         {
-            // GameObject.Find returns null if no active "charger01" exists, and calling
-            // GetComponent on that throws before the null check below.
-            dravotixCharger = GameObject.Find("charger01").GetComponent<GUIStatusBar>();
+            // GameObject.Find returns null if no active "charger01" exists.
+            GameObject charger = GameObject.Find("charger01");
+            if (charger != null)
+            {
+                dravotixCharger = charger.GetComponent<GUIStatusBar>();
+            }
         }
 
         if (dravotixCharger != null)
