@@ -77,7 +77,7 @@ public class GUITickBar : MonoBehaviour {
 	/// </summary>
 	public void SetPips(int n) {
 		for (int i = 0; i < whitePips.Count; i++) {
-			if (yellowPips.Count > 0) {
+			if (i < yellowPips.Count) {
 				yellowPips[i].SetActive(false);
 			}
 			if (i < n) {
@@ -95,9 +95,9 @@ public class GUITickBar : MonoBehaviour {
 	/// </summary>
 	public void SetPips(int n1, int n2) {
 		for (int i = 0; i < yellowPips.Count; i++) {
-			if (i < n1) {
+			if (i < n1 && i < whitePips.Count) {
 				whitePips[i].SetActive(true);
-			} else {
+			} else if (i < whitePips.Count) {
 				whitePips[i].SetActive(false);
 			}
 			if (i >= n1 && i < n2) {
@@ -105,7 +105,7 @@ public class GUITickBar : MonoBehaviour {
 			} else {
 				yellowPips[i].SetActive(false);
 			}
-			if (greyPips.Count == 0) {
+			if (greyPips.Count == 0 && i < tickBoxs.Count) {
 				tickBoxs[i].SetActive((i < n1 || i < n2));
 			}
 		}
