@@ -23,6 +23,7 @@ public class OptionsTests
 		{
 			OptionsPopup options = OpenOptions(device);
 			Assert.True(options.sfxButton.IsOn && options.musicButton.IsOn);
+			Assert.True(options.sfxButton.onObj.activeSelf && !options.sfxButton.offObj.activeSelf);
 			options.sfxButton.SendMessage("OnButtonClicked");
 			options.musicButton.SendMessage("OnButtonClicked");
 			Assert.Equal(0f, SoundManager.Instance.GetEffectsVolume());

@@ -82,6 +82,8 @@ public class GUIToggleButton : MonoBehaviour {
 			} else {
 				setOff();
 			}
+		} else {
+			setOn();
 		}
 		// OnEnable reapplies state only after this point, because before Start the state objects
 		// may still be unassigned.
