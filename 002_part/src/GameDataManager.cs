@@ -618,6 +618,11 @@ public class GameDataManager : MonoBehaviour
 
     void OnLoadVersionDataFailure(string error)
     {
+        Debug.LogError("Definition download failed: " + error);
+        if (File.Exists(Application.persistentDataPath + "/downloadedResponse"))
+        {
+            ReadDefinitionResponse("null");
+        }
     }
 	
 	public IEnumerator Load()
