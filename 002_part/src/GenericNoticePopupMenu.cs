@@ -138,7 +138,8 @@ public class GenericNoticePopupMenu : MonoBehaviour
         }
 
         //Close this menu
-       closeYesNoPopup();
+       buttonPressed = null;
+       SendMessage("ClosePopup", SendMessageOptions.DontRequireReceiver);
 		
 		
 	}
