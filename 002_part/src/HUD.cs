@@ -181,9 +181,9 @@ public class HUD : MonoBehaviour
 				ComplexGuiUtilities.PlayAnimationForwards(anim, "cityhud_hide");
 				while(anim.isPlaying)
 				{
-					// Scales the clip speed by the inverse of the time scale on every frame, so
+					// Sets the clip speed to the inverse of the time scale on every frame, so
 					// the hide keeps moving while popups change time.
-					anim["cityhud_hide"].speed *= PopupManager.Instance.getInverseOfTimeScale();
+					anim["cityhud_hide"].speed = PopupManager.Instance.getInverseOfTimeScale();
 					yield return null;
 				}
 				lastHudState = HudState.OUT;
