@@ -42,9 +42,9 @@ public class InOutAnimationPlayer : MonoBehaviour {
 		animationToControl.Stop();
 		ourAnimationState.enabled = false;
 		
-		lastDirectionStarted = defaultStartAnimationDirection;
+		lastDirectionStarted = AnimationDirection.STOPPED;
 		
-		switch (lastDirectionStarted) {
+		switch (defaultStartAnimationDirection) {
 		case AnimationDirection.FORWARD:
 			startPlayingForward();
 			break;
@@ -62,6 +62,7 @@ public class InOutAnimationPlayer : MonoBehaviour {
 			animationToControl.gameObject.SampleAnimation(ourAnimationClip, ourAnimationClip.length);
 			break;
 		}
+		lastDirectionStarted = defaultStartAnimationDirection;
 		
 		// OnDestroy unsubscribes only when this flag is set, so the flag must be set wherever the
 		// handlers are added.
@@ -92,7 +93,7 @@ public class InOutAnimationPlayer : MonoBehaviour {
 		// Play is called only when the state time is zero; otherwise setting the speed alone turns
 		// the clip round where it stands.
 		if (ourAnimationState.time <= 0) {
-			animationToControl.Play();
+			animationToControl.Play(animationNameToPlay);
 		}
 		lastDirectionStarted = AnimationDirection.FORWARD;
 	}
@@ -109,7 +110,7 @@ public class InOutAnimationPlayer : MonoBehaviour {
 		// finish at once.
 		if (ourAnimationState.time <= 0) {
 			ourAnimationState.time = ourAnimationState.length;
-			animationToControl.Play();
+			animationToControl.Play(animationNameToPlay);
 		}
 		lastDirectionStarted = AnimationDirection.BACKWARDS;
 	}
