@@ -99,6 +99,11 @@ public class InstallableData : StoreData
         projectileSpeed = copy.projectileSpeed;
         sustainedFirePeriod = copy.sustainedFirePeriod;
         cooldownPeriod = copy.cooldownPeriod;
+        bonusDamage = copy.bonusDamage;
+        bonusFireRate = copy.bonusFireRate;
+        statusEffect = copy.statusEffect;
+        effectType = copy.effectType;
+        effectValue = copy.effectValue;
         buildingType = copy.buildingType;
         bonusHealth = copy.bonusHealth;
         xp = copy.xp;
