@@ -209,6 +209,7 @@ public class InterstitialManager : MonoBehaviour {
 			}, bestInterstitialListing.getPictureURLForCurrentDevice(), true, true);
 		} catch (Exception e){
 			Debug.LogError (e + "\nInvalid interstital file, probably bad json: " + rawInterstitalJson);
+			this.isCheckingForUpdatedAds = false;
 		}
 
 	}
