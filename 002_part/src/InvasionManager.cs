@@ -119,7 +119,7 @@ public class InvasionManager : MonoBehaviour {
 		// it is played.
 		if (MissionManager.Instance.hasCompletedMission(GameDataManager.Instance.stringConstants["MISSION_TO_COMPLETE_BEFORE_GETTING_GENERAL_MISSIONS"])) {
 			//Check and see if have seen first survive invasion tutorial
-			if (TutorialManager.Instance.hasntSeenTutorial(TutorialManager.TUTORIAL_STEPS.DONE_FIRST_SURVIVE_INVASION)) {
+			if (surviveInvasions.Count > 0 && TutorialManager.Instance.hasntSeenTutorial(TutorialManager.TUTORIAL_STEPS.DONE_FIRST_SURVIVE_INVASION)) {
 				Debug.Log ("Forcing Survive Invasion");
 				// Any value above the total weight lands on survive.
 				weightedChoice = defendWeight + surviveWeight + 10f;
