@@ -84,7 +84,7 @@ public class Joystick : MonoBehaviour {
 							indicator.position = hit.point;
 						}
 						else {
-							indicator.position = Vector3.zero;
+							indicator.localPosition = Vector3.zero;
 						}
 					}else{
 						// no intersection on this touch, ignore it
