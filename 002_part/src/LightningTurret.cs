@@ -72,9 +72,9 @@ public class LightningTurret : MonoBehaviour {
 		baseDamage = dmg+bonusDmg;
 		firingRate = speed + bonusFiringRate;
 		baseFiringRate = speed+bonusFiringRate;
-		// Uses the base speed only, not firingRate, so upgrade fire-rate bonuses do not affect the
-		// period until ApplyBonus runs. For example, speed 2 gives 0.5 s.
-		secondsBetweenShots = 1/speed;
+		// Uses firingRate, so upgrade fire-rate bonuses shorten the period. For example, a
+		// firingRate of 2 gives 0.5 s.
+		secondsBetweenShots = 1/firingRate;
 	}
 	
 	void OnParentSet (InstallableLocation parent) {}
