@@ -1356,6 +1356,7 @@ public class MapManager : MonoBehaviour {
 		fasterSupplyDrop = supplyDropBonus;
 		bonusCoins = coinsBonus;
 		bonusTurretHealth = turretHPBonus;
+		bonusBuildingHealth = buildingHPBonus;
 		bonusTurretDamage = turretDamageBonus;
 		bonusTurretFireRate = turretFireRateBonus;
 		bonusInvincibility = invincibilityBonus;
@@ -1470,9 +1471,8 @@ public class MapManager : MonoBehaviour {
 		
 		// Set the invasion and get it back in case one was not defined (i.e. there is no story mission, etc.)
 		updateCurrentInvasion(storyMission);
-		// The data comes from the state fetched before updateCurrentInvasion, not from the
-		// refreshed currentInvasion field.
-		InvasionData currentInvasion = currentInvasionState.getInvasionData();
+		// The data comes from the refreshed currentInvasion field set by updateCurrentInvasion.
+		InvasionData currentInvasion = this.currentInvasion.getInvasionData();
 		
 		// Optionally move the camera to the invasion
 		if (string.IsNullOrEmpty(currentInvasion.bossEnemy) ) {
@@ -1926,7 +1926,7 @@ public class MapManager : MonoBehaviour {
 			{"turret_health", turretHealths}
 		};
 		
-		if (isDoingStoryMission)
+		if (isDoingStoryMission && MissionManager.Instance.getCurrentStoryMissionData() != null)
 		{
 			missionStartedParams.Add("defence_type", "story");
 			missionStartedParams.Add("story_mission", MissionManager.Instance.getCurrentStoryMissionData().id);
