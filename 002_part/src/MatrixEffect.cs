@@ -30,6 +30,7 @@ public class MatrixEffect : MonoBehaviour {
 		float baseDelta = timeToChangeSpeed / stepsToChangeSpeed;
 		yield return new WaitForSeconds (delay);
 		Transform backupCameraParent = MapManager.Instance.mainCamera.transform.parent;
+		Vector3 backupCameraLocalPosition = MapManager.Instance.mainCamera.transform.localPosition;
 		// Keeps the camera's offset from the player, scaled by zoom. With zoom 0.75 the camera
 		// ends up 25% closer, centred on this object.
 		Vector3 relativeCameraPosition = zoom*(backupCameraParent.position - PlayerCharacter.Instance.transform.position);
@@ -38,6 +39,7 @@ public class MatrixEffect : MonoBehaviour {
 		newRig.transform.rotation = MapManager.Instance.mainCamera.transform.rotation;
 		newRig.transform.position = this.transform.position + relativeCameraPosition;
 		MapManager.Instance.mainCamera.transform.parent = newRig.transform;
+		MapManager.Instance.mainCamera.transform.localPosition = Vector3.zero;
 		for (int i = 0; i < stepsToChangeSpeed; i++) {
 			Time.timeScale = Mathf.Lerp (1F, timeScaleFactor, ((float) i)/stepsToChangeSpeed);
 			// WaitForSeconds runs on scaled time, so multiplying by timeScale makes every step
@@ -51,6 +53,7 @@ public class MatrixEffect : MonoBehaviour {
 		// The camera returns to its original parent before speed ramps back up, so the rig can be
 		// destroyed later.
 		MapManager.Instance.mainCamera.transform.parent = backupCameraParent;
+		MapManager.Instance.mainCamera.transform.localPosition = backupCameraLocalPosition;
 		for (int i = 0; i < stepsToChangeSpeed; i++) {
 			Time.timeScale = Mathf.Lerp (timeScaleFactor, 1F, ((float) i)/stepsToChangeSpeed);
 			yield return new WaitForSeconds (baseDelta*Time.timeScale);
