@@ -880,7 +880,11 @@ public class MissionManager : MonoBehaviour
 			// this mission's own nextMission. The marker only advances when the mission being
 			// completed is the marker itself, or when the marker is empty. Otherwise, after
 			// jumpToStoryMission, completing the jumped-to mission restarts the saved mission.
-			if (missionData.id == mostRecentUnlockedStoryMission || string.IsNullOrEmpty((mostRecentUnlockedStoryMission)))
+			if (missionData.missionType != MissionType.STORY)
+			{
+				missionState = StartMission(missionData.nextMission, false);
+			}
+			else if (missionData.id == mostRecentUnlockedStoryMission || string.IsNullOrEmpty((mostRecentUnlockedStoryMission)))
 			{
 				mostRecentUnlockedStoryMission = missionData.nextMission;
 				missionState = StartMission(mostRecentUnlockedStoryMission, false);
