@@ -58,7 +58,7 @@ public class MissionState : JsonDictionary<MissionState>
                 }
 
             }
-            if (objectivesForMissionID.Count <= 1)
+            if (objectivesForMissionID.Count > 0)
             {
                 randomlyChosenObjectiveDef = ComplexGuiUtilities.GetWeightedSelection(weightForChoice, objectivesForMissionID);
             }
