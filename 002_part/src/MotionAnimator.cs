@@ -194,12 +194,14 @@ public class MotionAnimator : MonoBehaviour
 	/// </remarks>
 	public void ScaleWalkRunCycles(float factor)
 	{
-		// Only the walk distance is scaled and stored. Leg speed uses primeUnitsPerWalk for both
-		// walk and run.
+		// Both the walk and run distances are scaled and stored. Leg speed uses the one matching
+		// the selected cycle.
 		primeUnitsPerWalk = unitsPerWalk * factor;
+		primeUnitsPerRun = unitsPerRun * factor;
 	}
 
 	private float primeUnitsPerWalk;
+	private float primeUnitsPerRun;
 
 	public void OnReset()
 	{
@@ -260,7 +262,7 @@ public class MotionAnimator : MonoBehaviour
 			string speed = "walk";
             
 			// Example: 4 units in 0.1 s is 40 per second, above the 30 threshold, so run. Leg
-			// speed is distance * clip length / (primeUnitsPerWalk * deltaTime); 2 units with a 1
+			// speed is distance * clip length / (primeUnitsPerWalk or primeUnitsPerRun * deltaTime); 2 units with a 1
 			// s clip, 20 and 0.1 gives 1.0. Torso speed is left unchanged.
 			if (distance / deltaTime > walkRunSpeedThreshold)
 				speed = "run";
@@ -302,7 +304,7 @@ public class MotionAnimator : MonoBehaviour
 
 			// Now that we have the animation names selected, control their speeds and choose between them.
 			// Set animations to the correct speeds.
-			animator[legs].speed = distance * animator[legs].length / (primeUnitsPerWalk * deltaTime);
+			animator[legs].speed = distance * animator[legs].length / ((speed == "run" ? primeUnitsPerRun : primeUnitsPerWalk) * deltaTime);
 
 			// Mix in idle but select our animations.
 			
