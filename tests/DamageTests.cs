@@ -90,6 +90,18 @@ public class DamageTests
 	}
 
 	[Fact]
+	public void AnEnergyDrinkRefillsHalfOfAnEmptySecondWeapon()
+	{
+		using (Device device = new Device().Boot())
+		{
+			PlayerCharacter player = Player();
+			player.secondaryWeapon = new WeaponStats { maxEnergy = 100f, energy = 0f };
+			player.OnGiveEnergyPercent(GameDataManager.Instance.items["item_energyDrink"].amount);
+			Assert.Equal(50f, player.secondaryWeapon.energy, 3);
+		}
+	}
+
+	[Fact]
 	public void ABossZombiesMeterFollowsOnlyThePlayersSide()
 	{
 		using (Device device = new Device().Boot())

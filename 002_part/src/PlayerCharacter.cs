@@ -100,6 +100,8 @@ public class PlayerCharacter : MonoBehaviour
 	float scaleDestination = 1f;
 
 	public CharacterMotor motor;
+	float baseGroundAcceleration;
+	float baseAirAcceleration;
 	public BoatMotor boatMotor;
 	public bool isBoatMission;
 	RotateToTargetOrMovement myRotater;
@@ -139,6 +141,11 @@ public class PlayerCharacter : MonoBehaviour
 	{
 		Instance = this;
 		motor = GetComponent<CharacterMotor>();
+		if(motor != null)
+		{
+			baseGroundAcceleration = motor.movement.maxGroundAcceleration;
+			baseAirAcceleration = motor.movement.maxAirAcceleration;
+		}
 		boatMotor = GetComponent<BoatMotor>();
 		myRotater = GetComponentInChildren<RotateToTargetOrMovement>();
 		Config = GetComponent<PlayerConfig>();
@@ -231,7 +238,7 @@ public class PlayerCharacter : MonoBehaviour
 			consumablePrefabs.Add (ResourceManager.Instance.Load("Prefabs/ConsumablesUsagePrefabs/" + equippedConsumables[i].useagePrefab) as GameObject);
 		}
 
-		StartCoroutine(GrabPickups());
+		StartCoroutine("GrabPickups");
 		StartCoroutine ("CarPickup");
 
 		if (CameraAutoFader.Instance != null)
@@ -532,6 +539,9 @@ public class PlayerCharacter : MonoBehaviour
 		playerCanMove = false;
 		canShoot = false;
 		currentGun.SendMessage("OnReleaseTrigger");
+		StopCoroutine("AutoConsume");
+		StopCoroutine("GrabPickups");
+		StopCoroutine("CarPickup");
 		overridingAnimation["dravotix_truck_jump_in"].wrapMode = WrapMode.ClampForever;
 		OnAnimationOverride("dravotix_truck_jump_in");
 		// Waits until just before the jump-in clip ends. The player stays invincible and locked
@@ -554,7 +564,7 @@ public class PlayerCharacter : MonoBehaviour
 		// These coroutines are restarted by the jump-out, which assumes they were stopped when the
 		// player got into the vehicle.
 		StartCoroutine("AutoConsume");
-		StartCoroutine(GrabPickups());
+		StartCoroutine("GrabPickups");
 		StartCoroutine("CarPickup");
 		invincible = false;
 	}
@@ -751,10 +761,11 @@ public class PlayerCharacter : MonoBehaviour
 			if(consumableNumber != -1)
 			{
 				// The slot index maps straight into the account's equipped list. consumablePrefabs
-				// was built only from non-empty IDs, so the two lists line up only while no
-				// earlier slot is empty.
+				// was built only from non-empty IDs, so the prefab is found by the item's place in
+				// equippedConsumables.
 				string thisConsumableID = AccountManager.Instance.EquippedConsumables[consumableNumber];
 				ConsumableData thisConsumableData = GameDataManager.Instance.items[thisConsumableID];
+				GameObject thisConsumablePrefab = consumablePrefabs[equippedConsumables.IndexOf(thisConsumableData)];
 				Debug.Log ("Using consumable in slot: " + consumableNumber + " -> " + thisConsumableID);
 			
 				// Throwables and captures wait until the rotater is aimed before the item is
@@ -768,7 +779,7 @@ public class PlayerCharacter : MonoBehaviour
 
 					AccountManager.Instance.RemoveConsumable(thisConsumableID, 1);
 
-					GameObject newThrowableConsumableSpawn = Instantiate(consumablePrefabs[consumableNumber], myRotater.transform.position+thisConsumableData.upDisplacement*myRotater.transform.up, myRotater.transform.rotation) as GameObject;
+					GameObject newThrowableConsumableSpawn = Instantiate(thisConsumablePrefab, myRotater.transform.position+thisConsumableData.upDisplacement*myRotater.transform.up, myRotater.transform.rotation) as GameObject;
 					newThrowableConsumableSpawn.SendMessage("Init", thisConsumableData.toProjectileData(), SendMessageOptions.DontRequireReceiver);
 					myHUD.UpdateConsumableAmount(consumableNumber, AccountManager.Instance.ConsumablesState[thisConsumableID].count);
 				}
@@ -789,7 +800,7 @@ public class PlayerCharacter : MonoBehaviour
 						OnGiveEnergyPercent(thisConsumableData.amount);
 						break;
 					}
-					GameObject newConsumableSpawn = Instantiate(consumablePrefabs[consumableNumber]) as GameObject;
+					GameObject newConsumableSpawn = Instantiate(thisConsumablePrefab) as GameObject;
 					
 					
 					newConsumableSpawn.transform.parent = myRotater.transform;
@@ -939,10 +950,9 @@ public class PlayerCharacter : MonoBehaviour
 		{
 			return;
 		}
-		// The bonus is passed as a share of current energy, and OnGiveEnergy multiplies it again
-		// by maxEnergy. With energy 50, max 100 and amount 0.2, the gain is 50 * 0.2 * 100 = 1000,
-		// then clamped to 100.
-		OnGiveEnergy((secondaryWeapon.energy)* (amount));
+		// The bonus is passed as a fraction of maximum energy, and OnGiveEnergy multiplies it
+		// by maxEnergy. With max 100 and amount 0.2, the gain is 20.
+		OnGiveEnergy(amount);
 	}
 
 	private IEnumerator Delayed(float delay, System.Action act)
@@ -1159,14 +1169,14 @@ public class PlayerCharacter : MonoBehaviour
 		if(motor != null)
 		{
 			// InitializeMotor resets the motor's top speeds to the character's base speed, so the
-			// multiply below applies the status speed once. The two acceleration values are not
-			// reset there, so each status change multiplies them again.
+			// multiply below applies the status speed once. The two acceleration values are
+			// rebuilt from the values saved at Awake.
 			InitializeMotor();
 			motor.movement.maxForwardSpeed *= newStats.speed;
 			motor.movement.maxSidewaysSpeed *= newStats.speed;
 			motor.movement.maxBackwardsSpeed *= newStats.speed;
-			motor.movement.maxGroundAcceleration *= newStats.speed;
-			motor.movement.maxAirAcceleration *= newStats.speed;
+			motor.movement.maxGroundAcceleration = baseGroundAcceleration * newStats.speed;
+			motor.movement.maxAirAcceleration = baseAirAcceleration * newStats.speed;
 		}
 		else if(boatMotor != null)
 		{
@@ -1320,6 +1330,8 @@ public class PlayerCharacter : MonoBehaviour
 		overridingAnimation["player_death"].speed = -1f;
 		overridingAnimation.Play("player_death");
 		isDead = false;
+		StartCoroutine("GrabPickups");
+		if(isCoinMagnet) StartCoroutine("magnetizeCoins");
 		handlePlayerRespawn();
 		overridingAnimation["player_invincible"].layer = 4;
 		overridingAnimation["player_invincible"].time = 0f;
