@@ -387,6 +387,8 @@ public class InvasionTests
 			// The initial regiment has come and gone; no swarm yet.
 			Assert.True(veteran.RunUntil(() => RegimentRunner.Instance.currentRegiments.Count == 0));
 			Assert.Empty(RegimentRunner.Instance.currentSwarms);
+			// Far from every spawn line, no spawn point is found.
+			Assert.Empty(RegimentRunner.Instance.GetValidSpawnPoints(1, new Vector3(1e6f, 0f, 1e6f), 50f, 300f));
 
 			RegSwarmData regiment = data.regSwarms[invasion.initialRegiments[0]].Single();
 			IEnumerable<string> members = data.otherEncounters[regiment.encounterId].SelectMany(e => data.enemyGroups[e.enemyGroupId].enemyIds);

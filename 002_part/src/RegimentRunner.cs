@@ -263,7 +263,7 @@ public class RegimentRunner : MonoBehaviour
         for (int spawnPointIndex = 0; spawnPointIndex < count; spawnPointIndex++)
         {
             // When no line piece lies in the ring, totalLength is zero and the lengths list is
-            // empty, so the fallback index below becomes -1.
+            // empty, so the points found so far are returned below.
             float point1d = UnityEngine.Random.Range(0, totalLength);
             int lineIndex = 0;
             float lastSum = 0;
@@ -276,6 +276,8 @@ public class RegimentRunner : MonoBehaviour
             if (lineIndex >= lengths.Count)
             {
                 Debug.LogError("spawn line error: unable to find valid 1d point");
+                if (lengths.Count == 0)
+                    return toReturn;
                 // Falls back to the last piece instead of failing, as long as at least one piece
                 // exists.
                 lineIndex = lengths.Count - 1;
@@ -740,6 +742,8 @@ public class RegimentRunner : MonoBehaviour
 	private GameObject DropBombForTarget(Vector3 targetPosition)
 	{
 		List<Vector3> candidatePoints = GetValidSpawnPoints(3, targetPosition, 50, 300);
+		if (candidatePoints.Count == 0)
+			return null;
 		float[] pointDistances = candidatePoints.Select(x => (x - targetPosition).magnitude).ToArray();
 		Vector3[] candidatePointsArray = candidatePoints.ToArray();
 		Array.Sort(pointDistances, candidatePointsArray);
