@@ -145,11 +145,10 @@ public class ScreenPinner : MonoBehaviour
 		}
 		else
 		{
-			num = myCamera.transform.position.z - midLeft.position.z;
+			num = midLeft.position.z - myCamera.transform.position.z;
 		}
 		// If the anchor is behind the camera, or MidL is missing, a depth of 100 is used instead.
-		// For example, a camera at z=-10 with MidL at z=0 gives 10, which is negative and so
-		// becomes 100.
+		// For example, a camera at z=-10 with MidL at z=0 gives 10, which is used as it is.
 		if (num < 0f)
 		{
 			num = 100f;
