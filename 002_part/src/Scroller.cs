@@ -348,19 +348,19 @@ public class Scroller : MonoBehaviour
             }
             scrollObjects.position = startPosition;
 
-            // When scrolling is not needed the buttons are shown; they are disabled further down
-            // because the extra length is then negative.
+            // When scrolling is not needed the buttons are shown unless hidesButtonsWhenCantScroll
+            // is set; they are disabled further down because the extra length is then negative.
             if (nextButton != null)
-                nextButton.gameObject.SetActive(true);
+                nextButton.gameObject.SetActive(!hidesButtonsWhenCantScroll);
             if (previousButton != null)
-                previousButton.gameObject.SetActive(true);
+                previousButton.gameObject.SetActive(!hidesButtonsWhenCantScroll);
         }
         else if (hidesButtonsWhenCantScroll)
         {
             if (nextButton != null)
-                nextButton.gameObject.SetActive(false);
+                nextButton.gameObject.SetActive(true);
             if (previousButton != null)
-                previousButton.gameObject.SetActive(false);
+                previousButton.gameObject.SetActive(true);
         }
         scrollIndicator.gameObject.SetActive(shouldActive);
 
