@@ -132,7 +132,7 @@ public class SeekDynamic : MonoBehaviour
 		// Read before counting down, so a stall lasts its full time.
 		bool isStalled = 0.0f < stallTime;
 		
-		stallTime -= Time.deltaTime;
+		stallTime = Mathf.Max(stallTime - Time.deltaTime, 0.0f);
 
 		if(!myAgent.enabled)
 		{
