@@ -108,6 +108,7 @@ public class SoundManager : MonoBehaviour
 		// instead.
 		musicAudioA.ignoreListenerVolume = true;
 		musicAudioA.volume = musicVolume;
+		musicAudioATargetVolume = loopingAudioSourceATargetVolume = sweetenerAudioSourceATargetVolume = ambientSoundSourceATargetVolume = musicVolume;
 
 		musicAudioB = gameObject.AddComponent<AudioSource>();
 		musicAudioB.ignoreListenerVolume = true;
@@ -260,8 +261,12 @@ public class SoundManager : MonoBehaviour
 		
 		sweetenerAudioSource.volume = v;
 		ambientSoundSource.volume = v;
+		if (aIsCurrentMusicAudioSource) { musicAudioATargetVolume = v; } else { musicAudioBTargetVolume = v; }
+		if (aIsCurrentSweetenerAudioSource) { sweetenerAudioSourceATargetVolume = v; } else { sweetenerAudioSourceBTargetVolume = v; }
+		if (aIsCurrentAmbientSoundSource) { ambientSoundSourceATargetVolume = v; } else { ambientSoundSourceBTargetVolume = v; }
 		if (loopingAudioSource != null && currentAmbientPlayer != null) {
 			loopingAudioSource.volume = v * currentAmbientPlayer.instantLooperVolumeMod;
+			if (aIsCurrentLoopingAudioSource) { loopingAudioSourceATargetVolume = loopingAudioSource.volume; } else { loopingAudioSourceBTargetVolume = loopingAudioSource.volume; }
 		}
 		
 		if(save) { PlayerPrefs.SetFloat("musicVolume", musicVolume); }
@@ -377,6 +382,8 @@ public class SoundManager : MonoBehaviour
 	
 	public void StopAmbientSounds() {
 		StopAllCoroutines();
+		isCrossFadeCoRoutineRunning = false;
+		playingEffectChange = false;
 		musicAudioA.Stop();
 		musicAudioB.Stop();
 		loopingAudioSourceA.Stop();
