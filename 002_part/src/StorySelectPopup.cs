@@ -53,6 +53,7 @@ public class StorySelectPopup : MonoBehaviour {
 			}
 			missionTimer -= GameDataManager.Instance.floatConstants["DEFAULT_MISSION_TIMER"];
 		}
+		missionTimer = GameDataManager.Instance.floatConstants["DEFAULT_MISSION_TIMER"];
 
 		// The refill clock restarts from now, dropping any leftover partial period.
 		PlayerStateManager.Instance.Data.timeSinceLastMissionChance = WebRequestManager.Instance.serverSecondsSinceEpoc;
