@@ -166,7 +166,7 @@ public class SupplyBuilding : MonoBehaviour {
 
     /// <summary>
     /// Every early return that sets CanDrop back to true lets the next timer tick try again; the
-    /// truck return leaves it false.
+    /// truck return does so too.
     /// </summary>
     public void SupplyDrop() {
 
@@ -248,7 +248,9 @@ public class SupplyBuilding : MonoBehaviour {
             RegimentRunner.Instance.updateNumTrucks(1);
             spawnPoints[0] = new Vector3(this.transform.position.x + 45f, this.transform.position.y + 20f, this.transform.position.z + 240f);
             if (RegimentRunner.Instance.grabNumTrucks() > 1) {
+                RegimentRunner.Instance.updateNumTrucks(-1);
                 Destroy(newDroppable);
+                CanDrop = true;
                 return;
             }
         }
