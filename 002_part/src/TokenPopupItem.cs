@@ -111,11 +111,11 @@ public class TokenPopupItem : MonoBehaviour
         tokenProgress = progress;
         int index = 0;
         // list needs at least as many entries as itemIcons, and entry i feeds icon i. An entry
-        // containing "dravotix" loses its first six characters, so "dravotix/abc" becomes "abc". Any
+        // containing "dravotix" loses its first nine characters, so "dravotix/abc" becomes "abc". Any
         // other entry gets "enemies/" prefixed.
         foreach (TokenIcon obj in itemIcons)
         {			
-            string characterType = (list[index].Contains("dravotix")) ? list[index].Substring(6) : "enemies/" + list[index];
+            string characterType = (list[index].Contains("dravotix")) ? list[index].Substring(9) : "enemies/" + list[index];
             
             //check if they've already won this icon
             if (PlayerStateManager.Instance.Data.tokenKreonsUnlocked[list[index]] > 0)
