@@ -41,7 +41,7 @@ public static class Tokenizer {
 					
 					// A token right after another token, or at the start, fills the empty slot
 					// instead of leaving an empty entry.
-					if (output[output.Count - 1].Length > 0) {
+					if ((trim ? output[output.Count - 1].Trim() : output[output.Count - 1]).Length > 0) {
 						output.Add(token);
 					} else {
 						output[output.Count - 1] = token;
