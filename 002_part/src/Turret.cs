@@ -271,7 +271,7 @@ public class Turret : MonoBehaviour
 		}
 	
 		float v = 0;
-		float sse = 0;
+		float sse = float.MaxValue;
 
 		if (bestTarget != null && bestTarget.gameObject != null)
 		{
@@ -315,7 +315,7 @@ public class Turret : MonoBehaviour
 							// Aim error: sine of the pitch error squared plus the squared gap
 							// between wanted and current heading; shots fire when this is under
 							// aimThreshold.
-							sse = new Vector3(Mathf.Sin(Mathf.DeltaAngle(deltaAngle, euler.x)), (dirFlat - pivotY.forward).magnitude, 0).sqrMagnitude;
+							sse = new Vector3(Mathf.Sin(Mathf.DeltaAngle(deltaAngle, euler.x) * Mathf.Deg2Rad), (dirFlat - pivotY.forward).magnitude, 0).sqrMagnitude;
 						}
 					}
 				} else
@@ -341,7 +341,7 @@ public class Turret : MonoBehaviour
 					euler.x = Mathf.LerpAngle (euler.x, angle, aimSpeed * Time.deltaTime);
 					pivotX.localEulerAngles = euler;
 
-					sse = new Vector3(Mathf.Sin(Mathf.DeltaAngle(angle, euler.x)), (dirFlat - pivotY.forward).magnitude, 0).sqrMagnitude;
+					sse = new Vector3(Mathf.Sin(Mathf.DeltaAngle(angle, euler.x) * Mathf.Deg2Rad), (dirFlat - pivotY.forward).magnitude, 0).sqrMagnitude;
 				}
 			}
 		} 
