@@ -205,7 +205,7 @@ public class FailurePopup : MonoBehaviour {
 					installable.stateManager.ShiftFromRepair();
 				}
 				
-				UnityAgapPlugin.Instance.SendGeneralEvent("defence_retry", new Dictionary<string,object>{{"defence_number", (PlayerStateManager.Instance.GetDataMapper().defenceNumber())}, {"retry_cost",(-retryAmnt)}, {"story_mission", MissionManager.Instance.getCurrentStoryMissionData().id}});
+				UnityAgapPlugin.Instance.SendGeneralEvent("defence_retry", new Dictionary<string,object>{{"defence_number", (PlayerStateManager.Instance.GetDataMapper().defenceNumber())}, {"retry_cost",(-retryAmnt)}, {"story_mission", MissionManager.Instance.getCurrentStoryMissionData() != null ? (object)MissionManager.Instance.getCurrentStoryMissionData().id : null}});
 				
 				RegimentRunner.Instance.clearSliceData();
 				

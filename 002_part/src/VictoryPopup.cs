@@ -143,7 +143,7 @@ public class VictoryPopup : MonoBehaviour
 					UnityAgapPlugin.Instance.SendGeneralEvent("defence_retry", new Dictionary<string, object>(){
 						{"defence_number", PlayerStateManager.Instance.GetDataMapper().defenceNumber()},
 						{"retry_cost", -retryAmnt},
-						{"story_mission", MissionManager.Instance.getCurrentStoryMissionData().id}
+						{"story_mission", MissionManager.Instance.getCurrentStoryMissionData() != null ? (object)MissionManager.Instance.getCurrentStoryMissionData().id : null}
 					});
 
 					RegimentRunner.Instance.clearSliceData();
