@@ -57,7 +57,7 @@ public class WaypointGraphSystem : MonoBehaviour
 		if (!adjacencyLists.ContainsKey (fromHere))
 		{
 			Debug.LogError ("Got a query for a way-point node that is not on the graph");
-			// Callers get null for nodes not in the graph; GetSubpathOfLength does not check it.
+			// Callers get null for nodes not in the graph; GetSubpathOfLength checks for it.
 			return null;
 		}
 		return adjacencyLists[fromHere];
@@ -86,7 +86,10 @@ public class WaypointGraphSystem : MonoBehaviour
 
 		// Neighbours are tried in random order, and each edge is used at most once per path in
 		// either direction.
-		foreach (Transform adj in GetAdjacentNodes (startNode).OrderBy (x => Random.Range (0f, 1f)))
+		List<Transform> adjacent = GetAdjacentNodes (startNode);
+		if (adjacent == null)
+			return null;
+		foreach (Transform adj in adjacent.OrderBy (x => Random.Range (0f, 1f)))
 		{
 			if (forbidden.Any(x => (x.a == adj && x.b == startNode) || (x.b == adj && x.a == startNode)))
 				continue;
