@@ -92,7 +92,7 @@ public class YesNoPopupMenuScript : MonoBehaviour
 	}
 	
 	/// <summary>
-	/// "btn_back" counts as No. The callback runs before closing because closeYesNoPopup clears
+	/// "btn_back" counts as No. The callback runs before closing because closing clears
 	/// both callbacks.
 	/// </summary>
 	public void OnGUIButtonClicked(GUIButton b)
@@ -105,7 +105,7 @@ public class YesNoPopupMenuScript : MonoBehaviour
 			{
 				noButtonPressed();
 			}
-			closeYesNoPopup();
+			closeThisPopup();
 			break;
 
 		case "YesButton":
@@ -113,9 +113,17 @@ public class YesNoPopupMenuScript : MonoBehaviour
 			{
 				yesButtonPressed();
 			}
-			closeYesNoPopup();
+			closeThisPopup();
 			break;
 		}
+	}
+	
+	private void closeThisPopup()
+	{
+		noButtonPressed = null;
+		yesButtonPressed = null;
+		GameObject.Destroy(gameObject);
+		DestroyTutorialObject("tutorial42");
 	}
 	
 	/// <summary>
