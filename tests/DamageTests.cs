@@ -131,6 +131,23 @@ public class DamageTests
 	}
 
 	[Fact]
+	public void AnEnemyKilledBeforeItsCorpseIsMadeIsRemoved()
+	{
+		using (Device device = new Device().Boot())
+		{
+			Fight(device, "inv_bank_story_billy");
+			EnemyData thug = GameDataManager.Instance.enemies["enemy_thug"];
+			GameObject enemy = Enemy(thug.id);
+			enemy.AddComponent<Zombie>().Initialize(thug, false, false);
+			// One frame in, before the corpse's staged spawn 0.1 s after the start.
+			device.Run(1f / 30f);
+			enemy.SendMessage("OnTakeDamage", Hit(DamageEvent.DamageSourceType.PLAYER_WEAPON, thug.health * 10f, "PlayerCharacter"));
+			device.Run(1f / 30f);
+			Assert.True(enemy == null);
+		}
+	}
+
+	[Fact]
 	public void ABossTakesTurretHitsAtTheTurretShare()
 	{
 		using (Device device = new Device().Boot())

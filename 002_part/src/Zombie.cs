@@ -819,8 +819,12 @@ public class Zombie : MonoBehaviour
 			{
 				RegimentRunner.Instance.updateRangedEnemies(-1);
 			}
-            // The corpse made earlier is reused. It stays null if the death happens before the
-            // staged spawn.
+            // The corpse made earlier is reused. If the death happens before the staged spawn,
+            // it is created here instead.
+            if (this.deathPrefab == null)
+            {
+                this.deathPrefab = Instantiate(ResourceManager.Instance.Load(String.Format("Prefabs/Characters/{0}_dead", enemyData.prefabLocation), true) as GameObject) as GameObject;
+            }
             GameObject body = this.deathPrefab;
             body.transform.position = this.scalableMount.position;
             body.transform.rotation = this.scalableMount.rotation;
