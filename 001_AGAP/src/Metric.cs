@@ -276,11 +276,11 @@ namespace AGAP
             List<System.Collections.Generic.Dictionary<string, object>> eventdata = new List<System.Collections.Generic.Dictionary<string, object>>();
             foreach (AGAP.Events.General e in events)
             {
-                Dictionary<string, object> kvp = new Dictionary<string, object>();
-                kvp.Add("event_name", e.Name);
-                kvp.Add("params", e.Value);
+                Dictionary<string, object> eventEntry = new Dictionary<string, object>();
+                eventEntry.Add("event_name", e.Name);
+                eventEntry.Add("params", e.Value);
                 AddLoggingMetric(e);
-                eventdata.Add(kvp);
+                eventdata.Add(eventEntry);
             }
 
             Dictionary<string, object> data = new Dictionary<string, object>();

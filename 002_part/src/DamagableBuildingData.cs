@@ -14,7 +14,7 @@ public class DamagableBuildingData
 {
     /// <summary>
     /// Bonus health is added to both current and starting health in the adjusted values, but not in
-    /// isDamaged or getNormalizedDamage.
+    /// isDamaged or getNormalizedHealth.
     /// </summary>
     public float bonusHealth = 0;
 
@@ -41,10 +41,10 @@ public class DamagableBuildingData
 	}
 	
 	/// <summary>
-	/// Despite the name this is the remaining health fraction, clamped to 0..1;
+	/// This is the remaining health fraction, clamped to 0..1;
 	/// getNormalizedDamageTaken is its complement.
 	/// </summary>
-	public float getNormalizedDamage()
+	public float getNormalizedHealth()
 	{
 		return Mathf.Clamp(currentHealth / startingHealth, 0, 1);
 	}
@@ -56,7 +56,7 @@ public class DamagableBuildingData
 
 	public float getNormalizedDamageTaken()
 	{
-		return 1.0f - getNormalizedDamage();
+		return 1.0f - getNormalizedHealth();
 	}
 
 	public float NormalizedHealth 

@@ -622,10 +622,10 @@ public class DravotixStoreItem : StoreItem
 
     private void DestroyTutorialObject(string tutorialObject)
     {
-        GameObject deleteTutorialHmno1 = GameObject.Find(tutorialObject);
-        if (deleteTutorialHmno1)
+        GameObject tutorial = GameObject.Find(tutorialObject);
+        if (tutorial)
         {
-            GameObject.Destroy(deleteTutorialHmno1);
+            GameObject.Destroy(tutorial);
         }
     }		
 

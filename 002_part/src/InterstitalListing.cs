@@ -219,18 +219,16 @@ public class InterstitalListing : JsonDictionary<InterstitalListing>
 						return AdCategory.UNUSABLE;
 				bool doesMatchCountry = this.matchesCurrentCountry();
 				bool doesMatchLanguage = this.matchesCurrentLanguage();
-				// Despite the names, these are true when a country or language list is set, i.e.
-				// the listing restricts it.
-				bool permitsAnyCountry = !string.IsNullOrEmpty(this.country);
-				bool permitsAnyLanguage = !string.IsNullOrEmpty(this.language);
+				bool restrictsCountry = !string.IsNullOrEmpty(this.country);
+				bool restrictsLanguage = !string.IsNullOrEmpty(this.language);
 
 				if (doesMatchCountry && doesMatchLanguage)
 						return AdCategory.COUNTRY_AND_LANGUAGE;
 				// A country match counts only if no language restriction is set; a mismatched
 				// language makes it unusable unless it is a fallback.
-				if (doesMatchCountry && !permitsAnyLanguage)
+				if (doesMatchCountry && !restrictsLanguage)
 						return AdCategory.COUNTRY;
-				if (doesMatchLanguage && !permitsAnyCountry)
+				if (doesMatchLanguage && !restrictsCountry)
 						return AdCategory.LANGUAGE;
 				if (this.isFallbackAd())
 						return AdCategory.FALLBACK_AD;

@@ -82,10 +82,10 @@ public class LevelUpMenu : MonoBehaviour
                             if(unlockedItems.Count < 3) {
                                 GameObject u = Instantiate(unlockPrefab) as GameObject;
                                 u.transform.parent = unlockedItemsMount;
-                                // Despite the name this takes the larger of the two prices, so the
-                                // card shows coins whenever coins are at least the bricks price.
-                                int lowestCostToAquire = k.unlockCoins >= k.unlockBricks ? k.unlockCoins : k.unlockBricks;
-                                u.GetComponent<LevelUpUnlock>().Init(k.displayName, "Icons/Dravotix/" + k.iconIdentifier, lowestCostToAquire, k, k.unlockCoins >= k.unlockBricks);
+                                // This takes the larger of the two prices, so the card shows coins
+                                // whenever coins are at least the bricks price.
+                                int displayedCost = k.unlockCoins >= k.unlockBricks ? k.unlockCoins : k.unlockBricks;
+                                u.GetComponent<LevelUpUnlock>().Init(k.displayName, "Icons/Dravotix/" + k.iconIdentifier, displayedCost, k, k.unlockCoins >= k.unlockBricks);
                                 unlockedItems.Add(u);
                             }
                         }

@@ -1025,14 +1025,14 @@ public class MissionManager : MonoBehaviour
 		return nextMission.id;
 	}
 
-	public void jumpToStoryMission(string missionIndex)
+	public void jumpToStoryMission(string missionId)
 	{
 		Debug.Log("SAVING MISSION : " + currentStoryMission);
 		// Saves the current story mission as the unlock marker before switching. CompleteMission
 		// then returns to this saved mission rather than following the chain of the mission jumped
 		// to.
 		mostRecentUnlockedStoryMission = currentStoryMission;
-		MissionState prevMissionState = StartMission(missionIndex, false);
+		MissionState prevMissionState = StartMission(missionId, false);
 	}
 
 	private int cheatingTotalCoins;

@@ -303,12 +303,12 @@ public class MissionQueueButton : MonoBehaviour
 		{
 			if (b.name == "locationChangeIndicator")
 			{
-				// Despite its name, this flag is false when the "Resources" bundle is missing. It
-				// is passed straight into DownloadPromptPopup.Init.
-				bool needsInAppUpdate = true;
+				// This flag is false when the "Resources" bundle is missing. It is passed straight
+				// into DownloadPromptPopup.Init.
+				bool resourcesDownloaded = true;
 				if (!ResourceManager.Instance.IsAssetBundleDownloaded("Resources"))
 				{
-					needsInAppUpdate = false;
+					resourcesDownloaded = false;
 				}
 				Debug.Log(missionDistrict.id);
 				// districtsUpToDate is indexed directly, so a district id missing from it throws
@@ -316,12 +316,12 @@ public class MissionQueueButton : MonoBehaviour
 				if (!ResourceManager.Instance.IsAssetBundleDownloaded(missionDistrict.sceneName) || !ResourceManager.Instance.districtsUpToDate[missionDistrict.id])
 				{
 					GameObject gameObject = ComplexGuiUtilities.createGameObjectFromResources(ResourceManager.Instance.Load("Prefabs/Popups/popup_downloadPrompt", true));
-					gameObject.GetComponent<DownloadPromptPopup>().Init(missionDistrict.id, false, needsInAppUpdate, false);
+					gameObject.GetComponent<DownloadPromptPopup>().Init(missionDistrict.id, false, resourcesDownloaded, false);
 				}
-				else if (!needsInAppUpdate)
+				else if (!resourcesDownloaded)
 				{
 					GameObject gameObject2 = ComplexGuiUtilities.createGameObjectFromResources(ResourceManager.Instance.Load("Prefabs/Popups/popup_downloadPrompt", true));
-					gameObject2.GetComponent<DownloadPromptPopup>().Init(missionDistrict.id, false, needsInAppUpdate, true);
+					gameObject2.GetComponent<DownloadPromptPopup>().Init(missionDistrict.id, false, resourcesDownloaded, true);
 				}
 				else
 				{

@@ -128,7 +128,7 @@ public class ScreenPinner : MonoBehaviour
 
 	protected void massAssignment()
 	{
-		float num = 0f;
+		float depth = 0f;
 		if (myCamera == null)
 		{
 			updateRightNow = true;
@@ -141,55 +141,55 @@ public class ScreenPinner : MonoBehaviour
 		else if (useXZAxis)
 		{
 			// For XZ layouts, y and z are swapped, so the depth is measured along world y.
-			num = FlipAxes(myCamera.transform.position).z - FlipAxes(midLeft.position).z;
+			depth = FlipAxes(myCamera.transform.position).z - FlipAxes(midLeft.position).z;
 		}
 		else
 		{
-			num = midLeft.position.z - myCamera.transform.position.z;
+			depth = midLeft.position.z - myCamera.transform.position.z;
 		}
 		// If the anchor is behind the camera, or MidL is missing, a depth of 100 is used instead.
 		// For example, a camera at z=-10 with MidL at z=0 gives 10, which is used as it is.
-		if (num < 0f)
+		if (depth < 0f)
 		{
-			num = 100f;
+			depth = 100f;
 		}
-		float num2 = myCamera.pixelWidth;
-		float num3 = myCamera.pixelHeight;
+		float screenWidth = myCamera.pixelWidth;
+		float screenHeight = myCamera.pixelHeight;
 		if (topLeft != null)
 		{
-			topLeft.position = myCamera.ScreenToWorldPoint(new Vector3(0f, num3, num));
+			topLeft.position = myCamera.ScreenToWorldPoint(new Vector3(0f, screenHeight, depth));
 		}
 		if (topMiddle != null)
 		{
-			topMiddle.position = myCamera.ScreenToWorldPoint(new Vector3(num2 / 2f, num3, num));
+			topMiddle.position = myCamera.ScreenToWorldPoint(new Vector3(screenWidth / 2f, screenHeight, depth));
 		}
 		if (topRight != null)
 		{
-			topRight.position = myCamera.ScreenToWorldPoint(new Vector3(num2, num3, num));
+			topRight.position = myCamera.ScreenToWorldPoint(new Vector3(screenWidth, screenHeight, depth));
 		}
 		if (midRight != null)
 		{
-			midRight.position = myCamera.ScreenToWorldPoint(new Vector3(num2, num3 / 2f, num));
+			midRight.position = myCamera.ScreenToWorldPoint(new Vector3(screenWidth, screenHeight / 2f, depth));
 		}
 		if (bottomRight != null)
 		{
-			bottomRight.position = myCamera.ScreenToWorldPoint(new Vector3(num2, 0f, num));
+			bottomRight.position = myCamera.ScreenToWorldPoint(new Vector3(screenWidth, 0f, depth));
 		}
 		if (bottomMiddle != null)
 		{
-			bottomMiddle.position = myCamera.ScreenToWorldPoint(new Vector3(num2 / 2f, 0f, num));
+			bottomMiddle.position = myCamera.ScreenToWorldPoint(new Vector3(screenWidth / 2f, 0f, depth));
 		}
 		if (bottomLeft != null)
 		{
-			bottomLeft.position = myCamera.ScreenToWorldPoint(new Vector3(0f, 0f, num));
+			bottomLeft.position = myCamera.ScreenToWorldPoint(new Vector3(0f, 0f, depth));
 		}
 		if (midLeft != null)
 		{
-			midLeft.position = myCamera.ScreenToWorldPoint(new Vector3(0f, num3 / 2f, num));
+			midLeft.position = myCamera.ScreenToWorldPoint(new Vector3(0f, screenHeight / 2f, depth));
 		}
 		if (midMiddle != null)
 		{
-			midMiddle.position = myCamera.ScreenToWorldPoint(new Vector3(num2 / 2f, num3 / 2f, num));
+			midMiddle.position = myCamera.ScreenToWorldPoint(new Vector3(screenWidth / 2f, screenHeight / 2f, depth));
 		}
 		foreach (LerpPinner lerpPinner in lerpPinners)
 		{

@@ -105,7 +105,7 @@ public abstract class TouchCameraController : MonoBehaviour
 			List<Touch> touchesToApply = new List<Touch>();
 			// This flag is true when nothing began or ended. A Began or Ended touch sets it false,
 			// so the callback resets its baselines.
-			bool anyTouchChanged = true;
+			bool noFingerChanged = true;
 			foreach( Touch touch in Input.touches )
 			{
 				if( touch.phase == TouchPhase.Began )
@@ -121,7 +121,7 @@ public abstract class TouchCameraController : MonoBehaviour
 						// Add the finger to the list of tracked fingers.
 						trackedFingers.Add( touch.fingerId );
 						touchesToApply.Add( touch );
-						anyTouchChanged = false;
+						noFingerChanged = false;
 					}
 				}
 				else if( touch.phase == TouchPhase.Ended )
@@ -130,7 +130,7 @@ public abstract class TouchCameraController : MonoBehaviour
 					trackedFingers.Remove( touch.fingerId );
 					// An ended finger adds nothing to the list, so the change callback fires only
 					// when other tracked fingers remain.
-					anyTouchChanged = false;
+					noFingerChanged = false;
 				}
 				else if( trackedFingers.Contains( touch.fingerId ) )
 					touchesToApply.Add( touch );
@@ -138,7 +138,7 @@ public abstract class TouchCameraController : MonoBehaviour
 
 			// Call the callback to apply the tracking info with any finger info change.
 			if( touchesToApply.Count > 0 ) {
-				if( anyTouchChanged == false ) {
+				if( noFingerChanged == false ) {
 					OnFingerChanged( touchesToApply );
 				}
 				else {

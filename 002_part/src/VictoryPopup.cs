@@ -80,7 +80,7 @@ public class VictoryPopup : MonoBehaviour
 		// Snapshot every tutorial already marked seen, so loadTutorialStates can re-mark them
 		// after LoadAlternate restores the saved state on retry.
 		saveTutorialStates (); //Tutorial forced reset thru retry hack
-		isBuildingDamaged ();
+		showDamagedBuildingCounts ();
 
 		string currentInvasionID =  RegimentRunner.Instance.getLastInvasionId();
 		invasionData = GameDataManager.Instance.invasions[currentInvasionID];
@@ -210,7 +210,7 @@ public class VictoryPopup : MonoBehaviour
 	/// other types count in neither. Any non-zero count sets buildingIsDamaged and shows its count
 	/// label.
 	/// </summary>
-	void isBuildingDamaged () {
+	void showDamagedBuildingCounts () {
 		int damagedTurrets = 0;
 		int damagedBuildings = 0;
 		DamagableBuilding[] buildingArray = MapManager.Instance.GetComponentsInChildren<DamagableBuilding> ();
@@ -261,7 +261,7 @@ public class VictoryPopup : MonoBehaviour
 			Debug.LogError("VictoryPopup being shown when there isn't a last invasion on Regiment Runner");
 			return;
 		}
-		isBuildingDamaged ();
+		showDamagedBuildingCounts ();
 		invasionData = GameDataManager.Instance.invasions [currentInvasionID];
 
 		newspaperTitle.OnSetText (invasionData.finishDescription);

@@ -164,10 +164,10 @@ public class YesNoPopupMenuScript : MonoBehaviour
     /// </summary>
     public static void DestroyTutorialObject(string gameObj)
     {
-        GameObject isTutorialActive = GameObject.Find(gameObj);
-        if(isTutorialActive)
+        GameObject tutorial = GameObject.Find(gameObj);
+        if(tutorial)
         {
-            GameObject.Destroy(isTutorialActive);
+            GameObject.Destroy(tutorial);
         }
     }
     
