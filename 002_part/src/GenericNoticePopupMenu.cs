@@ -5,7 +5,7 @@ using UnityEngine;
 public class GenericNoticePopupMenu : MonoBehaviour
 {
     /// <summary>
-    /// Only the most recently created notice is reachable through it; closeYesNoPopup closes that
+    /// Only the most recently created notice is reachable through it; closeNoticePopup closes that
     /// one, not necessarily the one clicked.
     /// </summary>
     private static GenericNoticePopupMenu instance;
@@ -147,7 +147,7 @@ public class GenericNoticePopupMenu : MonoBehaviour
 	/// <summary>
 	/// Wrapper for closing this popup.
 	/// </summary>
-	public static void closeYesNoPopup()
+	public static void closeNoticePopup()
 	{
         // The callback is cleared before closing so it cannot fire twice. Closing is delegated to
         // a "ClosePopup" receiver, and no error is raised if none exists.
