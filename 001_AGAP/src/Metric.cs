@@ -287,8 +287,7 @@ namespace AGAP
             data.Add("events", eventdata);
             data.Add("session_id", session);
 
-            Error idx = Server.PostEventAsync("/general_metrics", data);
-            return idx;
+            return Server.PostEventAsync("/general_metrics", data);
         }
     }
 }

@@ -277,11 +277,11 @@ public class BuildingContextHUD : MonoBehaviour
 		{
 			StartCoroutine("tutorials");
 		}
-		if (TutorialManager.Instance.hasSeenTutorial(TutorialManager.TUTORIAL_STEPS.MID_TURRET) && (bool)(HUD.Instance as MapCustomizationHud).tutorialStep6)
+		if (TutorialManager.Instance.hasSeenTutorial(TutorialManager.TUTORIAL_STEPS.MID_TURRET) && (HUD.Instance as MapCustomizationHud).tutorialStep6)
 		{
 			UnityEngine.Object.Destroy((HUD.Instance as MapCustomizationHud).tutorialStep6);
 		}
-		if (TutorialManager.Instance.hasSeenTutorial(TutorialManager.TUTORIAL_STEPS.MID_BUILDING2) && (bool)(HUD.Instance as MapCustomizationHud).tutorialStep8)
+		if (TutorialManager.Instance.hasSeenTutorial(TutorialManager.TUTORIAL_STEPS.MID_BUILDING2) && (HUD.Instance as MapCustomizationHud).tutorialStep8)
 		{
 			UnityEngine.Object.Destroy((HUD.Instance as MapCustomizationHud).tutorialStep8);
 		}
@@ -473,7 +473,7 @@ public class BuildingContextHUD : MonoBehaviour
 				StartCoroutine("updateFinishButtonState");
 				base.animation.Play("context_menu_intro");
 				parentInstallableLocation.ShiftToClearing();
-				if ((bool)tutorial1)
+				if (tutorial1)
 				{
 					UnityEngine.Object.Destroy(tutorial1);
 				}
@@ -490,7 +490,7 @@ public class BuildingContextHUD : MonoBehaviour
 				StartCoroutine("updateFinishButtonState");
 				base.animation.Play("context_menu_intro");
 				parentInstallableLocation.ShiftToClearing();
-				if ((bool)tutorial1)
+				if (tutorial1)
 				{
 					UnityEngine.Object.Destroy(tutorial1);
 				}
@@ -511,7 +511,7 @@ public class BuildingContextHUD : MonoBehaviour
 				int brickPrice = AccountManager.Instance.GetBrickPriceToSpeedUp(timeUntilRepaired);
 				// Unity's overloaded bool test catches a building destroyed while the popup was
 				// open. CloseTheMenu still runs either way.
-				if ((bool)currentDamagableBuilding)
+				if (currentDamagableBuilding)
 				{
 					Dictionary<string, object> speedupArguments = new Dictionary<string, object>
 					{
@@ -549,7 +549,7 @@ public class BuildingContextHUD : MonoBehaviour
 				CloseTheMenu();
 				AccountManager.Instance.tutorialState = true;
 			};
-			if ((bool)tutorial2)
+			if (tutorial2)
 			{
 				UnityEngine.Object.Destroy(tutorial2);
 				UnityEngine.Object.Destroy(tutorial21);
@@ -792,7 +792,7 @@ public class BuildingContextHUD : MonoBehaviour
 	public static void DestroyTutorialObject(string gameObj)
 	{
 		GameObject gameObject = GameObject.Find(gameObj);
-		if ((bool)gameObject)
+		if (gameObject)
 		{
 			UnityEngine.Object.Destroy(gameObject);
 		}

@@ -518,7 +518,7 @@ public class DamagableBuilding : GameStateSerializable
         {
 
             GameObject zone = GameObject.Find("rubble_tutorial_21");
-            if ((bool)zone)
+            if (zone)
             {
                 Destroy(zone);
             }

@@ -600,7 +600,7 @@ public class DravotixStoreHatSuit : StoreItem
 			TutorialManager.Instance.setSeenTutorial(TutorialManager.TUTORIAL_STEPS.STORE_6, true);
 			DestroyTutorialObject("tutorial7");
 			GameObject gameObject = GameObject.Find("DravotixStore");
-			if ((bool)gameObject)
+			if (gameObject)
 			{
 				gameObject.SendMessage("DravotixStoreTutorials", SendMessageOptions.DontRequireReceiver);
 			}
@@ -610,7 +610,7 @@ public class DravotixStoreHatSuit : StoreItem
 	private void DestroyTutorialObject(string tutorialObject)
 	{
 		GameObject gameObject = GameObject.Find(tutorialObject);
-		if ((bool)gameObject)
+		if (gameObject)
 		{
 			Object.Destroy(gameObject);
 		}
@@ -625,8 +625,6 @@ public class DravotixStoreHatSuit : StoreItem
 		// Only the Hats and Suits tabs log an event. Any other tab logs nothing.
 		if (DravotixStoreMenu.Instance.currentTabs == "Hats")
 		{
-			OmnitureHandler instance = OmnitureHandler.Instance;
-			string trackingSite = "ztrack_economy";
 			Dictionary<string, string> dictionary2 = new Dictionary<string, string>();
 			dictionary2.Add("Amount", amount.ToString());
 			dictionary2.Add("Currency", "kcvi_coins");
@@ -634,9 +632,7 @@ public class DravotixStoreHatSuit : StoreItem
 			dictionary2.Add("Phylum", item.displayName);
 			dictionary2.Add("Class", item.fireRate + "," + item.energy + "," + item.health + "," + item.power);
 			dictionary2.Add("Family", "dravotix_hq_store");
-			instance.logEvent(trackingSite, dictionary2);
-			UnityAgapPlugin instance2 = UnityAgapPlugin.Instance;
-			string trackingSite2 = "ztrack_economy";
+			OmnitureHandler.Instance.logEvent("ztrack_economy", dictionary2);
 			dictionary = new Dictionary<string, object>();
 			dictionary.Add("Amount", amount.ToString());
 			dictionary.Add("Currency", "kcvi_coins");
@@ -644,12 +640,10 @@ public class DravotixStoreHatSuit : StoreItem
 			dictionary.Add("Phylum", item.displayName);
 			dictionary.Add("Class", item.fireRate + "," + item.energy + "," + item.health + "," + item.power);
 			dictionary.Add("Family", "dravotix_hq_store");
-			instance2.SendGeneralEvent(trackingSite2, dictionary);
+			UnityAgapPlugin.Instance.SendGeneralEvent("ztrack_economy", dictionary);
 		}
 		else if (DravotixStoreMenu.Instance.currentTabs == "Suits")
 		{
-			OmnitureHandler instance3 = OmnitureHandler.Instance;
-			string trackingSite3 = "ztrack_economy";
 			Dictionary<string, string> dictionary3 = new Dictionary<string, string>();
 			dictionary3.Add("Amount", amount.ToString());
 			dictionary3.Add("Currency", "kcvi_coins");
@@ -657,9 +651,7 @@ public class DravotixStoreHatSuit : StoreItem
 			dictionary3.Add("Phylum", item.displayName);
 			dictionary3.Add("Class", item.fireRate + "," + item.energy + "," + item.health + "," + item.power);
 			dictionary3.Add("Family", "dravotix_hq_store");
-			instance3.logEvent(trackingSite3, dictionary3);
-			UnityAgapPlugin instance4 = UnityAgapPlugin.Instance;
-			string trackingSite4 = "ztrack_economy";
+			OmnitureHandler.Instance.logEvent("ztrack_economy", dictionary3);
 			dictionary = new Dictionary<string, object>();
 			dictionary.Add("Amount", amount.ToString());
 			dictionary.Add("Currency", "kcvi_coins");
@@ -667,7 +659,7 @@ public class DravotixStoreHatSuit : StoreItem
 			dictionary.Add("Phylum", item.displayName);
 			dictionary.Add("Class", item.fireRate + "," + item.energy + "," + item.health + "," + item.power);
 			dictionary.Add("Family", "dravotix_hq_store");
-			instance4.SendGeneralEvent(trackingSite4, dictionary);
+			UnityAgapPlugin.Instance.SendGeneralEvent("ztrack_economy", dictionary);
 		}
 	}
 }

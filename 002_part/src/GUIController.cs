@@ -40,7 +40,7 @@ public class GUIController : MonoBehaviour {
 		}
 		if (Input.touchCount > 0) {
 			foreach (Touch touch in Input.touches) {
-				handlePointer(touch.fingerId, touch.phase, (Vector3)touch.position);
+				handlePointer(touch.fingerId, touch.phase, touch.position);
 			}
 		} else if (Input.GetMouseButtonDown(0)) {
 			handlePointer(MOUSE_POINTER_ID, TouchPhase.Began, Input.mousePosition);

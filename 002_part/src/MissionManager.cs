@@ -1032,7 +1032,7 @@ public class MissionManager : MonoBehaviour
 		// then returns to this saved mission rather than following the chain of the mission jumped
 		// to.
 		mostRecentUnlockedStoryMission = currentStoryMission;
-		MissionState prevMissionState = StartMission(missionId, false);
+		StartMission(missionId, false);
 	}
 
 	private int cheatingTotalCoins;

@@ -220,7 +220,7 @@ public class MissionQueueButton : MonoBehaviour
 					ComplexGuiUtilities.SetActive(storyMissionActiveElements, false);
 					ComplexGuiUtilities.SetActive(storyMissionInactiveElements, false);
 					ComplexGuiUtilities.SetActive(storyMissionCompleteElements, false);
-					if ((bool)storyMissionUnlockLevelDisplayTextProcessor)
+					if (storyMissionUnlockLevelDisplayTextProcessor)
 					{
 						storyMissionUnlockLevelDisplayTextProcessor.OnSetTextNoLocalizing(missionData.minimumPlayerLevel.ToString());
 					}
@@ -460,7 +460,7 @@ public class MissionQueueButton : MonoBehaviour
 	private void DestroyTutorialObject(string tutorialObject)
 	{
 		GameObject gameObject = GameObject.Find(tutorialObject);
-		if ((bool)gameObject)
+		if (gameObject)
 		{
 			UnityEngine.Object.Destroy(gameObject);
 		}

@@ -381,7 +381,7 @@ public class Zombie : MonoBehaviour
 		yield return new WaitForSeconds(0.1f);
         // The corpse is built ahead of time and kept inactive, so death only has to reposition it
         // and activate it.
-        deathPrefab = Instantiate(ResourceManager.Instance.Load(String.Format("Prefabs/Characters/{0}_dead", data.prefabLocation), true) as GameObject) as GameObject;
+        deathPrefab = Instantiate(ResourceManager.Instance.Load(String.Format("Prefabs/Characters/{0}_dead", data.prefabLocation), true)) as GameObject;
         deathPrefab.SetActive(false);
         ObjectPool.Instance.addToGenericPool(this.deathPrefab);
 		yield return new WaitForSeconds(0.5f);			
@@ -823,7 +823,7 @@ public class Zombie : MonoBehaviour
             // it is created here instead.
             if (this.deathPrefab == null)
             {
-                this.deathPrefab = Instantiate(ResourceManager.Instance.Load(String.Format("Prefabs/Characters/{0}_dead", enemyData.prefabLocation), true) as GameObject) as GameObject;
+                this.deathPrefab = Instantiate(ResourceManager.Instance.Load(String.Format("Prefabs/Characters/{0}_dead", enemyData.prefabLocation), true)) as GameObject;
             }
             GameObject body = this.deathPrefab;
             body.transform.position = this.scalableMount.position;
