@@ -97,9 +97,8 @@ public class NotificationManager : MonoBehaviour {
         using (var pluginClass = new AndroidJavaClass("com.dravador.cityvilleinvasion.UnityPlayerCustomActivity")) {
             pluginClass.CallStatic("cancelAllNotifications");
         }
-        // Cancelling always re-arms the daily reminder for 24 hours (1 * 24 * 3600 = 86400 s) from
-        // now.
-        ScheduleNotification(System.DateTime.Now.AddSeconds(1 * 24 * 3600), "Local Notification", GameDataManager.Instance.notificationData["DAILY_NOTIFICATION"].stringValue);
+        // Cancelling always re-arms the daily reminder for one day (86400 s) from now.
+        ScheduleNotification(System.DateTime.Now.AddSeconds(AccountManager.ONE_DAY_IN_SECONDS), "Local Notification", GameDataManager.Instance.notificationData["DAILY_NOTIFICATION"].stringValue);
     }
     
     public enum NOTIFICATION_TYPE
