@@ -24,7 +24,6 @@ namespace UnityEngine
 		static readonly Dictionary<(Type, string, int), MethodInfo> methods = new Dictionary<(Type, string, int), MethodInfo>();
 		const BindingFlags All = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 
-		// Methods by name, private and inherited ones too; the one whose parameter count fits is preferred.
 		// Unity's serializer leaves no serialized field null: strings become "", arrays and lists empty, and
 		// [Serializable] classes new instances (to a depth of 7), for scripts added at run time as for scene objects.
 		internal static void SerializedDefaults(object o, int depth)
@@ -48,6 +47,7 @@ namespace UnityEngine
 				}
 		}
 
+		// Methods by name, private and inherited ones too; the one whose parameter count fits is preferred.
 		internal static MethodInfo Find(Type type, string name, int argc)
 		{
 			var key = (type, name, argc);
