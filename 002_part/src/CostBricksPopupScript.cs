@@ -201,12 +201,9 @@ public class CostBricksPopupScript : MonoBehaviour
         }
 
         // The handlers are cleared before destruction so later references can't invoke them again.
-        if (this != null)
-        {
-            this.cancelButtonPressed = null;
-            this.confirmButtonPressed = null;
-            Destroy(this.gameObject);
-        }
+        cancelButtonPressed = null;
+        confirmButtonPressed = null;
+        Destroy(gameObject);
         AccountManager.Instance.tutorialState = false;
     }
     

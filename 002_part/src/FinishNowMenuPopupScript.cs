@@ -488,12 +488,9 @@ public class FinishNowMenuPopupScript : MonoBehaviour
 
         // Closes this popup and clears the callbacks before Destroy so none can fire during
         // teardown.
-        if (this != null)
-        {
-            this.cancelButtonPressed = null;
-            this.confirmButtonPressed = null; 
-            Destroy(this.gameObject);
-        }
+        cancelButtonPressed = null;
+        confirmButtonPressed = null;
+        Destroy(gameObject);
 
         AccountManager.Instance.tutorialState = false;
     }
