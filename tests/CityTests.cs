@@ -51,6 +51,17 @@ public class CityTests
 			Assert.Equal("btn_LocationBLUE", bank.name);
 			Assert.True(bank.unlockedIcon.activeSelf && !bank.lockState.activeSelf);
 
+			// A finger dragged across the city puts the highlight away; the story button brings it back.
+			foreach (Vector2 at in new[] { new Vector2(100, 100), new Vector2(300, 100) })
+			{
+				Input.touches = new[] { new Touch { fingerId = 1, position = at, phase = at.x == 100 ? TouchPhase.Began : TouchPhase.Moved } };
+				device.Run(0.05f);
+			}
+			Input.touches = new Touch[0];
+			Assert.False(bank.gameObject.activeSelf);
+			city.storyButton.SendMessage("OnButtonClicked");
+			Assert.True(bank.gameObject.activeSelf);
+
 			// Its tap flies through the bank's tunnel into the district, in build mode with its HUD; citizens wander there.
 			bank.SendMessage("OnButtonClicked");
 			Assert.True(AccountManager.Instance.isTunnelAnimator);

@@ -506,7 +506,7 @@ public class CityHUD : HUD
 					a.Play();
 				}
 
-				if(lastCDI == tempIndicator)
+				if(lastCDI != tempIndicator)
 				{
 					lastCDI = tempIndicator;
 				}
@@ -537,8 +537,7 @@ public class CityHUD : HUD
 		{
 			clicks  = -1;
 		}
-		// Reaching one or more clicks acts as a press on the last indicator. This needs lastCDI to
-		// be set.
+		// Reaching one or more clicks acts as a press on the last indicator shown.
 		if(clicks >= 1)
 		{
 			lastCDI.OnGUIButtonClicked(null);
