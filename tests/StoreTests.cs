@@ -343,11 +343,14 @@ public class StoreTests
 			DravotixStoreHatSuit hat = Card<DravotixStoreHatSuit>(store, c => true);
 			HatData rookieHat = GameDataManager.Instance.hats["hat_rookie"];
 			UpgradeCostData cost = GameDataManager.Instance.upgradeCosts["hat_suit_01"];
+			// A row that names bricks beside coins is paid as the card shows it, in coins.
+			cost.costBricks = 5;
 			int coins = AccountManager.Instance.Coins;
 			Tap(hat.upgradeButton.gameObject);
 			Tap(hat.upgrade1UpgradeSlideOutButton.gameObject);
 			device.Run(1.5f);
 			Assert.Equal(coins - cost.costCoins, AccountManager.Instance.Coins);
+			Assert.Equal(100, AccountManager.Instance.Bricks);
 			Assert.True(hat.finishButton.gameObject.activeSelf && !hat.upgradeState.activeSelf);
 			Assert.InRange(rookieHat.getTimeLeft(), cost.time - 10, cost.time);
 			Assert.Equal(0, rookieHat.getCurrentStatByString("health"));

@@ -211,9 +211,9 @@ public class HatSuitData : DravotixStoreData
             int coinFinalAmount = currentDataOnNextUpgrade.costCoins;
             int brickFinalAmount = currentDataOnNextUpgrade.costBricks;
 
-            // A row with a brick cost is paid only in bricks. Coins are charged only when the
-            // brick cost is zero or less.
-            if (brickFinalAmount>0)
+            // Paid in the currency that getNextUpgradeCost shows: coins when the row has a coin
+            // cost, bricks only when the coin cost is zero or less.
+            if (coinFinalAmount<=0)
             {
                 AccountManager.Instance.UpdateBricks(-System.Convert.ToInt32(brickFinalAmount),true);
             }
