@@ -21,7 +21,7 @@ public class MissionPopupObjective : MonoBehaviour
             gameObject.SetActive(false);
             return;
         }
-        int minCount = objective.minCount;
+        int minCount = missionState.objective_required;
         int progress = missionState.objective_progress;
         // Progress is clamped to the required count, so over-achievement still reads as complete,
         // never as "12 / 10".
