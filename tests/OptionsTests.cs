@@ -22,6 +22,8 @@ public class OptionsTests
 		using (Device device = Scenes.InCity())
 		{
 			OptionsPopup options = OpenOptions(device);
+			GameObject version = HUD.Instance.transform.Find("version").gameObject;
+			Assert.False(version.activeSelf);
 			Assert.True(options.sfxButton.IsOn && options.musicButton.IsOn);
 			Assert.True(options.sfxButton.onObj.activeSelf && !options.sfxButton.offObj.activeSelf);
 			options.sfxButton.SendMessage("OnButtonClicked");
@@ -31,6 +33,8 @@ public class OptionsTests
 			Tap(options, "btn_back");
 			device.Run(0.2f);
 			Assert.Null(Object.FindObjectOfType(typeof(OptionsPopup)));
+			// The HUD's parts that the popup put away come back.
+			Assert.True(version.activeSelf);
 
 			// Closed, its calls in flight answered, and started again on the same device.
 			device.Quit();

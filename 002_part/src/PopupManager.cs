@@ -153,11 +153,11 @@ public class PopupManager : MonoBehaviour
 		// The popup system is its parent; a popup with no parent is not in the stack and only
 		// triggers the cleanup below.
 		if(popup != null && popup.transform.parent != null) {
+			currentPopups.Remove(popup.transform.parent.gameObject);
 			// The HUD comes back only when no remaining popup asks to hide it and no cutscene is
 			// running.
 			if(HUD.Instance != null && !HUD.Instance.cutscene && !hasAPopupHidingHUD())
 				HUD.Instance.enableHudElementsForMenu(popup);
-			currentPopups.Remove(popup.transform.parent.gameObject);
 			if(ActivePopup != null && HUD.Instance != null)
 				HUD.Instance.disableHudElementsForMenu(ActivePopup);
 			Destroy(popup.transform.parent.gameObject);
