@@ -454,6 +454,37 @@ public class InvasionTests
 		}
 	}
 
+	// A weapon of the fight's supply drops, walked over, is taken up as the second weapon: the swap button turns to it. Its tap
+	// turns back to the first weapon.
+	[Fact]
+	public void AWeaponPickedUpInAFightIsSwappedToAndTheSwapButtonSwapsBack()
+	{
+		using (Device device = Veteran((name, text) => name != "Droppables.csv" ? text : Regex.Replace(text, @"^globalDrops,(\w+),.*\n",
+			m => m.Groups[1].Value == "WEAPONS" ? m.Value.Replace(",15,30", ",1,2") : "", RegexOptions.Multiline)))
+		{
+			EnterDistrict(device, "bankDistrict");
+			HUD.Instance.transform.Find("btn_startbattle").SendMessage("OnButtonClicked");
+			Fight(device);
+			ShootingHUD hud = (ShootingHUD)HUD.Instance;
+			RewardWeapon drop = null;
+			Assert.True(device.RunUntil(() => (drop = (RewardWeapon)Object.FindObjectOfType(typeof(RewardWeapon))) != null));
+			device.Run(2f);
+			drop.SendMessage("OnTriggerEnter", PlayerCharacter.Instance.collider);
+			Assert.Equal(WeaponStats.WEAPON_TYPE.SECONDARY, PlayerCharacter.Instance.currentlySelectedWeapon);
+			Animation button = hud.weaponSwapper.animation;
+			device.Run(0.1f);
+			Assert.True(button.isPlaying);
+			device.Run(1f);
+
+			Vector3 at = hud.hudCamera.WorldToScreenPoint(hud.weaponSwapper.transform.position);
+			Input.touches = new[] { new UnityEngine.Touch { fingerId = 1, position = new Vector2(at.x, at.y), phase = TouchPhase.Began } };
+			device.Run(0.05f);
+			Input.touches = new UnityEngine.Touch[0];
+			Assert.Equal(WeaponStats.WEAPON_TYPE.PRIMARY, PlayerCharacter.Instance.currentlySelectedWeapon);
+			Assert.True(button.isPlaying);
+		}
+	}
+
 	// The next power-up of the supply drops, walked over by the player once its crate has let it down (2 s).
 	static void PickUp(Device device, string effect)
 	{

@@ -65,11 +65,11 @@ public class WeaponSwapperComponent : FireButton {
 			ourAnimation[ourAnimation.clip.name].speed = -1f;
 		} else {
 			float curSpeed = ourAnimation[ourAnimation.clip.name].speed;
-			// At rest, a positive speed means the clip last ran forward, so rewind from time 0
+			// At rest, a positive speed means the clip last ran forward, so rewind from its end
 			// backward.
 			if (curSpeed > 0) {
 				ourAnimation[ourAnimation.clip.name].speed = -1f;
-				ourAnimation[ourAnimation.clip.name].time = 0f;
+				ourAnimation[ourAnimation.clip.name].time = ourAnimation.clip.length;
 				ourAnimation.Play ();
 			}
 		}
@@ -84,10 +84,10 @@ public class WeaponSwapperComponent : FireButton {
 		} else {
 			float curSpeed = ourAnimation[ourAnimation.clip.name].speed;
 			// A negative speed at rest means the clip last ran backward, so it is replayed forward
-			// from its end.
+			// from its start.
 			if (curSpeed < 0) {
 				ourAnimation[ourAnimation.clip.name].speed = 1f;
-				ourAnimation[ourAnimation.clip.name].time = ourAnimation.clip.length;
+				ourAnimation[ourAnimation.clip.name].time = 0f;
 				ourAnimation.Play ();
 			}
 		}
