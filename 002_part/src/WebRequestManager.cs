@@ -84,7 +84,7 @@ public class WebRequestManager : MonoBehaviour
         //We don't need more than one outstanding request, so Iff the last request is still running, bail.
         if(getServerTime_RequestInProgress ) return;
         getServerTime_RequestInProgress = true;
-        StartCoroutine(GetRequest("time", null, 
+        StartCoroutine(EndServerTimeRequest(GetRequest("time", null, 
              (string data)=>{ 
                 uint.TryParse(data, out serverTime); 
                 timeFetched = Time.realtimeSinceStartup; 
@@ -97,8 +97,14 @@ public class WebRequestManager : MonoBehaviour
 					if(MapManager.Instance == null || MapManager.Instance.CurrentMapMode != MapMode.Shooting){
                         SceneManager.Instance.ShowNoInternetErrorMessage();
 					}                  
-                    getServerTime_RequestInProgress = false;
-                } ));   
+                } )));   
+    }
+
+    // A failed attempt is retried by the request itself, so the flag is cleared only once the request ends.
+    private IEnumerator EndServerTimeRequest(IEnumerator request)
+    {
+        yield return StartCoroutine(request);
+        getServerTime_RequestInProgress = false;
     }
 
     #endregion SERVER TIME
