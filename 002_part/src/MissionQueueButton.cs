@@ -182,11 +182,9 @@ public class MissionQueueButton : MonoBehaviour
 				ComplexGuiUtilities.SetActiveIfNotNull(storyMissionOnCityHUDRing, missionData.isHighEnoughLevelToUnlock());
 				ComplexGuiUtilities.SetActiveIfNotNull(storyMissionLockedCircle, !missionData.isHighEnoughLevelToUnlock());
 				ComplexGuiUtilities.SetActiveIfNotNull(storyMissionLock, !missionData.isHighEnoughLevelToUnlock());
-				// The .gameObject read comes before the null check below, so a missing text
-				// processor throws here on the city HUD.
-				ComplexGuiUtilities.SetActiveIfNotNull(storyMissionUnlockLevelDisplayTextProcessor.gameObject, !missionData.isHighEnoughLevelToUnlock());
 				if (storyMissionUnlockLevelDisplayTextProcessor != null)
 				{
+					ComplexGuiUtilities.SetActiveIfNotNull(storyMissionUnlockLevelDisplayTextProcessor.gameObject, !missionData.isHighEnoughLevelToUnlock());
 					storyMissionUnlockLevelDisplayTextProcessor.OnSetTextNoLocalizing(missionData.minimumPlayerLevel.ToString());
 				}
 				ComplexGuiUtilities.SetActive(storyMissionCompleteElements, missionState.isComplete());
