@@ -454,16 +454,21 @@ public class InvasionTests
 		}
 	}
 
-	// A weapon of the fight's supply drops, walked over, is taken up as the second weapon: the swap button turns to it. Its tap
-	// turns back to the first weapon.
+	// With one item taken off (as the store's equip toggle does), the pre-battle popup shows its slot empty and the fight
+	// starts. A weapon of the fight's supply drops, walked over, is taken up as the second weapon: the swap button turns to
+	// it. Its tap turns back to the first weapon.
 	[Fact]
-	public void AWeaponPickedUpInAFightIsSwappedToAndTheSwapButtonSwapsBack()
+	public void AFightWithOneItemEquippedStartsAndAWeaponPickedUpInItIsSwappedToAndBack()
 	{
 		using (Device device = Veteran((name, text) => name != "Droppables.csv" ? text : Regex.Replace(text, @"^globalDrops,(\w+),.*\n",
 			m => m.Groups[1].Value == "WEAPONS" ? m.Value.Replace(",15,30", ",1,2") : "", RegexOptions.Multiline)))
 		{
+			AccountManager.Instance.UnequipConsumable(AccountManager.Instance.EquippedConsumables[0]);
 			EnterDistrict(device, "bankDistrict");
 			HUD.Instance.transform.Find("btn_startbattle").SendMessage("OnButtonClicked");
+			PreBattlePopup popup = Shown<PreBattlePopup>(device);
+			Assert.Equal(AccountManager.Instance.EquippedConsumables[0], popup.consumableButtons[0].currentConsumable.id);
+			Assert.Null(popup.consumableButtons[1].currentConsumable);
 			Fight(device);
 			ShootingHUD hud = (ShootingHUD)HUD.Instance;
 			RewardWeapon drop = null;

@@ -98,22 +98,21 @@ public class PreBattlePopup : MonoBehaviour {
 	
 		updateCurrentDravotix();
 		
-		// Both equipped consumable slots 0 and 1 are indexed directly, so fewer than two entries
-		// or an unknown id throws here, unlike the guarded loop below.
-		ConsumableData cd0 = GameDataManager.Instance.items[AccountManager.Instance.EquippedConsumables[0]];
+		// A slot left empty (an item taken off in the store) is shown empty by the loop below.
+		ConsumableData cd0 = equippedConsumable(0);
 		// Below the item's minimum level the button is locked; otherwise it is disabled and its
 		// price hidden once no more can be held.
-		if(cd0.minLevel > AccountManager.Instance.Level){
+		if(cd0 != null && cd0.minLevel > AccountManager.Instance.Level){
 			item1Button.GetComponent<ConsumableButton>().Lock();
-		} else if(!AccountManager.Instance.CanGetMore(cd0.id)) {
+		} else if(cd0 != null && !AccountManager.Instance.CanGetMore(cd0.id)) {
 			item1Button.disable();
 			consumablePrices[0].gameObject.SetActive(false);
 		}
 		
-		ConsumableData cd1 = GameDataManager.Instance.items[AccountManager.Instance.EquippedConsumables[1]];
-		if(cd1.minLevel > AccountManager.Instance.Level){
+		ConsumableData cd1 = equippedConsumable(1);
+		if(cd1 != null && cd1.minLevel > AccountManager.Instance.Level){
 			item2Button.GetComponent<ConsumableButton>().Lock();
-		}else if(!AccountManager.Instance.CanGetMore(cd1.id)){
+		}else if(cd1 != null && !AccountManager.Instance.CanGetMore(cd1.id)){
 			item2Button.disable();
 			consumablePrices[1].gameObject.SetActive(false);
 		}
@@ -181,20 +180,20 @@ public class PreBattlePopup : MonoBehaviour {
 	private void Refresh(){
 		// Refreshes the level-lock text and tints each price with the can't-afford material when
 		// unaffordable.
-		ConsumableData cd0 = GameDataManager.Instance.items[AccountManager.Instance.EquippedConsumables[0]];
-		ConsumableData cd1 = GameDataManager.Instance.items[AccountManager.Instance.EquippedConsumables[1]];
+		ConsumableData cd0 = equippedConsumable(0);
+		ConsumableData cd1 = equippedConsumable(1);
 		
 		//update title based on level
-		if(AccountManager.Instance.Level < cd0.minLevel){
+		if(cd0 != null && AccountManager.Instance.Level < cd0.minLevel){
 			// Replaces "XXX" in "(level XXX)" with the level, e.g. minLevel 5 gives "(level 5)".
 			unlockConsumable1.OnSetTextWithSingleReplace("(level XXX)", cd0.minLevel.ToString());
 		}
-		if(AccountManager.Instance.Level < cd1.minLevel){
+		if(cd1 != null && AccountManager.Instance.Level < cd1.minLevel){
 			unlockConsumable2.OnSetTextWithSingleReplace("(level XXX)", cd1.minLevel.ToString());
 		}
 		
 		
-		if( AccountManager.Instance.CanAfford(cd0)){
+		if(cd0 == null || AccountManager.Instance.CanAfford(cd0)){
 			consumablePrices[0].renderer.material = originalCostMaterial;
 		} else {
 			consumablePrices[0].renderer.material = cantAffordMaterial;
@@ -202,12 +201,20 @@ public class PreBattlePopup : MonoBehaviour {
 		// Re-applying the language font after swapping the material.
 		consumablePrices[0].updateFontForCurrentLanguage();
 		
-		if(AccountManager.Instance.CanAfford(cd1)){
+		if(cd1 == null || AccountManager.Instance.CanAfford(cd1)){
 			consumablePrices[1].renderer.material = originalCostMaterial;
 		} else {
 			consumablePrices[1].renderer.material = cantAffordMaterial;
 		}
 		consumablePrices[1].updateFontForCurrentLanguage();
+	}
+	
+	// The item equipped in a slot, or null when the slot is empty or past the equipped list.
+	private ConsumableData equippedConsumable(int slot){
+		if(slot < AccountManager.Instance.EquippedConsumables.Count && !string.IsNullOrEmpty(AccountManager.Instance.EquippedConsumables[slot])){
+			return GameDataManager.Instance.items[AccountManager.Instance.EquippedConsumables[slot]];
+		}
+		return null;
 	}
 	
 	public void UpdateFriendState(){
