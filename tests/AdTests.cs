@@ -64,7 +64,8 @@ public class AdTests
 	}
 
 	// A listing that its host sends slowly is downloaded while the frames run on: the host holds the rest of the body back
-	// until the game has run a second of frames.
+	// until the game has run a second of frames. The host names no ETag in its answer to the update check (HEAD): a listing
+	// never downloaded is fetched all the same.
 	[Fact]
 	public void ASlowlySentListingIsDownloadedWhileTheFramesRun()
 	{
@@ -84,7 +85,7 @@ public class AdTests
 						StreamReader request = new StreamReader(stream);
 						bool head = request.ReadLine().StartsWith("HEAD");
 						while (request.ReadLine() != "") { }
-						stream.Write(Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nETag: \"1\"\r\nContent-Length: " + listing.Length + "\r\nConnection: close\r\n\r\n"));
+						stream.Write(Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\n" + (head ? "" : "ETag: \"1\"\r\n") + "Content-Length: " + listing.Length + "\r\nConnection: close\r\n\r\n"));
 						if (head) continue;
 						stream.Write(listing, 0, 10);
 						holding.Set();

@@ -349,7 +349,8 @@ public class ResourceManager : MonoBehaviour {
 			}
 			yield return null;
 		}
-		while(r.response != null && !r.response.AvailableHeaders().Contains("ETag"))
+		// Waits for the answer to end, whether or not it names an ETag.
+		while(r.response != null && !r.IsDone)
 		{
 			yield return null;
 		}
