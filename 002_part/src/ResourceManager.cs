@@ -163,8 +163,14 @@ public class ResourceManager : MonoBehaviour {
 		error =>
 		{
 			Debug.Log("Asset bundle check failed for " + sceneName);
-			CheckAssetBundle(sceneName, districtId, signal);
+			// Checked again after the game's retry delay, as its server calls are.
+			StartCoroutine(Delayed(WebRequestManager.Instance.retryDelay, () => CheckAssetBundle(sceneName, districtId, signal)));
 		});
+	}
+
+	IEnumerator Delayed(float delay, Action action) {
+		yield return new WaitForSeconds(delay);
+		action();
 	}
 
 	/*
