@@ -211,8 +211,9 @@ public class PreBattlePopup : MonoBehaviour {
 	
 	// The item equipped in a slot, or null when the slot is empty or past the equipped list.
 	private ConsumableData equippedConsumable(int slot){
-		if(slot < AccountManager.Instance.EquippedConsumables.Count && !string.IsNullOrEmpty(AccountManager.Instance.EquippedConsumables[slot])){
-			return GameDataManager.Instance.items[AccountManager.Instance.EquippedConsumables[slot]];
+		List<string> equipped = AccountManager.Instance.EquippedConsumables;
+		if(slot < equipped.Count && !string.IsNullOrEmpty(equipped[slot])){
+			return GameDataManager.Instance.items[equipped[slot]];
 		}
 		return null;
 	}

@@ -89,7 +89,6 @@ public class WebRequestManager : MonoBehaviour
                 uint.TryParse(data, out serverTime); 
                 timeFetched = Time.realtimeSinceStartup; 
                 SceneManager.Instance.HideNoInternetErrorMessage();
-                getServerTime_RequestInProgress = false;    
             }, 
             (string str) => 
                 {
