@@ -79,10 +79,10 @@ public class InvasionTests
 		target.SendMessage("OnTakeDamage", new DamageEvent(DamageEvent.DamageSourceType.ENEMY_NORMAL, enemy.enemyData.id, damage, enemy.gameObject, enemy.transform.position));
 	}
 
-	// A finger on the shooting HUD's fire button, which its camera sees.
-	static void Touch(ShootingHUD hud, TouchPhase phase)
+	// A finger on a shooting HUD's button (its fire button unless named), which its camera sees.
+	static void Touch(ShootingHUD hud, TouchPhase phase, Component button = null)
 	{
-		Vector3 at = hud.hudCamera.WorldToScreenPoint(hud.fireBtn.transform.position);
+		Vector3 at = hud.hudCamera.WorldToScreenPoint(button != null ? button.transform.position : hud.fireBtn.transform.position);
 		Input.touches = new[] { new UnityEngine.Touch { fingerId = 1, position = new Vector2(at.x, at.y), phase = phase } };
 	}
 
@@ -424,8 +424,7 @@ public class InvasionTests
 	public void AStarPowerPickedUpInAFightKeepsThePlayerFromHarmForItsTimeAndACoinMagnetRunsForItsOwn()
 	{
 		// The tables served drop only the power-ups of the fight's supply drops, one or two seconds apart.
-		using (Device device = Veteran((name, text) => name != "Droppables.csv" ? text : Regex.Replace(text, @"^globalDrops,(\w+),.*\n",
-			m => m.Groups[1].Value == "ITEM" ? m.Value.Replace(",15,30", ",1,2") : "", RegexOptions.Multiline)))
+		using (Device device = Veteran(DroppingOnly("ITEM")))
 		{
 			EnterDistrict(device, "bankDistrict");
 			HUD.Instance.transform.Find("btn_startbattle").SendMessage("OnButtonClicked");
@@ -460,8 +459,7 @@ public class InvasionTests
 	[Fact]
 	public void AFightWithOneItemEquippedStartsAndAWeaponPickedUpInItIsSwappedToAndBack()
 	{
-		using (Device device = Veteran((name, text) => name != "Droppables.csv" ? text : Regex.Replace(text, @"^globalDrops,(\w+),.*\n",
-			m => m.Groups[1].Value == "WEAPONS" ? m.Value.Replace(",15,30", ",1,2") : "", RegexOptions.Multiline)))
+		using (Device device = Veteran(DroppingOnly("WEAPONS")))
 		{
 			AccountManager.Instance.UnequipConsumable(AccountManager.Instance.EquippedConsumables[0]);
 			EnterDistrict(device, "bankDistrict");
@@ -481,13 +479,19 @@ public class InvasionTests
 			Assert.True(button.isPlaying);
 			device.Run(1f);
 
-			Vector3 at = hud.hudCamera.WorldToScreenPoint(hud.weaponSwapper.transform.position);
-			Input.touches = new[] { new UnityEngine.Touch { fingerId = 1, position = new Vector2(at.x, at.y), phase = TouchPhase.Began } };
+			Touch(hud, TouchPhase.Began, hud.weaponSwapper);
 			device.Run(0.05f);
 			Input.touches = new UnityEngine.Touch[0];
 			Assert.Equal(WeaponStats.WEAPON_TYPE.PRIMARY, PlayerCharacter.Instance.currentlySelectedWeapon);
 			Assert.True(button.isPlaying);
 		}
+	}
+
+	// Tables whose fights' supply drops are only of the given supply type, one or two seconds apart.
+	static System.Func<string, string, string> DroppingOnly(string supplyType)
+	{
+		return (name, text) => name != "Droppables.csv" ? text : Regex.Replace(text, @"^globalDrops,(\w+),.*\n",
+			m => m.Groups[1].Value == supplyType ? m.Value.Replace(",15,30", ",1,2") : "", RegexOptions.Multiline);
 	}
 
 	// The next power-up of the supply drops, walked over by the player once its crate has let it down (2 s).
